@@ -1,5 +1,4 @@
 using KabutoMod.Modules;
-using KabutoMod.Survivors.Kabuto.Content;
 
 
 namespace KabutoMod.Survivors.Kabuto

@@ -31,7 +31,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
         /// The enemy to go for inside a sphere: bosses and elites first if
         /// asked, a marked target ahead of an equal one, then the closest.
         /// </summary>
-        public static HurtBox Pick(TeamIndex team, Vector3 point, float radius, bool strongFirst)
+        public static HurtBox Pick(TeamIndex team, Vector3 point, float radius, bool strongFirst = false)
         {
             List<HurtBox> candidates = Targets.Near(team, point, radius);
             HurtBox best = null;

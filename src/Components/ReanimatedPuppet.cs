@@ -110,7 +110,7 @@ namespace KabutoMod.Survivors.Kabuto.Components {
             // walked.
             foreach (CharacterMaster master in new List<CharacterMaster>(CharacterMaster.readOnlyInstancesList)) {
                 if (!master || master == this.master) continue;
-                CharacterAI.AIOwnership owned = master.GetComponent<CharacterAI.AIOwnership>();
+                RoR2.CharacterAI.AIOwnership owned = master.GetComponent<RoR2.CharacterAI.AIOwnership>();
                 Deployable deployable = master.GetComponent<Deployable>();
                 if ((owned && owned.ownerMaster == this.master) || (deployable && deployable.ownerMaster == this.master)) {
                     master.DestroyBody();

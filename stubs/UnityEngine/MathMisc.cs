@@ -1,0 +1,274 @@
+// Stand-in for the Unity engine: Mathf, Color, Color32, Ray, Bounds and Rect (plain C#, no engine).
+using System;
+
+namespace UnityEngine
+{
+    public static class Mathf
+    {
+        public const float PI = (float)Math.PI;
+        public const float Deg2Rad = PI / 180f;
+        public const float Rad2Deg = 180f / PI;
+        public const float Infinity = float.PositiveInfinity;
+        public const float NegativeInfinity = float.NegativeInfinity;
+        public static readonly float Epsilon = float.Epsilon;
+
+        public static float Sin(float f) => (float)Math.Sin(f);
+        public static float Cos(float f) => (float)Math.Cos(f);
+        public static float Tan(float f) => (float)Math.Tan(f);
+        public static float Asin(float f) => (float)Math.Asin(f);
+        public static float Acos(float f) => (float)Math.Acos(f);
+        public static float Atan(float f) => (float)Math.Atan(f);
+        public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
+        public static float Sqrt(float f) => (float)Math.Sqrt(f);
+        public static float Pow(float f, float p) => (float)Math.Pow(f, p);
+        public static float Exp(float p) => (float)Math.Exp(p);
+        public static float Log(float f) => (float)Math.Log(f);
+        public static float Log(float f, float b) => (float)Math.Log(f, b);
+        public static float Log10(float f) => (float)Math.Log10(f);
+        public static float Abs(float f) => Math.Abs(f);
+        public static int Abs(int v) => Math.Abs(v);
+        public static float Sign(float f) => f >= 0f ? 1f : -1f;
+        public static float Floor(float f) => (float)Math.Floor(f);
+        public static float Ceil(float f) => (float)Math.Ceiling(f);
+        public static float Round(float f) => (float)Math.Round(f, MidpointRounding.ToEven);
+        public static int FloorToInt(float f) => (int)Math.Floor(f);
+        public static int CeilToInt(float f) => (int)Math.Ceiling(f);
+        public static int RoundToInt(float f) => (int)Math.Round(f, MidpointRounding.ToEven);
+        public static float Min(float a, float b) => a < b ? a : b;
+        public static int Min(int a, int b) => a < b ? a : b;
+        public static float Max(float a, float b) => a > b ? a : b;
+        public static int Max(int a, int b) => a > b ? a : b;
+
+        public static float Min(params float[] values)
+        {
+            float m = values.Length > 0 ? values[0] : 0f;
+            foreach (var v in values) m = Math.Min(m, v);
+            return m;
+        }
+
+        public static float Max(params float[] values)
+        {
+            float m = values.Length > 0 ? values[0] : 0f;
+            foreach (var v in values) m = Math.Max(m, v);
+            return m;
+        }
+
+        public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
+        public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
+        public static float Clamp01(float v) => Clamp(v, 0f, 1f);
+        public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
+        public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
+        public static float InverseLerp(float a, float b, float v) => a != b ? Clamp01((v - a) / (b - a)) : 0f;
+        public static bool Approximately(float a, float b) => Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), 1.1e-44f);
+        public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
+        public static float PingPong(float t, float length) => length - Math.Abs(Repeat(t, length * 2f) - length);
+
+        public static float SmoothStep(float from, float to, float t)
+        {
+            t = Clamp01(t);
+            t = -2f * t * t * t + 3f * t * t;
+            return to * t + from * (1f - t);
+        }
+
+        public static float MoveTowards(float current, float target, float maxDelta)
+        {
+            return Math.Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
+        }
+
+        public static float DeltaAngle(float current, float target)
+        {
+            float d = Repeat(target - current, 360f);
+            return d > 180f ? d - 360f : d;
+        }
+
+        public static float MoveTowardsAngle(float current, float target, float maxDelta)
+        {
+            float d = DeltaAngle(current, target);
+            if (-maxDelta < d && d < maxDelta)
+            {
+                return target;
+            }
+            return MoveTowards(current, current + d, maxDelta);
+        }
+
+        public static float LerpAngle(float a, float b, float t) => a + DeltaAngle(a, b) * Clamp01(t);
+    }
+
+    [Serializable]
+    public struct Color : IEquatable<Color>
+    {
+        public float r, g, b, a;
+
+        public Color(float r, float g, float b, float a)
+        {
+            this.r = r;
+            this.g = g;
+            this.b = b;
+            this.a = a;
+        }
+
+        public Color(float r, float g, float b) : this(r, g, b, 1f)
+        {
+        }
+
+        public static Color white => new Color(1f, 1f, 1f);
+        public static Color black => new Color(0f, 0f, 0f);
+        public static Color red => new Color(1f, 0f, 0f);
+        public static Color green => new Color(0f, 1f, 0f);
+        public static Color blue => new Color(0f, 0f, 1f);
+        public static Color yellow => new Color(1f, 0.92156863f, 0.015686275f);
+        public static Color cyan => new Color(0f, 1f, 1f);
+        public static Color magenta => new Color(1f, 0f, 1f);
+        public static Color gray => new Color(0.5f, 0.5f, 0.5f);
+        public static Color grey => gray;
+        public static Color clear => new Color(0f, 0f, 0f, 0f);
+
+        public static Color Lerp(Color x, Color y, float t) => LerpUnclamped(x, y, Mathf.Clamp01(t));
+        public static Color LerpUnclamped(Color x, Color y, float t) => new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t);
+
+        public static Color operator +(Color x, Color y) => new Color(x.r + y.r, x.g + y.g, x.b + y.b, x.a + y.a);
+        public static Color operator -(Color x, Color y) => new Color(x.r - y.r, x.g - y.g, x.b - y.b, x.a - y.a);
+        public static Color operator *(Color x, Color y) => new Color(x.r * y.r, x.g * y.g, x.b * y.b, x.a * y.a);
+        public static Color operator *(Color x, float f) => new Color(x.r * f, x.g * f, x.b * f, x.a * f);
+        public static Color operator *(float f, Color x) => x * f;
+        public static Color operator /(Color x, float f) => new Color(x.r / f, x.g / f, x.b / f, x.a / f);
+        public static bool operator ==(Color x, Color y) => x.Equals(y);
+        public static bool operator !=(Color x, Color y) => !x.Equals(y);
+        public static implicit operator Vector4(Color c) => new Vector4(c.r, c.g, c.b, c.a);
+        public static implicit operator Color(Vector4 v) => new Color(v.x, v.y, v.z, v.w);
+
+        public bool Equals(Color o) => r == o.r && g == o.g && b == o.b && a == o.a;
+        public override bool Equals(object other) => other is Color c && Equals(c);
+        public override int GetHashCode() => r.GetHashCode() ^ (g.GetHashCode() << 2) ^ (b.GetHashCode() >> 2) ^ (a.GetHashCode() >> 1);
+        public override string ToString() => "RGBA(" + r.ToString("F3") + ", " + g.ToString("F3") + ", " + b.ToString("F3") + ", " + a.ToString("F3") + ")";
+    }
+
+    [Serializable]
+    public struct Color32
+    {
+        public byte r, g, b, a;
+
+        public Color32(byte r, byte g, byte b, byte a)
+        {
+            this.r = r;
+            this.g = g;
+            this.b = b;
+            this.a = a;
+        }
+
+        static byte ToByte(float f) => (byte)Math.Round(Mathf.Clamp01(f) * 255f);
+
+        public static implicit operator Color32(Color c) => new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
+        public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
+        public override string ToString() => "RGBA(" + r + ", " + g + ", " + b + ", " + a + ")";
+    }
+
+    public struct Ray
+    {
+        Vector3 dir;
+
+        public Ray(Vector3 origin, Vector3 direction)
+        {
+            this.origin = origin;
+            dir = direction.normalized;
+        }
+
+        public Vector3 origin { get; set; }
+
+        public Vector3 direction
+        {
+            get { return dir; }
+            set { dir = value.normalized; }
+        }
+
+        public Vector3 GetPoint(float distance) => origin + dir * distance;
+        public override string ToString() => "Origin: " + origin + ", Dir: " + dir;
+    }
+
+    [Serializable]
+    public struct Bounds
+    {
+        public Vector3 center;
+        public Vector3 extents;
+
+        public Bounds(Vector3 center, Vector3 size)
+        {
+            this.center = center;
+            extents = size * 0.5f;
+        }
+
+        public Vector3 size
+        {
+            get { return extents * 2f; }
+            set { extents = value * 0.5f; }
+        }
+
+        public Vector3 min
+        {
+            get { return center - extents; }
+            set { SetMinMax(value, max); }
+        }
+
+        public Vector3 max
+        {
+            get { return center + extents; }
+            set { SetMinMax(min, value); }
+        }
+
+        public void SetMinMax(Vector3 lo, Vector3 hi)
+        {
+            extents = (hi - lo) * 0.5f;
+            center = lo + extents;
+        }
+
+        public void Encapsulate(Vector3 point) => SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
+
+        public void Encapsulate(Bounds b)
+        {
+            Encapsulate(b.min);
+            Encapsulate(b.max);
+        }
+
+        public void Expand(float amount) => extents += Vector3.one * (amount * 0.5f);
+
+        public bool Contains(Vector3 p)
+        {
+            Vector3 lo = min, hi = max;
+            return p.x >= lo.x && p.x <= hi.x && p.y >= lo.y && p.y <= hi.y && p.z >= lo.z && p.z <= hi.z;
+        }
+
+        public Vector3 ClosestPoint(Vector3 p) => Vector3.Max(min, Vector3.Min(max, p));
+        public override string ToString() => "Center: " + center + ", Extents: " + extents;
+    }
+
+    [Serializable]
+    public struct Rect
+    {
+        public float x, y, width, height;
+
+        public Rect(float x, float y, float width, float height)
+        {
+            this.x = x;
+            this.y = y;
+            this.width = width;
+            this.height = height;
+        }
+
+        public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y)
+        {
+        }
+
+        public float xMin => x;
+        public float yMin => y;
+        public float xMax => x + width;
+        public float yMax => y + height;
+        public Vector2 position => new Vector2(x, y);
+        public Vector2 size => new Vector2(width, height);
+        public Vector2 center => new Vector2(x + width * 0.5f, y + height * 0.5f);
+        public Vector2 min => new Vector2(xMin, yMin);
+        public Vector2 max => new Vector2(xMax, yMax);
+
+        public bool Contains(Vector2 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
+        public override string ToString() => "(x:" + x.ToString("F2") + ", y:" + y.ToString("F2") + ", width:" + width.ToString("F2") + ", height:" + height.ToString("F2") + ")";
+    }
+}

@@ -1,0 +1,24 @@
+// Stand-in for the Unity engine: Application and HideFlags (plain C#, no engine).
+using System;
+
+namespace UnityEngine
+{
+    [Flags]
+    public enum HideFlags
+    {
+        None = 0,
+        HideInHierarchy = 1,
+        HideInInspector = 2,
+        DontSaveInEditor = 4,
+        NotEditable = 8,
+        DontSaveInBuild = 16,
+        DontUnloadUnusedAsset = 32,
+        DontSave = 52,
+        HideAndDontSave = 61
+    }
+
+    public static class Application
+    {
+        public static bool isPlaying => true;
+    }
+}
