@@ -34,6 +34,7 @@ namespace RoR2
             RoR2Application.Ensure();
             if (booted) return;
             booted = true;
+            Physics.gravity = new Vector3(0f, -30f, 0f);
             var baseContent = new BaseAssets();
             loadPlugins?.Invoke();
             ContentManager.LoadAll(baseContent);
