@@ -1,5 +1,5 @@
 // The characters of the other mods that share the bonds library: each such mod registers its
-// survivor, a copy of the game's survivor body named with the maker's prefix.
+// survivor, a copy of the game's survivor body named with the maker's prefix, and its AI master.
 using System.Collections;
 using R2API;
 using RoR2;
@@ -29,6 +29,7 @@ namespace KabutoExample
         public IEnumerator LoadStaticContentAsync(LoadStaticContentAsyncArgs args)
         {
             GameObject source = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Commando/CommandoBody.prefab").WaitForCompletion();
+            GameObject ai = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Commando/CommandoMonsterMaster.prefab").WaitForCompletion();
             foreach (string name in roster)
             {
                 GameObject body = PrefabAPI.InstantiateClone(source, "Quanenia" + name + "Body", true);
@@ -36,7 +37,10 @@ namespace KabutoExample
                 SurvivorDef survivor = ScriptableObject.CreateInstance<SurvivorDef>();
                 survivor.cachedName = name;
                 survivor.bodyPrefab = body;
+                GameObject master = PrefabAPI.InstantiateClone(ai, "Quanenia" + name + "MonsterMaster", true);
+                master.GetComponent<CharacterMaster>().bodyPrefab = body;
                 pack.bodyPrefabs.Add(body);
+                pack.masterPrefabs.Add(master);
                 pack.survivorDefs.Add(survivor);
             }
             yield break;

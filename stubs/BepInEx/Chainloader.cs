@@ -43,10 +43,10 @@ namespace BepInEx.Bootstrap
             foreach (var type in order)
             {
                 var metadata = type.GetCustomAttribute<BepInPlugin>();
-                // A hard dependency fails only when it names a plugin class that did not load; a GUID
-                // with no plugin class here is a library whose stand-in is simply referenced.
+                // A dependency fails only when it names a plugin class that did not load; a GUID with
+                // no plugin class here is a library whose stand-in is simply referenced.
                 var missing = type.GetCustomAttributes<BepInDependency>()
-                    .Where(d => (d.Flags & BepInDependency.DependencyFlags.HardDependency) != 0 && found.ContainsKey(d.DependencyGUID))
+                    .Where(d => found.ContainsKey(d.DependencyGUID))
                     .Where(d => !PluginInfos.TryGetValue(d.DependencyGUID, out var dep) || !dep.Instance)
                     .Select(d => d.DependencyGUID).ToList();
                 if (missing.Count > 0)

@@ -23,7 +23,6 @@ namespace BepInEx.Configuration
         public bool Equals(ConfigDefinition other) => other != null && Section == other.Section && Key == other.Key;
         public override bool Equals(object obj) => Equals(obj as ConfigDefinition);
         public override int GetHashCode() => (Section + "\n" + Key).GetHashCode();
-        public override string ToString() => Section + "." + Key;
     }
 
     public class ConfigDescription
@@ -41,7 +40,6 @@ namespace BepInEx.Configuration
     public abstract class ConfigEntryBase
     {
         public ConfigFile ConfigFile { get; }
-        public ConfigDefinition Definition { get; }
         public ConfigDescription Description { get; }
         public Type SettingType { get; }
         public object DefaultValue { get; }
@@ -50,7 +48,6 @@ namespace BepInEx.Configuration
         protected ConfigEntryBase(ConfigFile configFile, ConfigDefinition definition, Type settingType, object defaultValue, ConfigDescription description)
         {
             ConfigFile = configFile;
-            Definition = definition;
             SettingType = settingType;
             DefaultValue = defaultValue;
             Description = description ?? ConfigDescription.Empty;
@@ -103,10 +100,6 @@ namespace BepInEx.Configuration
 
         public string ConfigFilePath { get; }
         public bool SaveOnConfigSet { get; set; } = true;
-
-        public ConfigFile(string configPath, bool saveOnInit) : this(configPath, saveOnInit, null)
-        {
-        }
 
         public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata)
         {
@@ -222,9 +215,6 @@ namespace BepInEx.Configuration
             return entry;
         }
 
-        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription = null)
-            => Bind(new ConfigDefinition(section, key), defaultValue, configDescription);
-
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
             => Bind(new ConfigDefinition(section, key), defaultValue, new ConfigDescription(description));
 
@@ -276,8 +266,6 @@ namespace BepInEx.Configuration
         bool ModifiersHeld => Modifiers.All(Input.GetKey);
 
         public bool IsDown() => MainKey != KeyCode.None && Input.GetKeyDown(MainKey) && ModifiersHeld;
-        public bool IsPressed() => MainKey != KeyCode.None && Input.GetKey(MainKey) && ModifiersHeld;
-        public bool IsUp() => MainKey != KeyCode.None && Input.GetKeyUp(MainKey) && ModifiersHeld;
 
         public string Serialize() => keys == null ? "" : string.Join(" + ", keys);
 

@@ -25,20 +25,11 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class BepInDependency : Attribute
     {
-        [Flags]
-        public enum DependencyFlags
-        {
-            HardDependency = 1,
-            SoftDependency = 2
-        }
-
         public string DependencyGUID { get; }
-        public DependencyFlags Flags { get; }
 
-        public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency)
+        public BepInDependency(string DependencyGUID)
         {
             this.DependencyGUID = DependencyGUID;
-            this.Flags = Flags;
         }
     }
 
@@ -67,10 +58,7 @@ namespace BepInEx
 
     public static class Paths
     {
-        static string root => Path.Combine(AppContext.BaseDirectory, "BepInEx");
-
-        // Settable here (stand-in only); by default folders beside the running program.
-        public static string ConfigPath { get; set; } = Path.Combine(root, "config");
-        public static string PluginPath { get; set; } = Path.Combine(root, "plugins");
+        // Settable here (stand-in only); by default a folder beside the running program.
+        public static string ConfigPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "BepInEx", "config");
     }
 }

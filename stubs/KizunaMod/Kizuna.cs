@@ -13,7 +13,7 @@ namespace KizunaMod
         public const string PluginGUID = "com.quanenia.KizunaMod";
 
         // The maker's prefix that every character's body name starts with.
-        public const string prefix = "Quanenia";
+        private const string prefix = "Quanenia";
 
         // What one character's mod tells the others: who did it, to whom, and where.
         public class Signal
@@ -30,11 +30,6 @@ namespace KizunaMod
             new ConditionalWeakTable<CharacterBody, Dictionary<string, List<Vector3>>>();
         private static readonly ConditionalWeakTable<CharacterBody, HashSet<string>> states =
             new ConditionalWeakTable<CharacterBody, HashSet<string>>();
-
-        // The record of the threads shown: how many, and the last pair.
-        public static int threads;
-        public static CharacterBody threadFrom;
-        public static CharacterBody threadTo;
 
         // ---- signals
 
@@ -73,7 +68,7 @@ namespace KizunaMod
 
         // The character a body prefab (or a live body) stands for: its survivor body's name
         // without the maker's prefix; null when it is no registered survivor's body.
-        public static string CharacterOf(GameObject bodyPrefab)
+        internal static string CharacterOf(GameObject bodyPrefab)
         {
             if (!bodyPrefab) return null;
             foreach (SurvivorDef survivor in SurvivorCatalog.allSurvivorDefs)
@@ -87,7 +82,7 @@ namespace KizunaMod
             return CharacterOf(BodyCatalog.GetBodyPrefab(body.bodyIndex));
         }
 
-        public static string NameOf(string bodyName)
+        internal static string NameOf(string bodyName)
         {
             if (bodyName == null) return null;
             return bodyName.StartsWith(prefix) && bodyName.Length > prefix.Length ? bodyName.Substring(prefix.Length) : bodyName;
@@ -105,7 +100,7 @@ namespace KizunaMod
             return !(master.minionOwnership && master.minionOwnership.ownerMaster);
         }
 
-        public static bool IsPerson(CharacterBody body)
+        internal static bool IsPerson(CharacterBody body)
         {
             return body && IsPerson(body.master);
         }
@@ -128,7 +123,7 @@ namespace KizunaMod
 
         // ---- partners
 
-        public static TeamIndex TeamOf(CharacterBody body)
+        internal static TeamIndex TeamOf(CharacterBody body)
         {
             return body && body.teamComponent ? body.teamComponent.teamIndex : TeamIndex.None;
         }
@@ -145,13 +140,10 @@ namespace KizunaMod
             return found;
         }
 
-        // The bond shown between two partners: recorded, and drawn if a thread prefab is shared.
+        // The bond shown between two partners, drawn if a thread prefab is shared.
         public static void Thread(CharacterBody a, CharacterBody b)
         {
             if (!a || !b) return;
-            threads++;
-            threadFrom = a;
-            threadTo = b;
             GameObject line = Shared("Kizuna.Thread");
             if (line)
                 EffectManager.SpawnEffect(line, new EffectData { origin = a.corePosition, start = b.corePosition }, true);
@@ -181,42 +173,12 @@ namespace KizunaMod
             list.Add(point);
         }
 
-        // Takes back the one mark nearest the point (within a metre).
-        public static bool ClearPlace(string name, CharacterBody body, Vector3 point)
-        {
-            List<Vector3> list = Own(name, body);
-            if (list == null) return false;
-            int nearest = -1;
-            float best = 1f;
-            for (int i = 0; i < list.Count; i++)
-            {
-                float d = (list[i] - point).sqrMagnitude;
-                if (d <= best)
-                {
-                    best = d;
-                    nearest = i;
-                }
-            }
-            if (nearest < 0) return false;
-            list.RemoveAt(nearest);
-            return true;
-        }
-
-        public static void ClearPlaces(string name, CharacterBody body)
-        {
-            Own(name, body)?.Clear();
-        }
-
         public static List<Vector3> Places(string name, CharacterBody body)
         {
-            List<Vector3> list = Own(name, body);
-            return list != null ? new List<Vector3>(list) : new List<Vector3>();
-        }
-
-        private static List<Vector3> Own(string name, CharacterBody body)
-        {
-            if (name == null || !body || !places.TryGetValue(body, out Dictionary<string, List<Vector3>> own)) return null;
-            return own.TryGetValue(name, out List<Vector3> list) ? list : null;
+            if (name != null && body && places.TryGetValue(body, out Dictionary<string, List<Vector3>> own) &&
+                own.TryGetValue(name, out List<Vector3> list))
+                return new List<Vector3>(list);
+            return new List<Vector3>();
         }
 
         // ---- states a character marks on a body (burning, ...)

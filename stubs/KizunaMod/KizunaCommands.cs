@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace KizunaMod
 {
-    public static class KizunaCommands
+    internal static class KizunaCommands
     {
         // "kizuna_test kabuto" (or "KabutoBody"): an AI ally of that character beside the player.
         [ConCommand(commandName = "kizuna_test", flags = ConVarFlags.ExecuteOnServer,

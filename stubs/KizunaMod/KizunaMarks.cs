@@ -10,7 +10,7 @@ namespace KizunaMod
         // A wind-natured move's hit (Sage Naruto's arts).
         public const string wind = "wind";
         // A hit made by a bond itself (KizunaKit.Strike/Blast), which sets off no bond.
-        public const string echo = "echo";
+        internal const string echo = "echo";
 
         private static readonly ConditionalWeakTable<DamageInfo, HashSet<string>> hits = new ConditionalWeakTable<DamageInfo, HashSet<string>>();
         private static readonly ConditionalWeakTable<BlastAttack, HashSet<string>> blasts = new ConditionalWeakTable<BlastAttack, HashSet<string>>();
@@ -24,7 +24,7 @@ namespace KizunaMod
         }
 
         // A blast's marks reach the DamageInfo of each of its hits.
-        public static void Add(BlastAttack blast, string mark)
+        internal static void Add(BlastAttack blast, string mark)
         {
             if (blast == null || mark == null) return;
             Hook();

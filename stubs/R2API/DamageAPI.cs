@@ -58,17 +58,8 @@ namespace R2API
         public static ModdedDamageType ReserveDamageType() => (ModdedDamageType)reserved++;
 
         public static void AddModdedDamageType(this BlastAttack blastAttack, ModdedDamageType type) => blastTypes.GetOrCreateValue(blastAttack).Add(type);
-        public static bool HasModdedDamageType(this BlastAttack blastAttack, ModdedDamageType type) => Has(blastTypes, blastAttack, type);
-        public static bool RemoveModdedDamageType(this BlastAttack blastAttack, ModdedDamageType type) => Remove(blastTypes, blastAttack, type);
 
-        public static void AddModdedDamageType(this DamageInfo damageInfo, ModdedDamageType type) => damageInfoTypes.GetOrCreateValue(damageInfo).Add(type);
-        public static bool HasModdedDamageType(this DamageInfo damageInfo, ModdedDamageType type) => Has(damageInfoTypes, damageInfo, type);
-        public static bool RemoveModdedDamageType(this DamageInfo damageInfo, ModdedDamageType type) => Remove(damageInfoTypes, damageInfo, type);
-
-        static bool Has<T>(ConditionalWeakTable<T, HashSet<ModdedDamageType>> table, T key, ModdedDamageType type) where T : class
-            => key != null && table.TryGetValue(key, out var types) && types.Contains(type);
-
-        static bool Remove<T>(ConditionalWeakTable<T, HashSet<ModdedDamageType>> table, T key, ModdedDamageType type) where T : class
-            => key != null && table.TryGetValue(key, out var types) && types.Remove(type);
+        public static bool HasModdedDamageType(this DamageInfo damageInfo, ModdedDamageType type)
+            => damageInfo != null && damageInfoTypes.TryGetValue(damageInfo, out var types) && types.Contains(type);
     }
 }

@@ -28,36 +28,19 @@ namespace UnityEngine
             }
         }
 
-        public string tag
-        {
-            get { return ownerObject.tag; }
-            set { ownerObject.tag = value; }
-        }
-
         // Whether lifecycle calls (OnEnable, Update...) apply: Behaviour uses its enabled flag.
         internal virtual bool LifecycleEnabled => true;
 
         public bool CompareTag(string value) => ownerObject.CompareTag(value);
         public Component GetComponent(Type type) => ownerObject.GetComponent(type);
         public T GetComponent<T>() => ownerObject.GetComponent<T>();
-        public bool TryGetComponent<T>(out T component) => ownerObject.TryGetComponent(out component);
         public Component[] GetComponents(Type type) => ownerObject.GetComponents(type);
         public T[] GetComponents<T>() => ownerObject.GetComponents<T>();
-        public void GetComponents<T>(List<T> results) => ownerObject.GetComponents(results);
         public Component GetComponentInChildren(Type type, bool includeInactive = false) => ownerObject.GetComponentInChildren(type, includeInactive);
         public T GetComponentInChildren<T>(bool includeInactive = false) => ownerObject.GetComponentInChildren<T>(includeInactive);
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => ownerObject.GetComponentsInChildren(type, includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => ownerObject.GetComponentsInChildren<T>(includeInactive);
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => ownerObject.GetComponentsInChildren(includeInactive, results);
-        public void GetComponentsInChildren<T>(List<T> results) => ownerObject.GetComponentsInChildren(results);
-        public Component GetComponentInParent(Type type) => ownerObject.GetComponentInParent(type);
         public T GetComponentInParent<T>(bool includeInactive = false) => ownerObject.GetComponentInParent<T>(includeInactive);
-        public Component[] GetComponentsInParent(Type type, bool includeInactive = false) => ownerObject.GetComponentsInParent(type, includeInactive);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => ownerObject.GetComponentsInParent<T>(includeInactive);
-        public void SendMessage(string methodName) => ownerObject.SendMessage(methodName);
-        public void SendMessage(string methodName, object value) => ownerObject.SendMessage(methodName, value);
-        public void SendMessage(string methodName, object value, SendMessageOptions options) => ownerObject.SendMessage(methodName, value, options);
-        public void SendMessage(string methodName, SendMessageOptions options) => ownerObject.SendMessage(methodName, options);
     }
 
     public class Behaviour : Component
@@ -88,9 +71,5 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        public static void print(object message)
-        {
-            Debug.Log(message);
-        }
     }
 }

@@ -482,7 +482,6 @@ namespace UnityEngine
             go.active = src.active;
             go.layer = src.layer;
             go.tag = src.tag;
-            go.hideFlags = src.hideFlags;
             go.transform.CopyLocal(src.transform);
             map[src] = go;
             map[src.transform] = go.transform;
@@ -493,7 +492,6 @@ namespace UnityEngine
                     continue;
                 }
                 var copy = (Component)Activator.CreateInstance(c.GetType(), true);
-                copy.hideFlags = c.hideFlags;
                 if (c is Behaviour b)
                 {
                     ((Behaviour)copy).enabledFlag = b.enabledFlag;

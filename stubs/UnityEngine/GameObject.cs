@@ -47,7 +47,6 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
-        public bool activeSelf => active;
 
         public bool activeInHierarchy
         {
@@ -158,12 +157,6 @@ namespace UnityEngine
             return (T)(object)GetComponent(typeof(T));
         }
 
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
         public Component[] GetComponents(Type type)
         {
             var list = new List<Component>();
@@ -174,12 +167,6 @@ namespace UnityEngine
         public T[] GetComponents<T>()
         {
             return Cast<T>(GetComponents(typeof(T)));
-        }
-
-        public void GetComponents<T>(List<T> results)
-        {
-            results.Clear();
-            results.AddRange(GetComponents<T>());
         }
 
         public Component GetComponentInChildren(Type type, bool includeInactive = false)
@@ -206,17 +193,6 @@ namespace UnityEngine
             return Cast<T>(GetComponentsInChildren(typeof(T), includeInactive));
         }
 
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            results.AddRange(GetComponentsInChildren<T>(includeInactive));
-        }
-
-        public void GetComponentsInChildren<T>(List<T> results)
-        {
-            GetComponentsInChildren(false, results);
-        }
-
         public Component GetComponentInParent(Type type, bool includeInactive = false)
         {
             var all = GetComponentsInParent(type, includeInactive);
@@ -239,11 +215,6 @@ namespace UnityEngine
                 }
             }
             return list.ToArray();
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            return Cast<T>(GetComponentsInParent(typeof(T), includeInactive));
         }
 
         static void Collect(GameObject go, Type type, List<Component> into, bool children, bool includeInactive)
@@ -276,21 +247,6 @@ namespace UnityEngine
                 result[i] = (T)(object)found[i];
             }
             return result;
-        }
-
-        public void SendMessage(string methodName)
-        {
-            SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        }
-
-        public void SendMessage(string methodName, object value)
-        {
-            SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-        }
-
-        public void SendMessage(string methodName, SendMessageOptions options)
-        {
-            SendMessage(methodName, null, options);
         }
 
         public void SendMessage(string methodName, object value, SendMessageOptions options)

@@ -17,13 +17,6 @@ namespace UnityEngine
             set { objectName = value ?? ""; }
         }
 
-        public HideFlags hideFlags { get; set; }
-
-        public int GetInstanceID()
-        {
-            return id;
-        }
-
         public override string ToString()
         {
             return name + " (" + GetType().FullName + ")";
@@ -92,54 +85,29 @@ namespace UnityEngine
         {
         }
 
-        public static Object Instantiate(Object original)
-        {
-            return Engine.Copy(original, false, null, false, null, null);
-        }
-
-        public static Object Instantiate(Object original, Transform parent)
-        {
-            return Engine.Copy(original, false, parent, false, null, null);
-        }
-
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-        {
-            return Engine.Copy(original, false, parent, instantiateInWorldSpace, null, null);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            return Engine.Copy(original, false, null, true, position, rotation);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-        {
-            return Engine.Copy(original, false, parent, true, position, rotation);
-        }
-
         public static T Instantiate<T>(T original) where T : Object
         {
-            return (T)Instantiate((Object)original);
+            return (T)Engine.Copy(original, false, null, false, null, null);
         }
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
-            return (T)Instantiate((Object)original, parent);
+            return (T)Engine.Copy(original, false, parent, false, null, null);
         }
 
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
         {
-            return (T)Instantiate((Object)original, parent, worldPositionStays);
+            return (T)Engine.Copy(original, false, parent, worldPositionStays, null, null);
         }
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
-            return (T)Instantiate((Object)original, position, rotation);
+            return (T)Engine.Copy(original, false, null, true, position, rotation);
         }
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
         {
-            return (T)Instantiate((Object)original, position, rotation, parent);
+            return (T)Engine.Copy(original, false, parent, true, position, rotation);
         }
 
         public static T[] FindObjectsOfType<T>() where T : Object
@@ -151,23 +119,6 @@ namespace UnityEngine
                 result[i] = (T)found[i];
             }
             return result;
-        }
-
-        public static Object[] FindObjectsOfType(Type type)
-        {
-            return Engine.FindLive(type).ToArray();
-        }
-
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            var found = Engine.FindLive(typeof(T));
-            return found.Count > 0 ? (T)found[0] : null;
-        }
-
-        public static Object FindObjectOfType(Type type)
-        {
-            var found = Engine.FindLive(type);
-            return found.Count > 0 ? found[0] : null;
         }
     }
 

@@ -5,12 +5,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum Space
-    {
-        World,
-        Self
-    }
-
     public class Transform : Component, IEnumerable
     {
         internal Transform parentTransform;
@@ -19,24 +13,22 @@ namespace UnityEngine
         Quaternion localRot = Quaternion.identity;
         Vector3 localScl = Vector3.one;
 
-        public bool hasChanged { get; set; }
-
         public Vector3 localPosition
         {
             get { return localPos; }
-            set { localPos = value; hasChanged = true; }
+            set { localPos = value; }
         }
 
         public Quaternion localRotation
         {
             get { return localRot; }
-            set { localRot = value.normalized; hasChanged = true; }
+            set { localRot = value.normalized; }
         }
 
         public Vector3 localScale
         {
             get { return localScl; }
-            set { localScl = value; hasChanged = true; }
+            set { localScl = value; }
         }
 
         public Vector3 position
@@ -54,18 +46,6 @@ namespace UnityEngine
         public Vector3 lossyScale
         {
             get { return parentTransform != null ? Vector3.Scale(parentTransform.lossyScale, localScl) : localScl; }
-        }
-
-        public Vector3 eulerAngles
-        {
-            get { return rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value); }
-        }
-
-        public Vector3 localEulerAngles
-        {
-            get { return localRot.eulerAngles; }
-            set { localRotation = Quaternion.Euler(value); }
         }
 
         public Vector3 forward
@@ -159,7 +139,6 @@ namespace UnityEngine
                 Vector3 ps = p != null ? p.lossyScale : Vector3.one;
                 localScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
             }
-            hasChanged = true;
             Engine.Changed();
             Engine.Refresh(gameObject);
         }
@@ -167,18 +146,6 @@ namespace UnityEngine
         static float Div(float a, float b)
         {
             return b == 0f ? 0f : a / b;
-        }
-
-        public void SetPositionAndRotation(Vector3 pos, Quaternion rot)
-        {
-            position = pos;
-            rotation = rot;
-        }
-
-        public void SetLocalPositionAndRotation(Vector3 pos, Quaternion rot)
-        {
-            localPosition = pos;
-            localRotation = rot;
         }
 
         public Transform Find(string path)
@@ -232,16 +199,6 @@ namespace UnityEngine
             list.Insert(Mathf.Clamp(index, 0, list.Count), this);
         }
 
-        public void SetAsFirstSibling()
-        {
-            SetSiblingIndex(0);
-        }
-
-        public void SetAsLastSibling()
-        {
-            SetSiblingIndex(int.MaxValue);
-        }
-
         public Vector3 TransformPoint(Vector3 p)
         {
             var v = localPos + localRot * Vector3.Scale(localScl, p);
@@ -259,92 +216,9 @@ namespace UnityEngine
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 
-        public Vector3 TransformVector(Vector3 v)
-        {
-            var w = localRot * Vector3.Scale(localScl, v);
-            return parentTransform != null ? parentTransform.TransformVector(w) : w;
-        }
-
-        public Vector3 InverseTransformVector(Vector3 v)
-        {
-            var w = parentTransform != null ? parentTransform.InverseTransformVector(v) : v;
-            return Vector3.Scale(Inv(localScl), Quaternion.Inverse(localRot) * w);
-        }
-
         static Vector3 Inv(Vector3 s)
         {
             return new Vector3(Div(1f, s.x), Div(1f, s.y), Div(1f, s.z));
-        }
-
-        public void LookAt(Transform target)
-        {
-            LookAt(target.position, Vector3.up);
-        }
-
-        public void LookAt(Transform target, Vector3 worldUp)
-        {
-            LookAt(target.position, worldUp);
-        }
-
-        public void LookAt(Vector3 worldPosition)
-        {
-            LookAt(worldPosition, Vector3.up);
-        }
-
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-        {
-            var dir = worldPosition - position;
-            if (dir.sqrMagnitude > 1e-12f)
-            {
-                rotation = Quaternion.LookRotation(dir, worldUp);
-            }
-        }
-
-        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
-        {
-            var q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self)
-            {
-                localRotation = localRot * q;
-            }
-            else
-            {
-                rotation = q * rotation;
-            }
-        }
-
-        public void Rotate(float x, float y, float z, Space relativeTo = Space.Self) => Rotate(new Vector3(x, y, z), relativeTo);
-
-        public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
-        {
-            if (relativeTo == Space.Self)
-            {
-                localRotation = localRot * Quaternion.AngleAxis(angle, axis);
-            }
-            else
-            {
-                rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-            }
-        }
-
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            var q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
-        }
-
-        public void Translate(Vector3 translation, Space relativeTo = Space.Self)
-        {
-            position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
-        }
-
-        public void DetachChildren()
-        {
-            foreach (var child in children.ToArray())
-            {
-                child.SetParent(null, true);
-            }
         }
 
         // Takes the place of the transform it replaces (GameObject.AddComponent<RectTransform>()).

@@ -50,10 +50,11 @@ namespace KabutoMod.Modules
             return machine;
         }
 
-        // Another machine, idling by default; it goes idle when the body dies or is stunned.
-        public static EntityStateMachine AddEntityStateMachine(GameObject bodyPrefab, string machineName, Type mainStateType = null, Type initialStateType = null)
+        // Another machine, idling until a skill runs on it; it goes idle when the body dies or
+        // is stunned.
+        public static EntityStateMachine AddEntityStateMachine(GameObject bodyPrefab, string machineName)
         {
-            EntityStateMachine machine = NewMachine(bodyPrefab, machineName, mainStateType ?? typeof(Idle), initialStateType ?? typeof(Idle));
+            EntityStateMachine machine = NewMachine(bodyPrefab, machineName, typeof(Idle), typeof(Idle));
             CharacterDeathBehavior death = bodyPrefab.GetComponent<CharacterDeathBehavior>();
             if (death) death.idleStateMachine = Append(death.idleStateMachine, machine);
             SetStateOnHurt hurt = bodyPrefab.GetComponent<SetStateOnHurt>();

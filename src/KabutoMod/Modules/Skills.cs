@@ -23,10 +23,10 @@ namespace KabutoMod.Modules
         }
 
         // A new slot with an empty family, put in the locator's place for that slot.
-        public static GenericSkill CreateGenericSkillWithSkillFamily(GameObject bodyPrefab, SkillSlot skillSlot, bool hidden = false)
+        public static GenericSkill CreateGenericSkillWithSkillFamily(GameObject bodyPrefab, SkillSlot skillSlot)
         {
             SkillLocator locator = bodyPrefab.GetComponent<SkillLocator>();
-            GenericSkill skill = CreateGenericSkillWithSkillFamily(bodyPrefab, skillSlot.ToString(), hidden);
+            GenericSkill skill = CreateGenericSkillWithSkillFamily(bodyPrefab, skillSlot.ToString(), false);
             switch (skillSlot)
             {
                 case SkillSlot.Primary: locator.primary = skill; break;

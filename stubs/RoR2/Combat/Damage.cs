@@ -96,14 +96,12 @@ namespace RoR2
         public readonly CharacterBody attackerBody;
         public readonly TeamIndex attackerTeamIndex;
         public readonly float damageDealt;
-        public readonly float combinedHealthBeforeDamage;
 
         public DamageReport(DamageInfo damageInfo, HealthComponent victim, float damageDealt, float combinedHealthBeforeDamage)
         {
             this.damageInfo = damageInfo;
             this.victim = victim;
             this.damageDealt = damageDealt;
-            this.combinedHealthBeforeDamage = combinedHealthBeforeDamage;
             victimBody = victim ? victim.body : null;
             victimTeamIndex = victimBody && victimBody.teamComponent ? victimBody.teamComponent.teamIndex : TeamIndex.None;
             attacker = damageInfo != null ? damageInfo.attacker : null;

@@ -14,7 +14,6 @@ namespace RoR2
         public Vector3 origin;
         public Quaternion rotation = Quaternion.identity;
         public float scale = 1f;
-        public Color32 color = new Color32(255, 255, 255, 255);
         public Vector3 start;
         public float genericFloat;
         public uint genericUInt;

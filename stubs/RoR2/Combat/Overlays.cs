@@ -11,10 +11,6 @@ namespace RoR2
         public bool destroyComponentOnEnd;
         public Material originalMaterial;
         public CharacterModel assignedCharacterModel;
-        internal float startTime;
-
-        /// <summary>True until its duration has run out (for good once its owner object is gone).</summary>
-        public bool isActive => gameObject && Time.time < startTime + duration;
 
         public void AddToCharacterModel(CharacterModel characterModel)
         {
@@ -24,10 +20,9 @@ namespace RoR2
 
     public static class TemporaryOverlayManager
     {
-        /// <summary>A new overlay on the object, its time starting now.</summary>
         public static TemporaryOverlayInstance AddOverlay(GameObject owner)
         {
-            return new TemporaryOverlayInstance { gameObject = owner, startTime = Time.time };
+            return new TemporaryOverlayInstance { gameObject = owner };
         }
     }
 

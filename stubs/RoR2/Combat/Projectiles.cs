@@ -27,8 +27,6 @@ namespace RoR2.Audio
 {
     public class LoopSoundDef : ScriptableObject
     {
-        public string startSoundName;
-        public string stopSoundName;
     }
 }
 
@@ -155,18 +153,12 @@ namespace RoR2.Projectile
         private void Start()
         {
             if (!string.IsNullOrEmpty(startSound)) Util.PlaySound(startSound, gameObject);
-            if (flightSoundLoop && !string.IsNullOrEmpty(flightSoundLoop.startSoundName)) Util.PlaySound(flightSoundLoop.startSoundName, gameObject);
             if (ghostPrefab)
             {
                 GameObject ghostObject = Instantiate(ghostPrefab, transform.position, transform.rotation);
                 ghost = ghostObject.GetComponent<ProjectileGhostController>();
                 if (ghost) ghost.authorityTransform = transform;
             }
-        }
-
-        private void OnDestroy()
-        {
-            if (flightSoundLoop && !string.IsNullOrEmpty(flightSoundLoop.stopSoundName)) Util.PlaySound(flightSoundLoop.stopSoundName, gameObject);
         }
 
         private bool IsOwners(Collider collider)

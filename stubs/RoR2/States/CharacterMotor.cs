@@ -4,21 +4,10 @@ using UnityEngine;
 
 namespace RoR2
 {
+    // While any anti-gravity granter is channelled, gravity is off.
     public struct CharacterGravityParameters
     {
-        public int environmentalAntiGravityGranterCount;
-        public int antiGravityNeutralizerCount;
         public int channeledAntiGravityGranterCount;
-
-        // A channelled granter always lifts gravity; an environmental one unless neutralized.
-        public bool CheckShouldUseGravity()
-        {
-            if (channeledAntiGravityGranterCount > 0)
-            {
-                return false;
-            }
-            return environmentalAntiGravityGranterCount <= 0 || antiGravityNeutralizerCount > 0;
-        }
     }
 
     // Moves the body each fixed step: gravity, steering toward moveDirection at the body's move
@@ -30,12 +19,11 @@ namespace RoR2
         public Vector3 velocity;
         public Vector3 moveDirection;
         public Vector3 rootMotion;
+        const float mass = 100f;
         public float airControl = 0.25f;
-        public float mass = 100f;
-        public bool disableAirControlUntilCollision;
         public CharacterGravityParameters gravityParameters;
         public int jumpCount;
-        public CapsuleCollider capsuleCollider;
+        CapsuleCollider capsuleCollider;
         bool gravityEnabled = true;
         internal bool grounded;
         internal float ungroundTimer;
@@ -45,7 +33,7 @@ namespace RoR2
 
         public bool useGravity
         {
-            get { return gravityEnabled && gravityParameters.CheckShouldUseGravity(); }
+            get { return gravityEnabled && gravityParameters.channeledAntiGravityGranterCount <= 0; }
             set { gravityEnabled = value; }
         }
 
@@ -90,17 +78,12 @@ namespace RoR2
 
         public void ApplyForce(Vector3 force, bool alwaysApply = false, bool disableAirControlUntilCollision = false)
         {
-            if (mass <= 0f)
-            {
-                return;
-            }
             Vector3 change = force / mass;
             if (change.y > 0f)
             {
                 Motor.ForceUnground();
             }
             velocity += change;
-            this.disableAirControlUntilCollision |= disableAirControlUntilCollision;
         }
 
         // The motor moves the body itself, so its rigidbody is kinematic.
@@ -124,15 +107,12 @@ namespace RoR2
             {
                 velocity += Physics.gravity * dt;
             }
-            if (grounded || !disableAirControlUntilCollision)
-            {
-                Vector3 flat = new Vector3(velocity.x, 0f, velocity.z);
-                Vector3 target = moveDirection * walkSpeed;
-                target.y = 0f;
-                float rate = acceleration * (grounded ? 1f : airControl);
-                flat = Vector3.MoveTowards(flat, target, rate * dt);
-                velocity = new Vector3(flat.x, velocity.y, flat.z);
-            }
+            Vector3 flat = new Vector3(velocity.x, 0f, velocity.z);
+            Vector3 target = moveDirection * walkSpeed;
+            target.y = 0f;
+            float rate = acceleration * (grounded ? 1f : airControl);
+            flat = Vector3.MoveTowards(flat, target, rate * dt);
+            velocity = new Vector3(flat.x, velocity.y, flat.z);
             Vector3 displacement = velocity * dt + rootMotion;
             rootMotion = Vector3.zero;
             Move(displacement);
@@ -147,7 +127,6 @@ namespace RoR2
                 Vector3 allowed = Sweep(position, flat, out Vector3 normal);
                 if (allowed != flat)
                 {
-                    disableAirControlUntilCollision = false;
                     velocity -= normal * Mathf.Min(0f, Vector3.Dot(velocity, normal));
                     Vector3 rest = flat - allowed;
                     rest -= normal * Vector3.Dot(rest, normal);
@@ -200,7 +179,6 @@ namespace RoR2
                 if (!wasGrounded)
                 {
                     jumpCount = 0;
-                    disableAirControlUntilCollision = false;
                 }
             }
             transform.position = position;
@@ -242,7 +220,7 @@ namespace RoR2
         public float turnSpeed = 720f;
         public Transform targetTransform;
         public Animator modelAnimator;
-        public float yaw;
+        float yaw;
 
         public Vector3 forward
         {
@@ -297,11 +275,6 @@ namespace KinematicCharacterController
                 motor.ungroundTimer = Mathf.Max(motor.ungroundTimer, time);
                 motor.grounded = false;
             }
-        }
-
-        public void SetPosition(Vector3 position, bool bypassInterpolation = true)
-        {
-            transform.position = position;
         }
     }
 }

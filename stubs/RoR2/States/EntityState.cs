@@ -21,7 +21,6 @@ namespace EntityStates
         public TeamComponent teamComponent => GetComponent<TeamComponent>();
         public CharacterMotor characterMotor => GetComponent<CharacterMotor>();
         public CharacterDirection characterDirection => GetComponent<CharacterDirection>();
-        public Rigidbody rigidbody => GetComponent<Rigidbody>();
         public InputBankTest inputBank => GetComponent<InputBankTest>();
         public SkillLocator skillLocator => GetComponent<SkillLocator>();
         public ModelLocator modelLocator => GetComponent<ModelLocator>();
@@ -60,11 +59,6 @@ namespace EntityStates
 
         public virtual void OnDeserialize(NetworkReader reader)
         {
-        }
-
-        public static void Destroy(Object obj)
-        {
-            Object.Destroy(obj);
         }
 
         public Transform GetModelTransform()
@@ -220,14 +214,8 @@ namespace EntityStates
         }
     }
 
-    public interface ISkillState
+    public class BaseSkillState : BaseState
     {
-        GenericSkill activatorSkillSlot { get; set; }
-    }
-
-    public class BaseSkillState : BaseState, ISkillState
-    {
-        public GenericSkill activatorSkillSlot { get; set; }
     }
 
     public class Idle : EntityState
@@ -384,13 +372,6 @@ namespace EntityStates
             HandleSkill(skills.secondary, ref bank.skill2);
             HandleSkill(skills.utility, ref bank.skill3);
             HandleSkill(skills.special, ref bank.skill4);
-            if (body && body.isSprinting)
-            {
-                foreach (GenericSkill skill in skills.allSkills)
-                {
-                    skill.CancelFromSprinting();
-                }
-            }
         }
 
         // A key-press skill runs once per press; a held button keeps trying the others.
@@ -446,7 +427,7 @@ namespace EntityStates
     // A body's death: stops, plays the death animation, then the model and body go after a while.
     public class GenericCharacterDeath : BaseState
     {
-        public float bodyPreservationDuration = 1f;
+        const float bodyPreservationDuration = 1f;
         bool destroyed;
 
         public virtual bool shouldAutoDestroy => true;
@@ -481,9 +462,9 @@ namespace EntityStates
                 Transform model = GetModelTransform();
                 if (model && !model.IsChildOf(transform))
                 {
-                    Destroy(model.gameObject);
+                    Object.Destroy(model.gameObject);
                 }
-                Destroy(gameObject);
+                Object.Destroy(gameObject);
             }
         }
 

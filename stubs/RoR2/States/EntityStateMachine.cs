@@ -24,7 +24,6 @@ namespace EntityStates
     {
         static readonly Dictionary<string, Type> known = new Dictionary<string, Type>();
 
-        [SerializeField]
         string _typeName;
 
         public SerializableEntityStateType(Type stateType)
@@ -33,54 +32,18 @@ namespace EntityStates
             this.stateType = stateType;
         }
 
-        public SerializableEntityStateType(string typeName)
-        {
-            _typeName = typeName;
-        }
-
-        public string typeName
-        {
-            get { return _typeName; }
-            set { _typeName = value; }
-        }
-
         public Type stateType
         {
             get
             {
-                if (string.IsNullOrEmpty(_typeName))
-                {
-                    return null;
-                }
-                Type type;
                 lock (known)
                 {
-                    if (known.TryGetValue(_typeName, out type))
-                    {
-                        return type;
-                    }
+                    return _typeName != null && known.TryGetValue(_typeName, out Type type) ? type : null;
                 }
-                type = Type.GetType(_typeName);
-                if (type == null)
-                {
-                    foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
-                    {
-                        type = assembly.GetType(_typeName);
-                        if (type != null)
-                        {
-                            break;
-                        }
-                    }
-                }
-                if (type != null && !type.IsSubclassOf(typeof(EntityState)))
-                {
-                    type = null;
-                }
-                return type;
             }
             set
             {
-                _typeName = value != null && value.IsSubclassOf(typeof(EntityState)) ? value.FullName : null;
+                _typeName = value != null && value.IsSubclassOf(typeof(EntityState)) ? value.AssemblyQualifiedName : null;
                 if (_typeName != null)
                 {
                     lock (known)

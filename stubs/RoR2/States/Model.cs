@@ -6,28 +6,11 @@ using UnityEngine.Rendering;
 
 namespace RoR2
 {
-    // Where a body's model is; a model base outside the body's hierarchy follows the body.
+    // Where a body's model is (under its model base).
     public class ModelLocator : MonoBehaviour
     {
-        [SerializeField]
-        Transform _modelTransform;
+        public Transform modelTransform;
         public Transform modelBaseTransform;
-        public bool autoUpdateModelTransform = true;
-
-        public Transform modelTransform
-        {
-            get { return _modelTransform; }
-            set { _modelTransform = value; }
-        }
-
-        void LateUpdate()
-        {
-            Transform root = modelBaseTransform ? modelBaseTransform : _modelTransform;
-            if (autoUpdateModelTransform && root && !root.IsChildOf(transform))
-            {
-                root.position = transform.position;
-            }
-        }
     }
 
     // Shows the model's renderers with their default materials, hidden while invisibilityCount > 0.
@@ -110,16 +93,6 @@ namespace RoR2
             return FindChild(FindChildIndex(childName));
         }
 
-        public GameObject FindChildGameObject(int childIndex)
-        {
-            Transform child = FindChild(childIndex);
-            return child ? child.gameObject : null;
-        }
-
-        public GameObject FindChildGameObject(string childName)
-        {
-            return FindChildGameObject(FindChildIndex(childName));
-        }
     }
 
     // Feeds the aim's pitch and yaw, relative to the facing, to the model's animator as 0..1 cycles.

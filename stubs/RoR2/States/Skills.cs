@@ -17,7 +17,6 @@ namespace RoR2.Skills
         public string skillName;
         public string skillNameToken;
         public string skillDescriptionToken;
-        public string[] keywordTokens = Array.Empty<string>();
         public Sprite icon;
         public SerializableEntityStateType activationState;
         public string activationStateMachineName = "";
@@ -27,8 +26,6 @@ namespace RoR2.Skills
         public int rechargeStock = 1;
         public int requiredStock = 1;
         public int stockToConsume = 1;
-        public bool fullRestockOnAssign = true;
-        public bool beginSkillCooldownOnSkillEnd;
         public bool mustKeyPress;
         public bool isCombatSkill = true;
         public bool canceledFromSprinting;
@@ -54,12 +51,7 @@ namespace RoR2.Skills
 
         public virtual EntityState InstantiateNextState(GenericSkill skillSlot)
         {
-            EntityState state = activationState.Instantiate();
-            if (state is ISkillState skillState)
-            {
-                skillState.activatorSkillSlot = skillSlot;
-            }
-            return state;
+            return activationState.Instantiate();
         }
 
         public virtual void OnExecute(GenericSkill skillSlot)
@@ -199,8 +191,7 @@ namespace RoR2
         public SkillFamily _skillFamily;
         public string skillName;
         public bool hideInCharacterSelect;
-        public float cooldownScale = 1f;
-        public float rechargeStopwatch;
+        float rechargeStopwatch;
 
         SkillDef baseSkillDef;
         SkillDef installed;
@@ -208,7 +199,7 @@ namespace RoR2
         int stockCount;
 
         public SkillFamily skillFamily => _skillFamily;
-        public SkillDef baseSkill => baseSkillDef ? baseSkillDef : _skillFamily ? _skillFamily.defaultSkillDef : null;
+        SkillDef baseSkill => baseSkillDef ? baseSkillDef : _skillFamily ? _skillFamily.defaultSkillDef : null;
         public SkillDef.BaseSkillInstanceData skillInstanceData { get; private set; }
 
         public SkillDef skillDef
@@ -259,15 +250,7 @@ namespace RoR2
 
         public bool mustKeyPress => skillDef && skillDef.mustKeyPress;
 
-        // The skill's interval scaled by the body's cooldown scale, not below 0.5 s (nor above the interval).
-        public float finalRechargeInterval
-        {
-            get
-            {
-                float interval = skillDef ? skillDef.baseRechargeInterval : 0f;
-                return Mathf.Min(interval, Mathf.Max(0.5f, interval * cooldownScale));
-            }
-        }
+        public float finalRechargeInterval => skillDef ? skillDef.baseRechargeInterval : 0f;
 
         public float cooldownRemaining => stock >= maxStock ? 0f : Mathf.Max(0f, finalRechargeInterval - rechargeStopwatch);
 
@@ -298,15 +281,8 @@ namespace RoR2
             }
             installed = current;
             skillInstanceData = current ? current.OnAssigned(this) : null;
-            if (current && current.fullRestockOnAssign)
-            {
-                stockCount = maxStock;
-                rechargeStopwatch = 0f;
-            }
-            else
-            {
-                stockCount = Mathf.Min(stockCount, maxStock);
-            }
+            stockCount = maxStock;
+            rechargeStopwatch = 0f;
         }
 
         public void SetBaseSkill(SkillDef newSkillDef)
@@ -356,21 +332,13 @@ namespace RoR2
             return true;
         }
 
-        // Recharge advances while stock is missing (held while the skill's own state still runs if it asks).
+        // Recharge advances while stock is missing.
         public void RunRecharge(float dt)
         {
             Refresh();
             if (!installed || stockCount >= maxStock)
             {
                 return;
-            }
-            if (installed.beginSkillCooldownOnSkillEnd)
-            {
-                EntityStateMachine machine = stateMachine;
-                if (machine && machine.state != null && machine.state.GetType() == installed.activationState.stateType)
-                {
-                    return;
-                }
             }
             rechargeStopwatch += dt;
             float interval = finalRechargeInterval;
@@ -384,17 +352,6 @@ namespace RoR2
                 rechargeStopwatch = 0f;
             }
         }
-
-        // Sprinting ends this skill's state when the skill asks for it.
-        internal void CancelFromSprinting()
-        {
-            SkillDef def = skillDef;
-            EntityStateMachine machine = def && def.canceledFromSprinting ? stateMachine : null;
-            if (machine && machine.state != null && machine.state.GetType() == def.activationState.stateType)
-            {
-                machine.SetNextStateToMain();
-            }
-        }
     }
 
     public class SkillLocator : MonoBehaviour
@@ -405,7 +362,6 @@ namespace RoR2
             public bool enabled;
             public string skillNameToken;
             public string skillDescriptionToken;
-            public string keywordToken;
             public Sprite icon;
         }
 
@@ -414,34 +370,6 @@ namespace RoR2
         public GenericSkill utility;
         public GenericSkill special;
         public PassiveSkill passiveSkill;
-
-        public GenericSkill[] allSkills
-        {
-            get
-            {
-                var live = new List<GenericSkill>();
-                foreach (GenericSkill skill in GetComponents<GenericSkill>())
-                {
-                    if (skill)
-                    {
-                        live.Add(skill);
-                    }
-                }
-                return live.ToArray();
-            }
-        }
-
-        public GenericSkill FindSkill(string skillName)
-        {
-            foreach (GenericSkill skill in allSkills)
-            {
-                if (skill.skillName == skillName)
-                {
-                    return skill;
-                }
-            }
-            return null;
-        }
 
         public GenericSkill GetSkill(SkillSlot skillSlot)
         {
@@ -453,16 +381,6 @@ namespace RoR2
                 case SkillSlot.Special: return special;
                 default: return null;
             }
-        }
-
-        public SkillSlot FindSkillSlot(GenericSkill skillComponent)
-        {
-            if (!skillComponent) return SkillSlot.None;
-            if (skillComponent == primary) return SkillSlot.Primary;
-            if (skillComponent == secondary) return SkillSlot.Secondary;
-            if (skillComponent == utility) return SkillSlot.Utility;
-            if (skillComponent == special) return SkillSlot.Special;
-            return SkillSlot.None;
         }
     }
 

@@ -128,13 +128,9 @@ namespace RoR2
             RoR2Content.Buffs.HiddenInvincibility = Buff("bdHiddenInvincibility", Color.white, false, null);
             RoR2Content.Elites.Fire = ScriptableObject.CreateInstance<EliteDef>();
             RoR2Content.Elites.Fire.name = "edFire";
-            RoR2Content.Elites.Fire.modifierToken = "ELITE_MODIFIER_FIRE";
             RoR2Content.Elites.Fire.color = new Color(0.8f, 0.25f, 0.1f);
-            RoR2Content.Elites.Fire.healthBoostCoefficient = 4f;
-            RoR2Content.Elites.Fire.damageBoostCoefficient = 2f;
             pack.eliteDefs.Add(RoR2Content.Elites.Fire);
             RoR2Content.Buffs.AffixRed = Buff("bdAffixRed", RoR2Content.Elites.Fire.color, false, RoR2Content.Elites.Fire);
-            Language.english.SetStringByToken("ELITE_MODIFIER_FIRE", "Blazing {0}");
 
             RoR2Content.Items.ExtraLife = Item("ExtraLife", ItemTier.Tier3, false, ItemTag.CannotCopy);
             RoR2Content.Items.ExtraLifeConsumed = Item("ExtraLifeConsumed", ItemTier.NoTier, true, ItemTag.CannotCopy);

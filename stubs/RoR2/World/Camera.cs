@@ -38,7 +38,6 @@ namespace RoR2
 
         public GameObject target;
         public NetworkUser viewer;
-        public LocalUser localUserViewer;
         public Camera sceneCam;
         public bool enableFading = true;
         public CameraState currentCameraState = new CameraState { rotation = Quaternion.identity, fov = 60f };

@@ -14,8 +14,6 @@ namespace RoR2
     {
         static GameObject[] bodyPrefabs = new GameObject[0];
 
-        public static IEnumerable<GameObject> allBodyPrefabs => bodyPrefabs;
-
         // Sorted by name, as the game does; each prefab's body learns its index.
         internal static void Init(GameObject[] prefabs)
         {
@@ -233,11 +231,6 @@ namespace RoR2
             return (NetworkSoundEventIndex)Array.FindIndex(defs, d => d.eventName == eventName);
         }
 
-        public static NetworkSoundEventDef GetNetworkSoundEventDef(NetworkSoundEventIndex index)
-        {
-            int i = (int)index;
-            return i >= 0 && i < defs.Length ? defs[i] : null;
-        }
 
     }
 }

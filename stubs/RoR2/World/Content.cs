@@ -31,7 +31,6 @@ namespace RoR2.ContentManagement
     public class GetContentPackAsyncArgs : ProgressArgs
     {
         public ContentPack output;
-        public int retriesRemaining;
     }
 
     public class FinalizeAsyncArgs : ProgressArgs { }

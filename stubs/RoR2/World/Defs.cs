@@ -24,10 +24,7 @@ namespace RoR2
 
     public class EliteDef : ScriptableObject
     {
-        public string modifierToken;
         public Color color = Color.white;
-        public float healthBoostCoefficient = 1f;
-        public float damageBoostCoefficient = 1f;
     }
 
     public class BuffDef : ScriptableObject
@@ -35,11 +32,9 @@ namespace RoR2
         public Color buffColor = Color.white;
         public bool canStack;
         public bool isDebuff;
-        public bool isCooldown;
         public bool isHidden;
         public Sprite iconSprite;
         public EliteDef eliteDef;
-        public NetworkSoundEventDef startSfx;
         public BuffIndex buffIndex = BuffIndex.None;
 
         public bool isElite => eliteDef != null;
@@ -47,12 +42,10 @@ namespace RoR2
 
     public class ItemDef : ScriptableObject
     {
-        public string nameToken, pickupToken, descriptionToken, loreToken;
+        public string nameToken, descriptionToken;
         public ItemTier tier = ItemTier.NoTier;
         public ItemTag[] tags = new ItemTag[0];
-        public Sprite pickupIconSprite;
         public bool hidden;
-        public bool canRemove = true;
         public ItemIndex itemIndex = ItemIndex.None;
 
         public bool ContainsTag(ItemTag tag)
@@ -66,7 +59,6 @@ namespace RoR2
         public string cachedName;
         public string nameToken;
         public bool hidden;
-        public Sprite achievementIcon;
     }
 
     public class SurvivorDef : ScriptableObject
@@ -89,16 +81,9 @@ namespace RoR2
         public NetworkSoundEventIndex index = NetworkSoundEventIndex.Invalid;
     }
 
-    /// <summary>A skin: renderer materials, mesh swaps and objects switched on or off, applied to a model by the paths of its parts under rootObject.</summary>
+    /// <summary>A skin: renderer materials and objects switched on or off, applied to a model by the paths of its parts under rootObject.</summary>
     public class SkinDef : ScriptableObject
     {
-        [Serializable]
-        public struct MeshReplacement
-        {
-            public Renderer renderer;
-            public Mesh mesh;
-        }
-
         [Serializable]
         public struct GameObjectActivation
         {
@@ -106,19 +91,16 @@ namespace RoR2
             public bool shouldActivate;
         }
 
-        public SkinDef[] baseSkins = new SkinDef[0];
         public Sprite icon;
         public string nameToken;
         public UnlockableDef unlockableDef;
         public GameObject rootObject;
         public CharacterModel.RendererInfo[] rendererInfos = new CharacterModel.RendererInfo[0];
-        public MeshReplacement[] meshReplacements = new MeshReplacement[0];
         public GameObjectActivation[] gameObjectActivations = new GameObjectActivation[0];
 
         public void Apply(GameObject modelObject)
         {
             if (!modelObject) return;
-            foreach (SkinDef baseSkin in baseSkins) if (baseSkin) baseSkin.Apply(modelObject);
             CharacterModel model = modelObject.GetComponent<CharacterModel>();
             if (model && rendererInfos.Length > 0)
             {
@@ -134,12 +116,6 @@ namespace RoR2
                     }
                 }
                 if (infos.Count > 0) model.baseRendererInfos = infos.ToArray();
-            }
-            foreach (MeshReplacement swap in meshReplacements)
-            {
-                Renderer renderer = Find<Renderer>(swap.renderer, modelObject);
-                if (renderer is SkinnedMeshRenderer skinned) skinned.sharedMesh = swap.mesh;
-                else if (renderer && renderer.GetComponent<MeshFilter>()) renderer.GetComponent<MeshFilter>().sharedMesh = swap.mesh;
             }
             foreach (GameObjectActivation activation in gameObjectActivations)
             {

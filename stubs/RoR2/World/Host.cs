@@ -110,13 +110,11 @@ namespace RoR2
             rigObject.AddComponent<Camera>();
             cameraRig = rigObject.AddComponent<CameraRigController>();
             cameraRig.viewer = user;
-            cameraRig.localUserViewer = user.localUser;
             cameraRig.target = player.GetBody() ? player.GetBody().gameObject : null;
             user.localUser.cameraRigController = cameraRig;
             var hudObject = new GameObject("HUDSimple", typeof(RectTransform));
             hud = hudObject.AddComponent<HUD>();
             hud.cameraRigController = cameraRig;
-            hud.localUserViewer = user.localUser;
             return player;
         }
 

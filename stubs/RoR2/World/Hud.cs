@@ -19,7 +19,6 @@ namespace RoR2.UI
         public GameObject mainContainer;
         public SkillIcon[] skillIcons = new SkillIcon[0];
         public CameraRigController cameraRigController;
-        public LocalUser localUserViewer;
         public CharacterMaster targetMaster;
 
         public GameObject targetBodyObject { get; private set; }
