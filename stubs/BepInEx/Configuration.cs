@@ -45,7 +45,7 @@ namespace BepInEx.Configuration
         public object DefaultValue { get; }
         public abstract object BoxedValue { get; set; }
 
-        protected ConfigEntryBase(ConfigFile configFile, ConfigDefinition definition, Type settingType, object defaultValue, ConfigDescription description)
+        protected ConfigEntryBase(ConfigFile configFile, Type settingType, object defaultValue, ConfigDescription description)
         {
             ConfigFile = configFile;
             SettingType = settingType;
@@ -61,8 +61,8 @@ namespace BepInEx.Configuration
     {
         T value;
 
-        internal ConfigEntry(ConfigFile configFile, ConfigDefinition definition, T defaultValue, ConfigDescription description)
-            : base(configFile, definition, typeof(T), defaultValue, description)
+        internal ConfigEntry(ConfigFile configFile, T defaultValue, ConfigDescription description)
+            : base(configFile, typeof(T), defaultValue, description)
         {
             value = defaultValue;
         }
@@ -191,7 +191,7 @@ namespace BepInEx.Configuration
             {
                 return (ConfigEntry<T>)existing;
             }
-            var entry = new ConfigEntry<T>(this, configDefinition, defaultValue, configDescription);
+            var entry = new ConfigEntry<T>(this, defaultValue, configDescription);
             entries[configDefinition] = entry;
             if (orphans.TryGetValue(configDefinition, out string text))
             {

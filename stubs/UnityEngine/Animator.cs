@@ -3,16 +3,9 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
-
     public class AnimatorControllerParameter
     {
         public string name { get; set; }
-        public AnimatorControllerParameterType type { get; set; }
-        public float defaultFloat { get; set; }
-        public int defaultInt { get; set; }
-        public bool defaultBool { get; set; }
-        public int nameHash => Animator.StringToHash(name);
     }
 
     /// <summary>
@@ -34,11 +27,8 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         internal string state, layer;
-        public int shortNameHash => Animator.StringToHash(state ?? "");
-        public int fullPathHash => Animator.StringToHash(layer + "." + state);
         public float normalizedTime { get; internal set; }
         public float length { get; internal set; }
-        public float speed { get; internal set; }
         public bool IsName(string name) => state != null && (name == state || name == layer + "." + state);
     }
 
@@ -55,23 +45,23 @@ namespace UnityEngine
         class LayerRun
         {
             public Run current, next;
-            public float fadeStart, fadeDuration, weight = 1f;
+            public float fadeStart, fadeDuration;
         }
 
         // Kept per animator; a copied component (Instantiate) copies it on first use.
         class Data
         {
             public Animator owner;
-            public Dictionary<int, object> values = new Dictionary<int, object>();
+            public Dictionary<int, float> values = new Dictionary<int, float>();
             public Dictionary<int, LayerRun> layers = new Dictionary<int, LayerRun>();
             public float clock, last = Time.time;
 
             public Data For(Animator animator)
             {
                 if (owner == animator) return this;
-                var copy = new Data { owner = animator, values = new Dictionary<int, object>(values), clock = clock, last = last };
+                var copy = new Data { owner = animator, values = new Dictionary<int, float>(values), clock = clock, last = last };
                 foreach (var pair in layers)
-                    copy.layers[pair.Key] = new LayerRun { current = pair.Value.current, next = pair.Value.next, fadeStart = pair.Value.fadeStart, fadeDuration = pair.Value.fadeDuration, weight = pair.Value.weight };
+                    copy.layers[pair.Key] = new LayerRun { current = pair.Value.current, next = pair.Value.next, fadeStart = pair.Value.fadeStart, fadeDuration = pair.Value.fadeDuration };
                 return copy;
             }
         }
@@ -110,32 +100,14 @@ namespace UnityEngine
 
         // Parameters
         public AnimatorControllerParameter[] parameters => runtimeAnimatorController ? runtimeAnimatorController.parameters.ToArray() : new AnimatorControllerParameter[0];
-        public int parameterCount => parameters.Length;
-        T Get<T>(int id) => D.values.TryGetValue(id, out object v) && v is T t ? t : default;
         public void SetFloat(string name, float value) => D.values[StringToHash(name)] = value;
-        public void SetFloat(int id, float value) => D.values[id] = value;
-        public float GetFloat(string name) => Get<float>(StringToHash(name));
-        public float GetFloat(int id) => Get<float>(id);
-        public void SetBool(string name, bool value) => D.values[StringToHash(name)] = value;
-        public void SetBool(int id, bool value) => D.values[id] = value;
-        public bool GetBool(string name) => Get<bool>(StringToHash(name));
-        public bool GetBool(int id) => Get<bool>(id);
-        public void SetInteger(string name, int value) => D.values[StringToHash(name)] = value;
-        public void SetInteger(int id, int value) => D.values[id] = value;
-        public int GetInteger(string name) => Get<int>(StringToHash(name));
-        public int GetInteger(int id) => Get<int>(id);
-        public void SetTrigger(string name) => SetBool(name, true);
-        public void SetTrigger(int id) => SetBool(id, true);
-        public void ResetTrigger(string name) => SetBool(name, false);
-        public void ResetTrigger(int id) => SetBool(id, false);
+        public float GetFloat(string name) => D.values.TryGetValue(StringToHash(name), out float v) ? v : 0f;
 
         // Layers
         List<RuntimeAnimatorController.Layer> Layers => runtimeAnimatorController ? runtimeAnimatorController.layers : new List<RuntimeAnimatorController.Layer>();
-        public int layerCount => Layers.Count;
         public int GetLayerIndex(string layerName) => Layers.FindIndex(l => l.name == layerName);
         public string GetLayerName(int layerIndex) => layerIndex >= 0 && layerIndex < Layers.Count ? Layers[layerIndex].name : null;
-        public float GetLayerWeight(int layerIndex) => LayerPlay(layerIndex).weight;
-        public void SetLayerWeight(int layerIndex, float weight) => LayerPlay(layerIndex).weight = weight;
+        public float GetLayerWeight(int layerIndex) => GetLayerName(layerIndex) != null ? 1f : 0f;   // every layer at full weight
 
         public bool HasState(int layerIndex, int stateID)
         {
@@ -202,14 +174,6 @@ namespace UnityEngine
             Begin(stateName, layer, float.IsInfinity(normalizedTime) ? 0f : normalizedTime * Length(layer, stateName), 0f);
         }
 
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity, float normalizedTransitionTime = 0f)
-        {
-            layer = LayerOf(stateName, layer);
-            Run current = Settled(layer).current;
-            float from = current != null ? Length(layer, current.state) : 1f;
-            Begin(stateName, layer, float.IsInfinity(normalizedTimeOffset) ? 0f : normalizedTimeOffset * Length(layer, stateName), normalizedTransitionDuration * from);
-        }
-
         public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f, float normalizedTransitionTime = 0f)
             => Begin(stateName, LayerOf(stateName, layer), fixedTimeOffset, fixedTransitionDuration);
 
@@ -217,7 +181,7 @@ namespace UnityEngine
         {
             if (run == null) return default;
             float length = Length(layer, run.state);
-            return new AnimatorStateInfo { state = run.state, layer = GetLayerName(layer), length = length, speed = rate, normalizedTime = (Now() - run.start) / length };
+            return new AnimatorStateInfo { state = run.state, layer = GetLayerName(layer), length = length, normalizedTime = (Now() - run.start) / length };
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => Info(layerIndex, Settled(layerIndex).current);

@@ -12,7 +12,7 @@
 //                                                               added unless the object already has one
 //   for a RuntimeAnimatorController:
 //     layer <name> [<state>[=<clipSeconds>] ...]   a layer with its states (a state given seconds has a clip)
-//     parameter <name> [Float|Int|Bool|Trigger]
+//     parameter <name> [<type>]                    (the type is not kept)
 //   Keys on a Material line: shader=<name>; any other key is a property set to a number (float), a comma
 //   list of 3-4 numbers (color) or otherwise the name of a texture asset of the bundle.
 //   Keys on a Texture2D/Sprite line: width=<n> height=<n> (default 4 by 4).
@@ -67,17 +67,7 @@ namespace UnityEngine
             return bundle;
         }
 
-        public string[] GetAllAssetNames() => entries.Select(e => e.name).ToArray();
-        public bool Contains(string name) => entries.Any(e => Same(e.name, name));
-        public void Unload(bool unloadAllLoadedObjects)
-        {
-            if (unloadAllLoadedObjects)
-                foreach (Entry e in entries) if (e.built) DestroyImmediate(e.built, true);
-            Destroy(this);
-        }
-
         public T LoadAsset<T>(string name) where T : Object => (T)LoadAsset(name, typeof(T));
-        public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
 
         /// <summary>The asset of that name and type (the same object on every load), or null.</summary>
         public Object LoadAsset(string name, Type type)
@@ -88,9 +78,6 @@ namespace UnityEngine
                 if (Same(e.name, name) && e.type == typeof(Sprite) && type.IsAssignableFrom(typeof(Texture2D))) return ((Sprite)Build(e)).texture;
             return null;
         }
-
-        public Object[] LoadAllAssets() => entries.Select(Build).ToArray();
-        public T[] LoadAllAssets<T>() where T : Object => entries.Where(e => typeof(T).IsAssignableFrom(e.type)).Select(e => (T)Build(e)).ToArray();
 
         static bool Same(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
 
@@ -147,12 +134,7 @@ namespace UnityEngine
             else if (e.type == typeof(Material)) e.built = MakeMaterial(e, keys);
             else if (e.type == typeof(Texture2D) || e.type == typeof(Texture)) e.built = new Texture2D(Size("width"), Size("height")) { name = e.name };
             else if (e.type == typeof(Sprite))
-            {
-                var texture = new Texture2D(Size("width"), Size("height")) { name = e.name };
-                Sprite sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
-                sprite.name = e.name;
-                e.built = sprite;
-            }
+                e.built = new Sprite { name = e.name, texture = new Texture2D(Size("width"), Size("height")) { name = e.name } };
             else if (e.type == typeof(Shader)) e.built = Shader.Find(e.name);
             else if (e.type == typeof(RuntimeAnimatorController)) e.built = Controller(e);
             else
@@ -194,10 +176,7 @@ namespace UnityEngine
                     controller.layers.Add(layer);
                 }
                 else if (line[0] == "parameter" && line.Count > 1)
-                {
-                    var type = line.Count > 2 ? (AnimatorControllerParameterType)Enum.Parse(typeof(AnimatorControllerParameterType), line[2], true) : AnimatorControllerParameterType.Float;
-                    controller.parameters.Add(new AnimatorControllerParameter { name = line[1], type = type });
-                }
+                    controller.parameters.Add(new AnimatorControllerParameter { name = line[1] });
             }
             return controller;
         }

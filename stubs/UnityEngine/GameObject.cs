@@ -108,16 +108,6 @@ namespace UnityEngine
                 Debug.LogError("AddComponent: " + type + " is not a component type");
                 return null;
             }
-            foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-            {
-                foreach (var need in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                {
-                    if (need != null && !need.IsAbstract && GetComponent(need) == null)
-                    {
-                        AddComponent(need);
-                    }
-                }
-            }
             if (typeof(Transform).IsAssignableFrom(type))
             {
                 if (type.IsInstanceOfType(ownTransform))

@@ -23,8 +23,6 @@ namespace UnityEngine
             }
         }
 
-        public static bool anyKey => held.Count > 0;
-
         public static bool GetKey(KeyCode key) => held.Contains(key);
 
         public static bool GetKeyDown(KeyCode key) => downFrame.TryGetValue(key, out int f) && f == Time.frameCount;

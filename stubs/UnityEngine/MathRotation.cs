@@ -27,11 +27,6 @@ namespace UnityEngine
             }
         }
 
-        public void Normalize()
-        {
-            this = normalized;
-        }
-
         public static Quaternion operator *(Quaternion a, Quaternion b)
         {
             return new Quaternion(
@@ -74,38 +69,6 @@ namespace UnityEngine
         public static Quaternion Euler(float x, float y, float z)
         {
             return AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
-        }
-
-        public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
-
-        public Vector3 eulerAngles
-        {
-            get
-            {
-                Vector3 r = this * Vector3.right, u = this * Vector3.up, f = this * Vector3.forward;
-                // Matrix elements m[row][col] with columns r, u, f.
-                float m12 = f.y, m02 = f.x, m22 = f.z, m10 = r.y, m11 = u.y, m00 = r.x, m20 = r.z;
-                float ex = (float)Math.Asin(Mathf.Clamp(-m12, -1f, 1f));
-                float ey, ez;
-                if (Math.Abs(m12) < 0.99999f)
-                {
-                    ey = (float)Math.Atan2(m02, m22);
-                    ez = (float)Math.Atan2(m10, m11);
-                }
-                else
-                {
-                    ey = (float)Math.Atan2(-m20, m00);
-                    ez = 0f;
-                }
-                return new Vector3(Wrap(ex * Mathf.Rad2Deg), Wrap(ey * Mathf.Rad2Deg), Wrap(ez * Mathf.Rad2Deg));
-            }
-            set { this = Euler(value); }
-        }
-
-        static float Wrap(float a)
-        {
-            a %= 360f;
-            return a < 0f ? a + 360f : a;
         }
 
         public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
@@ -170,15 +133,9 @@ namespace UnityEngine
             return AngleAxis(angle, axis);
         }
 
-        public static float Angle(Quaternion a, Quaternion b)
-        {
-            float d = Math.Min(Math.Abs(Dot(a.normalized, b.normalized)), 1f);
-            return d > 0.999999f ? 0f : (float)Math.Acos(d) * 2f * Mathf.Rad2Deg;
-        }
-
         public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
 
-        public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
+        static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
         {
             float d = Dot(a, b);
             if (d < 0f)
@@ -195,32 +152,9 @@ namespace UnityEngine
             return new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb).normalized;
         }
 
-        public static Quaternion Lerp(Quaternion a, Quaternion b, float t)
-        {
-            if (Dot(a, b) < 0f)
-            {
-                b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-            }
-            return LerpRaw(a, b, Mathf.Clamp01(t));
-        }
-
         static Quaternion LerpRaw(Quaternion a, Quaternion b, float t)
         {
             return new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t).normalized;
-        }
-
-        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-        {
-            float angle = Angle(from, to);
-            return angle == 0f ? to : SlerpUnclamped(from, to, Math.Min(1f, maxDegreesDelta / angle));
-        }
-
-        public void ToAngleAxis(out float angle, out Vector3 axis)
-        {
-            var q = normalized;
-            angle = 2f * (float)Math.Acos(Mathf.Clamp(q.w, -1f, 1f)) * Mathf.Rad2Deg;
-            float s = (float)Math.Sqrt(Math.Max(0f, 1f - q.w * q.w));
-            axis = s < 1e-6f ? Vector3.right : new Vector3(q.x / s, q.y / s, q.z / s);
         }
 
         public bool Equals(Quaternion other) => x == other.x && y == other.y && z == other.z && w == other.w;
@@ -260,8 +194,6 @@ namespace UnityEngine
             }
         }
 
-        public static Matrix4x4 identity => new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f };
-
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
         {
             Vector3 r = q * Vector3.right * s.x, u = q * Vector3.up * s.y, f = q * Vector3.forward * s.z;
@@ -290,13 +222,6 @@ namespace UnityEngine
         public Vector3 MultiplyPoint3x4(Vector3 p)
         {
             return new Vector3(m00 * p.x + m01 * p.y + m02 * p.z + m03, m10 * p.x + m11 * p.y + m12 * p.z + m13, m20 * p.x + m21 * p.y + m22 * p.z + m23);
-        }
-
-        public Vector3 MultiplyPoint(Vector3 p)
-        {
-            var v = MultiplyPoint3x4(p);
-            float w = m30 * p.x + m31 * p.y + m32 * p.z + m33;
-            return w == 0f || w == 1f ? v : v / w;
         }
 
         public Vector3 MultiplyVector(Vector3 v)

@@ -4,21 +4,20 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum ShadowCastingMode { Off, On }
 }
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGBAHalf = 17, RGBAFloat = 20 }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-    public enum LightType { Spot, Directional, Point, Area }
-    public enum LightShadows { None, Hard, Soft }
+    public enum TextureFormat { RGBA32 = 4 }
+    public enum TextureWrapMode { Repeat, Clamp }
+    public enum LightType { Point = 2 }
+    public enum LightShadows { None, Soft = 2 }
 
     public class Shader : Object
     {
         static readonly Dictionary<string, Shader> byName = new Dictionary<string, Shader>();
         static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
-        static readonly List<string> names = new List<string>();
 
         /// <summary>The shader of that name (one instance per name).</summary>
         public static Shader Find(string name)
@@ -30,15 +29,9 @@ namespace UnityEngine
 
         public static int PropertyToID(string name)
         {
-            if (!ids.TryGetValue(name, out int id))
-            {
-                ids[name] = id = names.Count;
-                names.Add(name);
-            }
+            if (!ids.TryGetValue(name, out int id)) ids[name] = id = ids.Count;
             return id;
         }
-
-        internal static string NameOf(int id) => names[id];
     }
 
     /// <summary>Properties are kept by name; a material has a property once it was given a value.</summary>
@@ -54,52 +47,33 @@ namespace UnityEngine
         {
             name = source.name;
             shader = source.shader;
-            CopyPropertiesFromMaterial(source);
+            foreach (var pair in source.values) values[pair.Key] = pair.Value;
+            keywords.AddRange(source.keywords);
         }
 
         public Shader shader { get; set; }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
 
-        public string[] shaderKeywords { get => keywords.ToArray(); set { keywords.Clear(); keywords.AddRange(value); } }
         public void EnableKeyword(string keyword) { if (!keywords.Contains(keyword)) keywords.Add(keyword); }
-        public void DisableKeyword(string keyword) => keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
-
-        public void CopyPropertiesFromMaterial(Material source)
-        {
-            foreach (var pair in source.values) values[pair.Key] = pair.Value;
-            shaderKeywords = source.shaderKeywords;
-        }
 
         public bool HasProperty(string name) => values.ContainsKey(name);
-        public bool HasProperty(int nameID) => HasProperty(Shader.NameOf(nameID));
 
         T Get<T>(string name) => values.TryGetValue(name, out object v) && v is T t ? t : default;
 
         public void SetFloat(string name, float value) => values[name] = value;
-        public void SetFloat(int nameID, float value) => SetFloat(Shader.NameOf(nameID), value);
         public float GetFloat(string name) => Get<float>(name);
-        public float GetFloat(int nameID) => GetFloat(Shader.NameOf(nameID));
-        public void SetInt(string name, int value) => SetFloat(name, value);
-        public int GetInt(string name) => (int)GetFloat(name);
         public void SetColor(string name, Color value) => values[name] = value;
-        public void SetColor(int nameID, Color value) => SetColor(Shader.NameOf(nameID), value);
         public Color GetColor(string name) => Get<Color>(name);
-        public Color GetColor(int nameID) => GetColor(Shader.NameOf(nameID));
-        public void SetVector(string name, Vector4 value) => values[name] = value;
-        public void SetVector(int nameID, Vector4 value) => SetVector(Shader.NameOf(nameID), value);
-        public Vector4 GetVector(string name) => Get<Vector4>(name);
-        public Vector4 GetVector(int nameID) => GetVector(Shader.NameOf(nameID));
         public void SetTexture(string name, Texture value) => values[name] = value;
-        public void SetTexture(int nameID, Texture value) => SetTexture(Shader.NameOf(nameID), value);
         public Texture GetTexture(string name) => Get<Texture>(name);
-        public Texture GetTexture(int nameID) => GetTexture(Shader.NameOf(nameID));
     }
 
     public class MaterialPropertyBlock
     {
         readonly Dictionary<int, object> values = new Dictionary<int, object>();
+
+        public void SetFloat(int nameID, float value) => values[nameID] = value;
 
         internal void CopyFrom(MaterialPropertyBlock other)
         {
@@ -107,13 +81,6 @@ namespace UnityEngine
             if (other != null) foreach (var pair in other.values) values[pair.Key] = pair.Value;
         }
 
-        T Get<T>(int id) => values.TryGetValue(id, out object v) && v is T t ? t : default;
-        public void SetFloat(int nameID, float value) => values[nameID] = value;
-        public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
-        public float GetFloat(int nameID) => Get<float>(nameID);
-        public void SetColor(int nameID, Color value) => values[nameID] = value;
-        public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
-        public Color GetColor(int nameID) => Get<Color>(nameID);
     }
 
     public class Texture : Object
@@ -129,18 +96,12 @@ namespace UnityEngine
         Color[] pixels;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
-
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
             base.width = width;
             base.height = height;
-            format = textureFormat;
             pixels = new Color[width * height];
         }
-
-        public TextureFormat format { get; }
-        public bool isReadable { get; private set; } = true;
 
         public static Texture2D whiteTexture => white ? white : white = Filled("white", Color.white);
 
@@ -152,21 +113,14 @@ namespace UnityEngine
         }
 
         public void SetPixel(int x, int y, Color color) => pixels[y * width + x] = color;
-        public Color GetPixel(int x, int y) => pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
         public void SetPixels(Color[] colors) => System.Array.Copy(colors, pixels, pixels.Length);
         public void Apply() { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { if (makeNoLongerReadable) isReadable = false; }
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
     }
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; } = 100f;
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
-            => new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, name = texture ? texture.name : "" };
+        public Texture2D texture { get; internal set; }
     }
 
     public struct BoneWeight
@@ -184,7 +138,6 @@ namespace UnityEngine
     public class Mesh : Object
     {
         readonly List<int[]> submeshes = new List<int[]> { new int[0] };
-        internal MeshFilter owner;
 
         public Vector3[] vertices { get; set; } = new Vector3[0];
         public Vector3[] normals { get; set; } = new Vector3[0];
@@ -206,7 +159,7 @@ namespace UnityEngine
         public int[] triangles
         {
             get { var all = new List<int>(); foreach (int[] s in submeshes) all.AddRange(s); return all.ToArray(); }
-            set { subMeshCount = 1; submeshes[0] = (int[])value.Clone(); RecalculateBounds(); }
+            set { subMeshCount = 1; submeshes[0] = (int[])value.Clone(); }
         }
 
         public void SetTriangles(int[] triangles, int submesh) => submeshes[submesh] = (int[])triangles.Clone();
@@ -219,14 +172,6 @@ namespace UnityEngine
             submeshes.Clear();
             submeshes.Add(new int[0]);
             bounds = default;
-        }
-
-        public void RecalculateBounds()
-        {
-            if (vertices.Length == 0) { bounds = default; return; }
-            Vector3 min = vertices[0], max = vertices[0];
-            foreach (Vector3 v in vertices) { min = Vector3.Min(min, v); max = Vector3.Max(max, v); }
-            bounds = new Bounds((min + max) * 0.5f, max - min);
         }
 
         internal Mesh Copy()
@@ -244,17 +189,6 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
-
-        /// <summary>This filter's own copy of the shared mesh, made on first use.</summary>
-        public Mesh mesh
-        {
-            get
-            {
-                if (sharedMesh && sharedMesh.owner != this) { sharedMesh = sharedMesh.Copy(); sharedMesh.owner = this; }
-                return sharedMesh;
-            }
-            set => sharedMesh = value;
-        }
     }
 
     public class Renderer : Component
@@ -265,7 +199,6 @@ namespace UnityEngine
 
         public bool enabled { get; set; } = true;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-        public bool receiveShadows { get; set; } = true;
 
         public Material[] sharedMaterials { get => (Material[])shared.Clone(); set => shared = (Material[])value.Clone(); }
 
@@ -292,12 +225,6 @@ namespace UnityEngine
         {
             get => shared.Length > 0 ? Own(0) : null;
             set => sharedMaterial = value;
-        }
-
-        public Material[] materials
-        {
-            get { for (int i = 0; i < shared.Length; i++) Own(i); return sharedMaterials; }
-            set => sharedMaterials = value;
         }
 
         public void GetPropertyBlock(MaterialPropertyBlock properties) => properties.CopyFrom(block);
@@ -328,7 +255,6 @@ namespace UnityEngine
     {
         public Mesh sharedMesh { get; set; }
         public Transform[] bones { get; set; } = new Transform[0];
-        public Transform rootBone { get; set; }
         protected override Mesh BoundsMesh => sharedMesh;
 
         /// <summary>A snapshot of the mesh (its rest data; no skinning is simulated).</summary>
@@ -346,13 +272,7 @@ namespace UnityEngine
     public class TrailRenderer : Renderer
     {
         public float time { get; set; } = 5f;
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
         public float widthMultiplier { get; set; } = 1f;
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
-        public bool emitting { get; set; } = true;
-        public void Clear() { }
     }
 
     public class Light : Behaviour
@@ -361,24 +281,11 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
         public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
-        public float spotAngle { get; set; } = 30f;
         public LightShadows shadows { get; set; }
     }
 
     public class Camera : Behaviour
     {
         public float fieldOfView { get; set; } = 60f;
-
-        /// <summary>The first enabled camera tagged MainCamera.</summary>
-        public static Camera main
-        {
-            get
-            {
-                foreach (Camera camera in Object.FindObjectsOfType<Camera>())
-                    if (camera.isActiveAndEnabled && camera.CompareTag("MainCamera")) return camera;
-                return null;
-            }
-        }
     }
-
 }

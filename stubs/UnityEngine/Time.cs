@@ -10,7 +10,6 @@ namespace UnityEngine
         public static float time => (float)(inFixedStep ? fixedNow : timeNow);
         public static float fixedTime => (float)fixedNow;
         public static float unscaledTime => (float)unscaledNow;
-        public static float timeSinceLevelLoad => time;
         public static float deltaTime => inFixedStep ? fixedDeltaTime : frameDelta;
         public static float unscaledDeltaTime => unscaledFrameDelta;
         public static float fixedDeltaTime { get; set; } = 1f / 60f;

@@ -108,11 +108,6 @@ namespace UnityEngine
             return children.ToArray().GetEnumerator();
         }
 
-        public void SetParent(Transform p)
-        {
-            SetParent(p, true);
-        }
-
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (p == parentTransform)
@@ -205,8 +200,6 @@ namespace UnityEngine
             return parentTransform != null ? parentTransform.TransformPoint(v) : v;
         }
 
-        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
-
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             var v = parentTransform != null ? parentTransform.InverseTransformPoint(p) : p;
@@ -297,20 +290,11 @@ namespace UnityEngine
 
         public void GetWorldCorners(Vector3[] corners)
         {
-            GetLocalCorners(corners);
-            for (int i = 0; i < 4; i++)
-            {
-                corners[i] = TransformPoint(corners[i]);
-            }
-        }
-
-        public void GetLocalCorners(Vector3[] corners)
-        {
             var r = rect;
-            corners[0] = new Vector3(r.xMin, r.yMin, 0f);
-            corners[1] = new Vector3(r.xMin, r.yMax, 0f);
-            corners[2] = new Vector3(r.xMax, r.yMax, 0f);
-            corners[3] = new Vector3(r.xMax, r.yMin, 0f);
+            corners[0] = TransformPoint(new Vector3(r.x, r.y, 0f));
+            corners[1] = TransformPoint(new Vector3(r.x, r.y + r.height, 0f));
+            corners[2] = TransformPoint(new Vector3(r.x + r.width, r.y + r.height, 0f));
+            corners[3] = TransformPoint(new Vector3(r.x + r.width, r.y, 0f));
         }
     }
 }

@@ -154,8 +154,8 @@ namespace RoR2
             }
             else if (ungroundTimer <= 0f)
             {
-                // From the capsule's middle, so a body set partly into the ground is lifted out of it.
-                float above = Mathf.Max(stepHeight, capsuleHeight * 0.5f);
+                // From the capsule's top, so a body set partly into the ground is lifted out of it.
+                float above = Mathf.Max(stepHeight, capsuleHeight);
                 Vector3 origin = position + footOffset + Vector3.up * above;
                 float reach = above - dy + (wasGrounded ? groundSnap : 0f);
                 if (Physics.Raycast(origin, Vector3.down, out RaycastHit ground, reach, world, QueryTriggerInteraction.Ignore)

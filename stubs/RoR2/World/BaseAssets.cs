@@ -129,7 +129,6 @@ namespace RoR2
             RoR2Content.Elites.Fire = ScriptableObject.CreateInstance<EliteDef>();
             RoR2Content.Elites.Fire.name = "edFire";
             RoR2Content.Elites.Fire.color = new Color(0.8f, 0.25f, 0.1f);
-            pack.eliteDefs.Add(RoR2Content.Elites.Fire);
             RoR2Content.Buffs.AffixRed = Buff("bdAffixRed", RoR2Content.Elites.Fire.color, false, RoR2Content.Elites.Fire);
 
             RoR2Content.Items.ExtraLife = Item("ExtraLife", ItemTier.Tier3, false, ItemTag.CannotCopy);

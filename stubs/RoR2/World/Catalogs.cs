@@ -62,7 +62,7 @@ namespace RoR2
 
     public static class MasterCatalog
     {
-        public struct MasterIndex : IEquatable<MasterIndex>
+        public struct MasterIndex
         {
             public static readonly MasterIndex none = new MasterIndex(-1);
             readonly int i;
@@ -75,7 +75,6 @@ namespace RoR2
             public static explicit operator int(MasterIndex m) => m.i;
             public static bool operator ==(MasterIndex a, MasterIndex b) => a.i == b.i;
             public static bool operator !=(MasterIndex a, MasterIndex b) => a.i != b.i;
-            public bool Equals(MasterIndex other) => i == other.i;
             public override bool Equals(object obj) => obj is MasterIndex m && m.i == i;
             public override int GetHashCode() => i;
         }
@@ -225,12 +224,5 @@ namespace RoR2
                 if (defs[i].akId == 0 && !string.IsNullOrEmpty(defs[i].eventName)) defs[i].akId = AkSoundEngine.GetIDFromString(defs[i].eventName);
             }
         }
-
-        public static NetworkSoundEventIndex FindNetworkSoundEventIndex(string eventName)
-        {
-            return (NetworkSoundEventIndex)Array.FindIndex(defs, d => d.eventName == eventName);
-        }
-
-
     }
 }

@@ -66,7 +66,6 @@ namespace RoR2
         public NamedAssetCollection<SkillFamily> skillFamilies = new NamedAssetCollection<SkillFamily>();
         public NamedAssetCollection<ItemDef> itemDefs = new NamedAssetCollection<ItemDef>();
         public NamedAssetCollection<BuffDef> buffDefs = new NamedAssetCollection<BuffDef>();
-        public NamedAssetCollection<EliteDef> eliteDefs = new NamedAssetCollection<EliteDef>();
         public NamedAssetCollection<UnlockableDef> unlockableDefs = new NamedAssetCollection<UnlockableDef>();
         public NamedAssetCollection<SurvivorDef> survivorDefs = new NamedAssetCollection<SurvivorDef>();
         public NamedAssetCollection<EffectDef> effectDefs = new NamedAssetCollection<EffectDef>();
@@ -84,7 +83,6 @@ namespace RoR2
             dest.skillFamilies.Add(src.skillFamilies.ToArray());
             dest.itemDefs.Add(src.itemDefs.ToArray());
             dest.buffDefs.Add(src.buffDefs.ToArray());
-            dest.eliteDefs.Add(src.eliteDefs.ToArray());
             dest.unlockableDefs.Add(src.unlockableDefs.ToArray());
             dest.survivorDefs.Add(src.survivorDefs.ToArray());
             dest.effectDefs.Add(src.effectDefs.ToArray());

@@ -185,9 +185,6 @@ namespace RoR2.UI
         public string bodyToken = "";
         public Color titleColor = Color.clear;
         public string overrideBodyText = "";
-
-        public string titleText => Language.GetString(titleToken);
-        public string bodyText => string.IsNullOrEmpty(overrideBodyText) ? Language.GetString(bodyToken) : overrideBodyText;
     }
 
     /// <summary>Writes the key bound to its action into the label on the same object.</summary>

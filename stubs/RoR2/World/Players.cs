@@ -60,24 +60,11 @@ namespace RoR2
     /// <summary>The player's control of a master: each fixed step the host's input goes into the body's input bank (unless the camera takes control away).</summary>
     public class PlayerCharacterMasterController : MonoBehaviour
     {
-        static readonly List<PlayerCharacterMasterController> instancesList = new List<PlayerCharacterMasterController>();
-        public static readonly ReadOnlyCollection<PlayerCharacterMasterController> instances = instancesList.AsReadOnly();
-
         public NetworkUser networkUser;
 
         public CharacterMaster master => GetComponent<CharacterMaster>();
         public bool isConnected => networkUser;
         public CharacterBody body => master ? master.GetBody() : null;
-
-        private void OnEnable()
-        {
-            instancesList.Add(this);
-        }
-
-        private void OnDisable()
-        {
-            instancesList.Remove(this);
-        }
 
         private void FixedUpdate()
         {
