@@ -533,7 +533,15 @@ namespace UnityEngine
         {
             foreach (var f in Fields(from.GetType()))
             {
-                f.SetValue(to, Remap(f.GetValue(from), map));
+                var value = f.GetValue(from);
+                // As in Unity, a plain class that is not [Serializable] is not copied: the copy
+                // keeps the one its own construction gave it.
+                if (value != null && Remap(value, map) == value && !(value is Object) && value.GetType().IsClass
+                    && !(value is string || value is Delegate || value is Type || value is MemberInfo))
+                {
+                    continue;
+                }
+                f.SetValue(to, Remap(value, map));
             }
         }
 

@@ -52,20 +52,25 @@ namespace RoR2
             if (instance == this) instance = null;
         }
 
-        // Every static method marked [ConCommand] in the loaded assemblies, by its lower-case name.
+        // Every static method marked [ConCommand] in the game's assembly and those built against it, by its lower-case name.
         static void Collect()
         {
             commands = new Dictionary<string, (MethodInfo, ConCommandAttribute)>();
+            Assembly game = typeof(Console).Assembly;
             foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
-                if (assembly.IsDynamic) continue;
+                if (assembly.IsDynamic || (assembly != game && !assembly.GetReferencedAssemblies().Any(r => r.Name == game.GetName().Name))) continue;
                 Type[] types;
                 try { types = assembly.GetTypes(); }
                 catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
                 foreach (Type type in types)
-                    foreach (MethodInfo method in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-                        foreach (ConCommandAttribute attribute in method.GetCustomAttributes<ConCommandAttribute>(false))
-                            commands[attribute.commandName.ToLowerInvariant()] = (method, attribute);
+                    foreach (MethodInfo method in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        IEnumerable<ConCommandAttribute> found;
+                        try { found = method.GetCustomAttributes<ConCommandAttribute>(false); }
+                        catch (Exception e) when (e is TypeLoadException || e is System.IO.FileNotFoundException) { continue; }
+                        foreach (ConCommandAttribute attribute in found) commands[attribute.commandName.ToLowerInvariant()] = (method, attribute);
+                    }
             }
         }
 
