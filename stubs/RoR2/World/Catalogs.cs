@@ -198,6 +198,8 @@ namespace RoR2
             stateTypes = types.Where(t => t != null && typeof(EntityState).IsAssignableFrom(t)).ToArray();
         }
 
+        public static int GetStateIndex(Type stateType) => Array.IndexOf(stateTypes, stateType);
+
         public static EntityState InstantiateState(Type stateType)
         {
             return stateType != null && typeof(EntityState).IsAssignableFrom(stateType) && !stateType.IsAbstract

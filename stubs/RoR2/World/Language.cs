@@ -48,6 +48,8 @@ namespace RoR2
             strings[token] = localizedString;
         }
 
+        public bool TokenIsRegistered(string token) => token != null && strings.ContainsKey(token);
+
         /// <summary>This language's text for the token, else English's, else the token itself.</summary>
         public string GetLocalizedStringByToken(string token)
         {

@@ -116,7 +116,7 @@ namespace RoR2
             deathFootPosition = body.footPosition;
             if (UseLife(RoR2Content.Items.ExtraLife, RoR2Content.Items.ExtraLifeConsumed) || UseLife(DLC1Content.Items.ExtraLifeVoid, DLC1Content.Items.ExtraLifeVoidConsumed))
                 extraLifeTimer = 2f;
-            else if (destroyOnBodyDeath) Destroy(gameObject);
+            else if (destroyOnBodyDeath) Destroy(gameObject, 1f);
         }
 
         bool UseLife(ItemDef life, ItemDef consumed)
