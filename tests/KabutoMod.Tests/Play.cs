@@ -16,6 +16,8 @@ namespace KabutoMod.Tests
 
         public Play()
         {
+            // Crits and the other rolls come out the same in every run.
+            UnityEngine.Random.InitState(1);
             session = new Session(screen);
             session.Start();
         }
