@@ -1,6 +1,6 @@
 // One game session played by commands: the boot, the character select, the run, and each command
 // of the host's part (spawning, aiming, moving, buttons, keys, time, the console, partners' signals,
-// the language, and printing what is on screen).
+// hits, places and states, the next stage, the language, and printing what is on screen and heard).
 using System;
 using System.Globalization;
 using System.IO;
@@ -23,6 +23,7 @@ namespace KabutoExample
 
         readonly TextWriter output;
         readonly StringWriter log = new StringWriter();
+        int heard = AkSoundEngine.posted.Count;
 
         public Session(TextWriter output)
         {
@@ -85,6 +86,7 @@ namespace KabutoExample
                     output.WriteLine("spawned " + master.GetBody().name);
                     break;
                 case "aim":
+                    if (!player) throw new ArgumentException("the player has no body");
                     Host.input.aimDirection = (Point(args, 0) - player.aimOrigin).normalized;
                     break;
                 case "move":
@@ -114,6 +116,18 @@ namespace KabutoExample
                 case "signal":
                     Signal(args);
                     break;
+                case "hit":
+                    Hit(args);
+                    break;
+                case "place":
+                    Kizuna.MarkPlace(args[0], Partner(args[1]), Point(args, 2));
+                    break;
+                case "state":
+                    Kizuna.SetState(args[0], Nearest(TeamIndex.Player, Point(args, 2)), args[1] == "on");
+                    break;
+                case "stage":
+                    Host.NextStage();
+                    break;
                 case "language":
                     RoR2.Language.SetCurrentLanguage(args[0]);
                     break;
@@ -123,7 +137,8 @@ namespace KabutoExample
                 default:
                     output.WriteLine("commands: spawn normal|elite|boss|<partner> x y z, aim x y z, move x z, "
                         + "hold|release|tap primary|secondary|utility|special|jump|sprint, key <key>, wait <seconds>, "
-                        + "console <command>, signal <name> <partner> [x y z], language <name>, print, quit; partners: "
+                        + "console <command>, signal <name> <partner> [x y z], hit <partner> primary|special|wind x y z, "
+                        + "place <name> <partner> x y z, state <name> on|off x y z, stage, language <name>, print, quit; partners: "
                         + string.Join(" ", Partners.roster));
                     break;
             }
@@ -148,16 +163,48 @@ namespace KabutoExample
             }
         }
 
+        static CharacterBody Partner(string partner)
+        {
+            CharacterBody body = CharacterBody.readOnlyInstancesList.FirstOrDefault(b => Kizuna.CharacterOf(b) == partner + "Body");
+            if (!body) throw new ArgumentException("no living " + partner);
+            return body;
+        }
+
+        // The living body of another team than the given one nearest the point.
+        static CharacterBody Nearest(TeamIndex team, Vector3 point) => CharacterBody.readOnlyInstancesList
+            .Where(b => b.teamComponent.teamIndex != team && b.healthComponent.alive)
+            .OrderBy(b => (b.corePosition - point).sqrMagnitude).FirstOrDefault();
+
         // The partner's living body sends the signal; its other is the enemy nearest the point.
         void Signal(string[] args)
         {
-            CharacterBody source = CharacterBody.readOnlyInstancesList.FirstOrDefault(b => Kizuna.CharacterOf(b) == args[1] + "Body");
-            if (!source) throw new ArgumentException("no living " + args[1]);
+            CharacterBody source = Partner(args[1]);
             Vector3 point = args.Length >= 5 ? Point(args, 2) : source.corePosition;
-            CharacterBody other = CharacterBody.readOnlyInstancesList
-                .Where(b => b.teamComponent.teamIndex != source.teamComponent.teamIndex && b.healthComponent.alive)
-                .OrderBy(b => (b.corePosition - point).sqrMagnitude).FirstOrDefault();
+            CharacterBody other = Nearest(source.teamComponent.teamIndex, point);
             output.WriteLine("signal " + args[0] + ": " + Kizuna.Send(args[0], source, other, other && args.Length < 5 ? other.corePosition : point) + " handler(s)");
+        }
+
+        // A partner's move landing on the enemy nearest the point: a blast from that kind of move, or a wind art.
+        void Hit(string[] args)
+        {
+            CharacterBody source = Partner(args[0]);
+            if (args[1] != "primary" && args[1] != "special" && args[1] != "wind") throw new ArgumentException("no move " + args[1]);
+            CharacterBody other = Nearest(source.teamComponent.teamIndex, Point(args, 2));
+            if (!other) throw new ArgumentException("no enemy");
+            var blast = new BlastAttack
+            {
+                attacker = source.gameObject,
+                inflictor = source.gameObject,
+                teamIndex = source.teamComponent.teamIndex,
+                position = other.corePosition,
+                radius = 1f,
+                baseDamage = source.damage,
+                falloffModel = BlastAttack.FalloffModel.None,
+                damageType = new DamageTypeCombo(DamageType.Generic, DamageTypeExtended.Generic,
+                    args[1] == "special" ? DamageSource.Special : DamageSource.Primary),
+            };
+            if (args[1] == "wind") KizunaMarks.Add(blast, KizunaMarks.wind);
+            output.WriteLine("hit " + other.name + ": " + blast.Fire().hitCount + " hit(s)");
         }
 
         void Print()
@@ -182,6 +229,10 @@ namespace KabutoExample
                     .Where(t => t.gameObject.activeInHierarchy).Select(t => t.name + " \"" + t.text + "\"")));
             else
                 output.WriteLine("HUD form slot: hidden");
+            if (AkSoundEngine.posted.Count > heard)
+                output.WriteLine("sounds: " + string.Join(", ", AkSoundEngine.posted.Skip(heard)
+                    .Select(e => e.name + " on " + (e.gameObject ? e.gameObject.name : "nothing"))));
+            heard = AkSoundEngine.posted.Count;
             string text = TakeLog();
             if (text.Length > 0) output.Write("log:\n" + text);
         }

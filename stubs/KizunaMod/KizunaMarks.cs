@@ -24,7 +24,7 @@ namespace KizunaMod
         }
 
         // A blast's marks reach the DamageInfo of each of its hits.
-        internal static void Add(BlastAttack blast, string mark)
+        public static void Add(BlastAttack blast, string mark)
         {
             if (blast == null || mark == null) return;
             Hook();

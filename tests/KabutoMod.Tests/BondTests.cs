@@ -78,8 +78,8 @@ namespace KabutoMod.Tests
         public void PartnersHit_MadarasSpecialNearKabuto_GivesASacrifice()
         {
             var play = new Play().Ready();
-            CharacterBody madara = Spawn(play, "Madara 2 0 0"), enemy = Spawn(play, "normal 0 0 10");
-            Hit(madara, enemy, DamageSource.Special);
+            play.Do("spawn Madara 2 0 0", "spawn normal 0 0 10", "hit Madara special 0 1 10");
+            Assert.Contains("hit LemurianBody: 1 hit(s)", play.screen.ToString());
             Assert.Equal(1, Sacrifices(play));
         }
 

@@ -292,16 +292,26 @@ namespace KabutoMod.Tests
             Assert.Equal(1f, animator.speed);
         }
 
+        // A command that can't be carried out is said, and the session goes on
+        [Fact]
+        public void AimOnceHisBodyIsGone_IsSaidAndTheSessionGoesOn()
+        {
+            var play = new Play().Ready();
+            play.kabuto.healthComponent.Suicide();
+            play.Do("wait 10", "aim 0 1 10", "print");
+            Assert.Contains("? aim 0 1 10 (the player has no body)\n---", play.screen.ToString());
+        }
+
         [Fact]
         public void VoiceLine_EdoTenseiIsSaidOnHisVoiceWhenCast()
         {
-            var play = new Play().Ready().Do("aim 0 1 10");
+            var play = new Play().Ready().Do("aim 0 1 10", "print");
             VoiceBox.Hush(play.kabuto.gameObject);
-            int from = AkSoundEngine.posted.Count;
-            play.Do("tap special");
-            AkSoundEngine.PostedEvent said = AkSoundEngine.posted.Skip(from).Single(e => e.name.StartsWith("Play_Kabuto_"));
-            Assert.Equal(KabutoVoiceLines.EdoTensei[0], said.name);
-            Assert.Same(play.kabuto.transform.Find(StormVoice.voiceObjectName).gameObject, said.gameObject);
+            play.screen.GetStringBuilder().Clear();
+            play.Do("tap special", "print");
+            string sounds = play.screen.ToString().Split('\n').Single(l => l.StartsWith("sounds: "));
+            Assert.Single(sounds.Substring(8).Split(", "), e => e.StartsWith("Play_Kabuto_"));
+            Assert.Contains(KabutoVoiceLines.EdoTensei[0] + " on " + StormVoice.voiceObjectName, sounds);
         }
 
         // A hurt line for a loss of 15% between two frames, not again for 4 s, and dropped while a

@@ -118,16 +118,16 @@ namespace KabutoMod.Tests
         // --- Wall climbing ---
 
         [Fact]
-        public void HeldJumpClimbsAWallAndTheLedgeHandsHimUpOntoIt()
+        public void HeldJumpClimbsTheStagesWallAndTheLedgeHandsHimUpOntoIt()
         {
             var play = new Play().Ready();
             CharacterBody body = play.kabuto;
             var motor = body.GetComponent<CharacterMotor>();
             Animator animator = ModelAnimator(body);
-            Block(new Vector3(0f, 3f, 7f), new Vector3(6f, 6f, 10f)); // face at z 2, top at 6: a jump alone tops out below 4
             float climbSpeed = ClimbSpeed(body);
 
-            play.Do("aim 0 1 8", "move 0 1", "hold jump");
+            // Walked up to the stage's wall (face at x 20, top at 10), then a held jump
+            play.Do("aim 30 1 0", "move 1 0", "wait 2.3", "hold jump");
             bool climbed = false, wasClimbing = false;
             Vector3? boost = null;
             for (int i = 0; i < 120; i++)
@@ -142,10 +142,10 @@ namespace KabutoMod.Tests
             Assert.NotNull(boost);
             // Up at climb speed and over by half the move speed (the stick alone pushes 1).
             Assert.Equal(climbSpeed, boost.Value.y, 0);
-            Assert.True(boost.Value.z > 3f, "ledge boost forward " + boost.Value.z);
+            Assert.True(boost.Value.x > 3f, "ledge boost forward " + boost.Value.x);
             Assert.True(motor.isGrounded);
-            Assert.Equal(6f, body.footPosition.y, 1);
-            Assert.True(body.footPosition.z > 2f);
+            Assert.Equal(10f, body.footPosition.y, 1);
+            Assert.True(body.footPosition.x > 20f);
         }
 
         // Pushing into the wall climbs, pulling away climbs down, steering across runs along it.

@@ -268,6 +268,22 @@ namespace KabutoMod.Tests
             play.kabuto.skillLocator.special.stock = 1;
             play.Do("wait 0.3", "tap special", "wait 1.2");
             Assert.False(ally.GetBody() && ally.GetBody().healthComponent.alive);
+
+            // Again on the next stage
+            play.kabuto.skillLocator.special.stock = 1;
+            play.Do("stage", "wait 0.3", "tap special", "wait 1.2");
+            Assert.True(ally.GetBody() && ally.GetBody().healthComponent.alive);
+        }
+
+        // A kunai Minato stuck within reach takes the right coffin to it
+        [Fact]
+        public void Special_ThroughAMarkedKunai_RaisesTheRightCoffinThere()
+        {
+            var play = new Play().Ready().Do("spawn Minato 3 0 0", "place Minato.Kunai Minato 8 0 12", "aim 0 1 10");
+            Slots("", "HakuBody:s", () => play.Do("tap special", "wait 1.2"));
+            CharacterBody haku = Assert.Single(Reanimated());
+            Assert.Equal("HakuBody", Kizuna.CharacterOf(haku));
+            Assert.InRange((haku.footPosition - new Vector3(8f, 0f, 12f)).magnitude, 0f, 1.5f);
         }
 
         [Fact]

@@ -91,6 +91,11 @@ namespace RoR2
             ground.layer = LayerIndex.world.intVal;
             ground.transform.position = new Vector3(0f, -0.5f, 0f);
             ground.AddComponent<BoxCollider>().size = new Vector3(1000f, 1f, 1000f);
+            // One wall, its face 20 m to the side of the start and 10 m high.
+            var wall = new GameObject("Wall");
+            wall.layer = LayerIndex.world.intVal;
+            wall.transform.position = new Vector3(30f, 5f, 0f);
+            wall.AddComponent<BoxCollider>().size = new Vector3(20f, 10f, 20f);
             Stage stage = new GameObject("Stage").AddComponent<Stage>();
             stage.Begin();
 
@@ -116,6 +121,17 @@ namespace RoR2
             hud = hudObject.AddComponent<HUD>();
             hud.cameraRigController = cameraRig;
             return player;
+        }
+
+        /// <summary>The run's next stage: a new stage begun, then the player's body placed at the start.</summary>
+        public static void NextStage()
+        {
+            if (Stage.instance) UnityEngine.Object.DestroyImmediate(Stage.instance.gameObject);
+            new GameObject("Stage").AddComponent<Stage>().Begin();
+            CharacterBody body = player ? player.GetBody() : null;
+            if (!body) return;
+            body.transform.position = Vector3.up * CharacterMaster.FootOffset(player.bodyPrefab);
+            if (body.characterMotor) body.characterMotor.velocity = Vector3.zero;
         }
 
         /// <summary>Ends the run: Run.onRunDestroyGlobal, then everything the run created is destroyed.</summary>
