@@ -35,7 +35,6 @@ namespace BepInEx
 
     public class PluginInfo
     {
-        public BepInPlugin Metadata { get; internal set; }
         public BaseUnityPlugin Instance { get; internal set; }
     }
 
@@ -58,7 +57,7 @@ namespace BepInEx
 
     public static class Paths
     {
-        // Settable here (stand-in only); by default a folder beside the running program.
-        public static string ConfigPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "BepInEx", "config");
+        // A folder beside the running program.
+        public static string ConfigPath { get; } = Path.Combine(AppContext.BaseDirectory, "BepInEx", "config");
     }
 }

@@ -101,7 +101,6 @@ namespace UnityEngine
         // Parameters
         public AnimatorControllerParameter[] parameters => runtimeAnimatorController ? runtimeAnimatorController.parameters.ToArray() : new AnimatorControllerParameter[0];
         public void SetFloat(string name, float value) => D.values[StringToHash(name)] = value;
-        public float GetFloat(string name) => D.values.TryGetValue(StringToHash(name), out float v) ? v : 0f;
 
         // Layers
         List<RuntimeAnimatorController.Layer> Layers => runtimeAnimatorController ? runtimeAnimatorController.layers : new List<RuntimeAnimatorController.Layer>();

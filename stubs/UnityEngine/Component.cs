@@ -31,14 +31,10 @@ namespace UnityEngine
         // Whether lifecycle calls (OnEnable, Update...) apply: Behaviour uses its enabled flag.
         internal virtual bool LifecycleEnabled => true;
 
-        public bool CompareTag(string value) => ownerObject.CompareTag(value);
         public Component GetComponent(Type type) => ownerObject.GetComponent(type);
         public T GetComponent<T>() => ownerObject.GetComponent<T>();
-        public Component[] GetComponents(Type type) => ownerObject.GetComponents(type);
         public T[] GetComponents<T>() => ownerObject.GetComponents<T>();
-        public Component GetComponentInChildren(Type type, bool includeInactive = false) => ownerObject.GetComponentInChildren(type, includeInactive);
         public T GetComponentInChildren<T>(bool includeInactive = false) => ownerObject.GetComponentInChildren<T>(includeInactive);
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => ownerObject.GetComponentsInChildren(type, includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => ownerObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => ownerObject.GetComponentInParent<T>(includeInactive);
     }

@@ -80,21 +80,6 @@ namespace UnityEngine
             return Copy(original, true, null, false, null, null);
         }
 
-        // Destroys every live object (assets stay).
-        public static void Clear()
-        {
-            pendingDestroys.Clear();
-            foreach (var go in objects.ToArray())
-            {
-                if (!go.destroyed && go.transform.parentTransform == null && !go.asset)
-                {
-                    DestroyGameObject(go);
-                }
-            }
-            components.RemoveAll(c => c.destroyed);
-            objects.RemoveAll(g => g.destroyed);
-        }
-
         static void StartPending()
         {
             foreach (var c in components.ToArray())

@@ -38,13 +38,7 @@ namespace UnityEngine
             }
         }
 
-        internal GameObject(string name, bool bare)
-        {
-            this.name = name;
-        }
-
         public Transform transform => ownTransform;
-        public GameObject gameObject => this;
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
 
@@ -89,11 +83,6 @@ namespace UnityEngine
             active = value;
             Engine.Changed();
             Engine.Refresh(this);
-        }
-
-        public bool CompareTag(string value)
-        {
-            return tag == value;
         }
 
         public T AddComponent<T>() where T : Component

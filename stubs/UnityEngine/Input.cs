@@ -7,27 +7,24 @@ namespace UnityEngine
     {
         static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
         static readonly Dictionary<KeyCode, int> downFrame = new Dictionary<KeyCode, int>();
-        static readonly Dictionary<KeyCode, int> upFrame = new Dictionary<KeyCode, int>();
 
-        // Stand-in only: the host presses (true) or releases (false) a key; GetKeyDown/GetKeyUp
-        // report it during the next frame only.
+        // Stand-in only: the host presses (true) or releases (false) a key; GetKeyDown
+        // reports a press during the next frame only.
         public static void SetKey(KeyCode key, bool pressed)
         {
             if (pressed && held.Add(key))
             {
                 downFrame[key] = Time.frameCount + 1;
             }
-            else if (!pressed && held.Remove(key))
+            else if (!pressed)
             {
-                upFrame[key] = Time.frameCount + 1;
+                held.Remove(key);
             }
         }
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
 
         public static bool GetKeyDown(KeyCode key) => downFrame.TryGetValue(key, out int f) && f == Time.frameCount;
-
-        public static bool GetKeyUp(KeyCode key) => upFrame.TryGetValue(key, out int f) && f == Time.frameCount;
     }
 
     public enum KeyCode

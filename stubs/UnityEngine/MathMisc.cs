@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Mathf, Color, Color32, Ray, Bounds and Rect (plain C#, no engine).
+// Stand-in for the Unity engine: Mathf, Color, Ray, Bounds and Rect (plain C#, no engine).
 using System;
 
 namespace UnityEngine
@@ -99,27 +99,12 @@ namespace UnityEngine
             return new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t);
         }
 
-        public static Color operator +(Color x, Color y) => new Color(x.r + y.r, x.g + y.g, x.b + y.b, x.a + y.a);
         public static Color operator *(Color x, float f) => new Color(x.r * f, x.g * f, x.b * f, x.a * f);
 
         public bool Equals(Color o) => r == o.r && g == o.g && b == o.b && a == o.a;
         public override bool Equals(object other) => other is Color c && Equals(c);
         public override int GetHashCode() => r.GetHashCode() ^ (g.GetHashCode() << 2) ^ (b.GetHashCode() >> 2) ^ (a.GetHashCode() >> 1);
         public override string ToString() => "RGBA(" + r.ToString("F3") + ", " + g.ToString("F3") + ", " + b.ToString("F3") + ", " + a.ToString("F3") + ")";
-    }
-
-    [Serializable]
-    public struct Color32
-    {
-        public byte r, g, b, a;
-
-        public Color32(byte r, byte g, byte b, byte a)
-        {
-            this.r = r;
-            this.g = g;
-            this.b = b;
-            this.a = a;
-        }
     }
 
     public struct Ray
@@ -155,7 +140,6 @@ namespace UnityEngine
             extents = size * 0.5f;
         }
 
-        public Vector3 size => extents * 2f;
         public Vector3 min => center - extents;
         public Vector3 max => center + extents;
 
@@ -164,12 +148,6 @@ namespace UnityEngine
             Vector3 lo = Vector3.Min(min, point), hi = Vector3.Max(max, point);
             extents = (hi - lo) * 0.5f;
             center = lo + extents;
-        }
-
-        public void Encapsulate(Bounds b)
-        {
-            Encapsulate(b.min);
-            Encapsulate(b.max);
         }
     }
 

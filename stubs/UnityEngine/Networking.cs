@@ -1,7 +1,4 @@
 // Stand-in for the Unity engine: UnityEngine.Networking (UNet) for a lone host that is both server and client.
-using System.IO;
-using System.Text;
-
 namespace UnityEngine.Networking
 {
     public static class NetworkServer
@@ -9,27 +6,19 @@ namespace UnityEngine.Networking
         public static bool active { get; } = true;
     }
 
-    public class NetworkWriter
+    // A lone host sends no state, so nothing here makes a writer or reader: these are the members
+    // the states' OnSerialize and OnDeserialize call.
+    public abstract class NetworkWriter
     {
-        readonly MemoryStream stream = new MemoryStream();
-        readonly BinaryWriter w;
-
-        public NetworkWriter() { w = new BinaryWriter(stream, Encoding.UTF8); }
-        public byte[] ToArray() => stream.ToArray();
-        public void Write(byte value) => w.Write(value);
-        public void Write(float value) => w.Write(value);
-        public void Write(string value) { w.Write(value != null); if (value != null) w.Write(value); }
-        public void Write(Vector3 value) { Write(value.x); Write(value.y); Write(value.z); }
+        public abstract void Write(byte value);
+        public abstract void Write(string value);
+        public abstract void Write(Vector3 value);
     }
 
-    public class NetworkReader
+    public abstract class NetworkReader
     {
-        readonly BinaryReader r;
-
-        public NetworkReader(byte[] buffer) { r = new BinaryReader(new MemoryStream(buffer), Encoding.UTF8); }
-        public byte ReadByte() => r.ReadByte();
-        public float ReadSingle() => r.ReadSingle();
-        public string ReadString() => r.ReadBoolean() ? r.ReadString() : null;
-        public Vector3 ReadVector3() => new Vector3(ReadSingle(), ReadSingle(), ReadSingle());
+        public abstract byte ReadByte();
+        public abstract string ReadString();
+        public abstract Vector3 ReadVector3();
     }
 }

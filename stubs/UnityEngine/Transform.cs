@@ -60,12 +60,6 @@ namespace UnityEngine
             set { rotation = Quaternion.FromToRotation(Vector3.right, value); }
         }
 
-        public Vector3 up
-        {
-            get { return rotation * Vector3.up; }
-            set { rotation = Quaternion.FromToRotation(Vector3.up, value); }
-        }
-
         public Matrix4x4 localToWorldMatrix
         {
             get

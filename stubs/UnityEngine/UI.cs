@@ -1,16 +1,11 @@
 // Stand-in for the Unity engine: UnityEngine.UI, TMPro and UnityEngine.Events as plain data (nothing is drawn).
-using System.Collections.Generic;
-
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
-
     [System.Serializable]
     public class UnityEvent
     {
-        readonly List<UnityAction> listeners = new List<UnityAction>();
-        public void AddListener(UnityAction call) => listeners.Add(call);
-        public void Invoke() { foreach (UnityAction call in listeners.ToArray()) call(); }
+        // Nothing adds listeners here, so there is nothing to call.
+        public void Invoke() { }
     }
 }
 

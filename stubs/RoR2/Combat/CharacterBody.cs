@@ -216,8 +216,6 @@ namespace RoR2
 
         private void RecalculateStatsOrig()
         {
-            TeamIndex team = teamComponent ? teamComponent.teamIndex : TeamIndex.None;
-            level = TeamManager.instance.GetTeamLevel(team);
             float levels = level - 1f;
             maxHealth = baseMaxHealth + levelMaxHealth * levels;
             regen = baseRegen + levelRegen * levels;
@@ -287,7 +285,7 @@ namespace RoR2
             if (oldCount == newCount) return;
             buffs[(int)buffIndex] = newCount;
             if (oldCount == 0) On.RoR2.CharacterBody.CallOnBuffFirstStackGained(this, def, (self, b) => self.OnBuffFirstStackGained(b));
-            else if (newCount == 0) On.RoR2.CharacterBody.CallOnBuffFinalStackLost(this, def, (self, b) => self.OnBuffFinalStackLost(b));
+            else if (newCount == 0) OnBuffFinalStackLost(def);
             RecalculateStats();
         }
 
@@ -320,26 +318,6 @@ namespace RoR2
             }
             timedBuffs.Add(new TimedBuff { buffIndex = buffDef.buffIndex, timer = duration });
             AddBuff(buffDef);
-        }
-
-        public void AddTimedBuff(BuffDef buffDef, float duration, int maxStacks)
-        {
-            if (!buffDef) return;
-            if (GetBuffCount(buffDef) < maxStacks)
-            {
-                AddTimedBuff(buffDef, duration);
-                return;
-            }
-            // At the cap: the stack closest to expiring is refreshed instead.
-            int shortest = -1;
-            for (int i = 0; i < timedBuffs.Count; i++)
-            {
-                if (timedBuffs[i].buffIndex == buffDef.buffIndex && (shortest < 0 || timedBuffs[i].timer < timedBuffs[shortest].timer)) shortest = i;
-            }
-            if (shortest < 0) return;
-            TimedBuff refreshed = timedBuffs[shortest];
-            refreshed.timer = duration;
-            timedBuffs[shortest] = refreshed;
         }
 
         public void ClearTimedBuffs(BuffDef buffDef)

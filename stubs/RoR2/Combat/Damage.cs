@@ -68,7 +68,6 @@ namespace RoR2
     [Serializable]
     public struct ProcChainMask
     {
-        public uint mask;
     }
 
     public class DamageInfo
@@ -97,7 +96,7 @@ namespace RoR2
         public readonly TeamIndex attackerTeamIndex;
         public readonly float damageDealt;
 
-        public DamageReport(DamageInfo damageInfo, HealthComponent victim, float damageDealt, float combinedHealthBeforeDamage)
+        public DamageReport(DamageInfo damageInfo, HealthComponent victim, float damageDealt)
         {
             this.damageInfo = damageInfo;
             this.victim = victim;

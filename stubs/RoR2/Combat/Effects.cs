@@ -146,7 +146,7 @@ namespace RoR2
         public float cycleOffset;
     }
 
-    /// <summary>A camera shake source: its wave, fading over its duration, felt within its radius.</summary>
+    /// <summary>A camera shake source as plain data kept for the mod to set (nothing shakes here); it is destroyed once its duration has passed.</summary>
     public class ShakeEmitter : MonoBehaviour
     {
         public Wave wave;

@@ -107,7 +107,7 @@ namespace RoR2
                 if (stun) stun.SetStun(1f);
             }
 
-            var report = new DamageReport(damageInfo, this, before - combinedHealth, before);
+            var report = new DamageReport(damageInfo, this, before - combinedHealth);
             GlobalEventManager.ServerDamageDealt(report);
             if (!alive) Die(report);
         }
@@ -140,7 +140,7 @@ namespace RoR2
             damageInfo.damageType.damageType |= DamageType.BypassArmor;
             float before = combinedHealth;
             health = barrier = 0f;
-            var report = new DamageReport(damageInfo, this, before, before);
+            var report = new DamageReport(damageInfo, this, before);
             GlobalEventManager.ServerDamageDealt(report);
             Die(report);
         }

@@ -30,10 +30,6 @@ namespace On.RoR2
         public delegate void hook_OnBuffFirstStackGained(orig_OnBuffFirstStackGained orig, global::RoR2.CharacterBody self, global::RoR2.BuffDef buffDef);
         public static event hook_OnBuffFirstStackGained OnBuffFirstStackGained;
 
-        public delegate void orig_OnBuffFinalStackLost(global::RoR2.CharacterBody self, global::RoR2.BuffDef buffDef);
-        public delegate void hook_OnBuffFinalStackLost(orig_OnBuffFinalStackLost orig, global::RoR2.CharacterBody self, global::RoR2.BuffDef buffDef);
-        public static event hook_OnBuffFinalStackLost OnBuffFinalStackLost;
-
         internal static void CallRecalculateStats(global::RoR2.CharacterBody self, orig_RecalculateStats original)
         {
             HookChain.Build(RecalculateStats, original, (h, next) => s => ((hook_RecalculateStats)h)(next, s))(self);
@@ -42,11 +38,6 @@ namespace On.RoR2
         internal static void CallOnBuffFirstStackGained(global::RoR2.CharacterBody self, global::RoR2.BuffDef buffDef, orig_OnBuffFirstStackGained original)
         {
             HookChain.Build(OnBuffFirstStackGained, original, (h, next) => (s, b) => ((hook_OnBuffFirstStackGained)h)(next, s, b))(self, buffDef);
-        }
-
-        internal static void CallOnBuffFinalStackLost(global::RoR2.CharacterBody self, global::RoR2.BuffDef buffDef, orig_OnBuffFinalStackLost original)
-        {
-            HookChain.Build(OnBuffFinalStackLost, original, (h, next) => (s, b) => ((hook_OnBuffFinalStackLost)h)(next, s, b))(self, buffDef);
         }
     }
 

@@ -58,24 +58,5 @@ namespace RoR2
         public HurtBox[] hurtBoxes = new HurtBox[0];
         public HurtBox mainHurtBox;
         public int bullseyeCount;
-
-        private void Awake()
-        {
-            if (hurtBoxes == null || hurtBoxes.Length == 0) hurtBoxes = GetComponentsInChildren<HurtBox>(true);
-            if (!mainHurtBox && hurtBoxes.Length > 0) mainHurtBox = hurtBoxes[0];
-            bullseyeCount = 0;
-            for (short i = 0; i < hurtBoxes.Length; i++)
-            {
-                if (!hurtBoxes[i]) continue;
-                hurtBoxes[i].hurtBoxGroup = this;
-                hurtBoxes[i].indexInGroup = i;
-                if (hurtBoxes[i].isBullseye) bullseyeCount++;
-            }
-            if (bullseyeCount == 0 && mainHurtBox)
-            {
-                mainHurtBox.isBullseye = true;
-                bullseyeCount = 1;
-            }
-        }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the game's teams: TeamIndex, TeamMask, TeamComponent, TeamManager (team levels), FriendlyFireManager (friendly fire off).
+// Stand-in for the game's teams: TeamIndex, TeamMask, TeamComponent, TeamManager (who is an enemy), FriendlyFireManager (friendly fire off).
 using UnityEngine;
 
 namespace RoR2
@@ -68,15 +68,6 @@ namespace RoR2
 
     public class TeamManager
     {
-        public static readonly TeamManager instance = new TeamManager();
-
-        private readonly uint[] levels = { 1, 1, 1, 1, 1 };
-
-        public uint GetTeamLevel(TeamIndex teamIndex)
-        {
-            return teamIndex >= 0 && teamIndex < TeamIndex.Count ? levels[(int)teamIndex] : 1u;
-        }
-
         public static bool IsTeamEnemy(TeamIndex teamA, TeamIndex teamB)
         {
             return teamA != teamB || teamA == TeamIndex.None;

@@ -6,10 +6,9 @@ namespace RoR2
 {
     public static class Util
     {
-        public static uint PlaySound(string soundString, GameObject gameObject)
+        public static void PlaySound(string soundString, GameObject gameObject)
         {
-            if (string.IsNullOrEmpty(soundString)) return 0u;
-            return AkSoundEngine.PostEvent(soundString, gameObject);
+            if (!string.IsNullOrEmpty(soundString)) AkSoundEngine.PostEvent(soundString, gameObject);
         }
 
         public static bool CheckRoll(float percentChance, CharacterMaster effectOriginMaster = null)
@@ -20,11 +19,6 @@ namespace RoR2
         public static Quaternion QuaternionSafeLookRotation(Vector3 forward)
         {
             return forward.sqrMagnitude > Mathf.Epsilon ? Quaternion.LookRotation(forward) : Quaternion.identity;
-        }
-
-        public static Quaternion QuaternionSafeLookRotation(Vector3 forward, Vector3 upwards)
-        {
-            return forward.sqrMagnitude > Mathf.Epsilon ? Quaternion.LookRotation(forward, upwards) : Quaternion.identity;
         }
 
         /// <summary>The nearest hit along the ray that is not one of the body's own colliders or hurtboxes.</summary>

@@ -71,18 +71,6 @@ namespace RoR2
             return -1;
         }
 
-        public int FindChildIndex(Transform childTransform)
-        {
-            for (int i = 0; i < transformPairs.Length; i++)
-            {
-                if (transformPairs[i].transform == childTransform)
-                {
-                    return i;
-                }
-            }
-            return -1;
-        }
-
         public Transform FindChild(int childIndex)
         {
             return childIndex >= 0 && childIndex < transformPairs.Length ? transformPairs[childIndex].transform : null;

@@ -1,4 +1,4 @@
-// Stand-in for the game (RoR2): the base game's own assets (a survivor, three monsters and their masters, the knife projectile, the sniper tracer, the crosshair, buffs and items) built as plain objects and registered by address.
+// Stand-in for the game (RoR2): the base game's own assets (the Commando body, three monsters and their masters, the knife projectile, the sniper tracer, the crosshair, buffs and items) built as plain objects and registered by address.
 using System;
 using System.Collections;
 using EntityStates;
@@ -142,16 +142,6 @@ namespace RoR2
 
             GameObject commando = Body("CommandoBody", "COMMANDO_BODY_NAME", 110f, 12f, 7f, false, typeof(Strike), "RoR2/Base/Commando/CommandoBody.prefab");
             commando.GetComponent<CharacterDeathBehavior>().deathState = new SerializableEntityStateType(typeof(EntityStates.Commando.DeathState));
-            GameObject display = Asset("CommandoDisplay");
-            Child(display, "mdlCommandoDualies").AddComponent<Animator>();
-            Addressables.Register("RoR2/Base/Commando/CommandoDisplay.prefab", display);
-            SurvivorDef survivor = ScriptableObject.CreateInstance<SurvivorDef>();
-            survivor.name = survivor.cachedName = "Commando";
-            survivor.bodyPrefab = commando;
-            survivor.displayPrefab = display;
-            survivor.displayNameToken = "COMMANDO_BODY_NAME";
-            survivor.desiredSortPosition = 1f;
-            pack.survivorDefs.Add(survivor);
             Language.english.SetStringByToken("COMMANDO_BODY_NAME", "Commando");
 
             playerMaster = Asset("CommandoMaster", typeof(CharacterMaster), typeof(Inventory), typeof(MinionOwnership), typeof(PlayerCharacterMasterController));

@@ -49,11 +49,6 @@ namespace RoR2
             return body ? body.bodyIndex : BodyIndex.None;
         }
 
-        public static BodyIndex FindBodyIndex(CharacterBody body)
-        {
-            return body ? body.bodyIndex : BodyIndex.None;
-        }
-
         public static GameObject FindBodyPrefab(string bodyName)
         {
             return GetBodyPrefab(FindBodyIndex(bodyName));
@@ -73,8 +68,6 @@ namespace RoR2
             }
 
             public static explicit operator int(MasterIndex m) => m.i;
-            public static bool operator ==(MasterIndex a, MasterIndex b) => a.i == b.i;
-            public static bool operator !=(MasterIndex a, MasterIndex b) => a.i != b.i;
             public override bool Equals(object obj) => obj is MasterIndex m && m.i == i;
             public override int GetHashCode() => i;
         }

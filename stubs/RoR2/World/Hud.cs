@@ -19,7 +19,6 @@ namespace RoR2.UI
         public GameObject mainContainer;
         public SkillIcon[] skillIcons = new SkillIcon[0];
         public CameraRigController cameraRigController;
-        public CharacterMaster targetMaster;
 
         public GameObject targetBodyObject { get; private set; }
 
@@ -79,15 +78,12 @@ namespace RoR2.UI
         private void Update()
         {
             targetBodyObject = cameraRigController ? cameraRigController.target : null;
-            CharacterBody body = targetBodyObject ? targetBodyObject.GetComponent<CharacterBody>() : null;
-            targetMaster = body ? body.master : null;
             if (mainContainer) mainContainer.SetActive(!cameraRigController || cameraRigController.isHudAllowed);
             SkillLocator skills = targetBodyObject ? targetBodyObject.GetComponent<SkillLocator>() : null;
             foreach (SkillIcon icon in skillIcons)
             {
                 if (!icon) continue;
                 icon.targetSkill = skills ? skills.GetSkill(icon.targetSkillSlot) : null;
-                icon.playerCharacterMasterController = targetMaster ? targetMaster.playerCharacterMasterController : null;
             }
         }
     }
@@ -97,7 +93,6 @@ namespace RoR2.UI
     {
         public GenericSkill targetSkill;
         public SkillSlot targetSkillSlot;
-        public PlayerCharacterMasterController playerCharacterMasterController;
         public Image iconImage;
         public RawImage cooldownRemapPanel;
         public TextMeshProUGUI cooldownText;

@@ -195,11 +195,6 @@ namespace RoR2
             if (itemDef) RemoveItem(itemDef.itemIndex, count);
         }
 
-        public void CopyItemsFrom(Inventory other)
-        {
-            CopyItemsFrom(other, defaultItemCopyFilterDelegate);
-        }
-
         /// <summary>Replaces the stacks of every item passing the filter with the other inventory's.</summary>
         public void CopyItemsFrom(Inventory other, Func<ItemIndex, bool> filter)
         {

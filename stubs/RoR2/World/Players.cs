@@ -1,6 +1,5 @@
 // Stand-in for the game (RoR2): the local player — NetworkUser, its loadout, LocalUserManager and PlayerCharacterMasterController (copies the host's input into the body's input bank).
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using UnityEngine;
 
 namespace RoR2
@@ -18,9 +17,6 @@ namespace RoR2
 
     public class NetworkUser : MonoBehaviour
     {
-        static readonly List<NetworkUser> instancesList = new List<NetworkUser>();
-        public static readonly ReadOnlyCollection<NetworkUser> readOnlyInstancesList = instancesList.AsReadOnly();
-
         public string userName = "Player";
         public bool isLocalPlayer = true;
         public CharacterMaster master;
@@ -31,16 +27,6 @@ namespace RoR2
         public CharacterBody GetCurrentBody()
         {
             return master ? master.GetBody() : null;
-        }
-
-        private void OnEnable()
-        {
-            instancesList.Add(this);
-        }
-
-        private void OnDisable()
-        {
-            instancesList.Remove(this);
         }
     }
 

@@ -16,17 +16,12 @@ public static class AkSoundEngine
     public struct PostedEvent
     {
         public string name;
-        public uint id;
         public GameObject gameObject;
-        public uint playingId;
-        public float time;
     }
 
     public const ulong AK_INVALID_GAME_OBJECT = ulong.MaxValue;
 
-    static readonly Dictionary<uint, string> names = new Dictionary<uint, string>();
     static readonly List<string> basePaths = new List<string>();
-    static uint lastPlayingId;
 
     /// <summary>Every event posted, in order (stand-in only).</summary>
     public static readonly List<PostedEvent> posted = new List<PostedEvent>();
@@ -46,27 +41,12 @@ public static class AkSoundEngine
             hash *= 16777619;
             hash ^= (byte)c;
         }
-        names[hash] = in_pszString;
         return hash;
     }
 
-    public static uint PostEvent(string in_pszEventName, GameObject in_gameObjectID)
+    public static void PostEvent(string in_pszEventName, GameObject in_gameObjectID)
     {
-        uint id = GetIDFromString(in_pszEventName);
-        return Record(in_pszEventName, id, in_gameObjectID);
-    }
-
-    public static uint PostEvent(uint in_eventID, GameObject in_gameObjectID)
-    {
-        names.TryGetValue(in_eventID, out string name);
-        return Record(name, in_eventID, in_gameObjectID);
-    }
-
-    static uint Record(string name, uint id, GameObject gameObject)
-    {
-        if (id == 0) return 0;
-        posted.Add(new PostedEvent { name = name, id = id, gameObject = gameObject, playingId = ++lastPlayingId, time = Time.time });
-        return lastPlayingId;
+        posted.Add(new PostedEvent { name = in_pszEventName, gameObject = in_gameObjectID });
     }
 
     public static AKRESULT AddBasePath(string in_pszBasePath)
