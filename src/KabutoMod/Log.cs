@@ -25,9 +25,7 @@ namespace KabutoMod
 
         static void Write(LogLevel level, string message)
         {
-            // Before the plugin has started there is no logger; the console still gets the line.
-            if (logger != null) logger.Log(level, message);
-            else System.Console.WriteLine($"[{level}: KabutoMod] {message}");
+            logger.Log(level, message);
         }
     }
 }

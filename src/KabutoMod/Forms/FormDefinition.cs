@@ -5,12 +5,10 @@ using RoR2;
 using RoR2.Skills;
 using UnityEngine;
 
-namespace KabutoMod.Forms
-{
+namespace KabutoMod.Forms {
     // A character's second form: its buffs, gauge, key, skills, looks and what happens on the
     // server when it ends. Registered with FormController.Register.
-    public class FormDefinition
-    {
+    public class FormDefinition {
         public string bodyName;            // the body that has this form
         public BuffDef formBuff;           // worn while transformed
         public BuffDef gaugeBuff;          // its count mirrors the gauge, for clients and the HUD
@@ -39,15 +37,13 @@ namespace KabutoMod.Forms
         public Action<CharacterBody, Transform, bool> onVisuals; // body, model, shown
 
         // The form's damage multiplier on this body: its power while transformed, else 1.
-        public float PowerOf(CharacterBody body)
-        {
+        public float PowerOf(CharacterBody body) {
             return body && formBuff && body.HasBuff(formBuff) ? power : 1f;
         }
     }
 
     // Marks the form's own states: when the form ends, any machine still running one of them
     // goes back to its main state.
-    public interface IFormState
-    {
+    public interface IFormState {
     }
 }

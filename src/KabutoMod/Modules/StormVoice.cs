@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
 
 namespace KabutoMod.Modules
@@ -23,11 +22,6 @@ namespace KabutoMod.Modules
             AkSoundEngine.AddBasePath(Asset.folder);
             foreach (string bank in banks)
             {
-                if (!File.Exists(Path.Combine(Asset.folder, bank)))
-                {
-                    Log.Error($"sound bank {bank} not found in {Asset.folder}");
-                    continue;
-                }
                 AKRESULT result = AkSoundEngine.LoadBank(bank, out uint _);
                 if (result != AKRESULT.AK_Success)
                 {

@@ -139,7 +139,7 @@ namespace KabutoMod.Modules.Characters
         }
 
         // Every hurtbox of the model joins the model's group and answers to the body's health.
-        // A model without one gets a main hurtbox the size of the body's capsule.
+        // A model without one gets one on its MainHurtbox child, the size of the body's capsule.
         void SetupHurtBoxes()
         {
             HurtBoxGroup group = Asset.GetOrAdd<HurtBoxGroup>(characterModelObject);
@@ -163,17 +163,6 @@ namespace KabutoMod.Modules.Characters
         HurtBox MainHurtBox()
         {
             Transform spot = FindChild(characterModelObject, "MainHurtbox");
-            if (!spot)
-            {
-                // Built inactive, so nothing of it wakes before it is part of the prefab.
-                GameObject holder = new GameObject("MainHurtbox");
-                holder.SetActive(false);
-                spot = holder.transform;
-                spot.SetParent(characterModelObject.transform, false);
-                CapsuleCollider capsule = bodyPrefab.GetComponent<CapsuleCollider>();
-                spot.position = capsule ? bodyPrefab.transform.TransformPoint(capsule.center) : bodyPrefab.transform.position;
-                holder.SetActive(true);
-            }
             if (!spot.GetComponent<Collider>())
             {
                 CapsuleCollider shape = spot.gameObject.AddComponent<CapsuleCollider>();

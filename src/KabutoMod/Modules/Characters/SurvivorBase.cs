@@ -20,12 +20,16 @@ namespace KabutoMod.Modules.Characters
             InitializeSurvivor();
         }
 
-        // The bundle's display model (else a copy of the body's model), kept as an asset and
-        // wearing the same materials.
+        // The bundle's display model, kept as an asset and wearing the same materials; without
+        // it displayPrefab stays null.
         protected void InitializeDisplayPrefab()
         {
             GameObject source = assetBundle.LoadAsset<GameObject>(displayPrefabName);
-            if (!source) source = characterModelObject;
+            if (!source)
+            {
+                Log.ErrorAssetBundle(displayPrefabName, assetBundle.name);
+                return;
+            }
             displayPrefab = PrefabAPI.InstantiateClone(source, displayPrefabName, false);
             CharacterModel model = Asset.GetOrAdd<CharacterModel>(displayPrefab);
             model.body = null;
