@@ -38,7 +38,6 @@ namespace RoR2
         public HealthComponent healthComponent;
         public bool isBullseye;
         public HurtBoxGroup hurtBoxGroup;
-        public short indexInGroup = -1;
 
         public Collider collider => GetComponent<Collider>();
 
@@ -57,6 +56,5 @@ namespace RoR2
     {
         public HurtBox[] hurtBoxes = new HurtBox[0];
         public HurtBox mainHurtBox;
-        public int bullseyeCount;
     }
 }

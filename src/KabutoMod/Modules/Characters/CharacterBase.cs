@@ -151,13 +151,11 @@ namespace KabutoMod.Modules.Characters
             {
                 boxes[i].healthComponent = health;
                 boxes[i].hurtBoxGroup = group;
-                boxes[i].indexInGroup = (short)i;
                 boxes[i].gameObject.layer = LayerIndex.entityPrecise.intVal;
             }
             boxes[0].isBullseye = true;
             group.hurtBoxes = boxes;
             group.mainHurtBox = boxes[0];
-            group.bullseyeCount = boxes.Count(box => box.isBullseye);
         }
 
         HurtBox MainHurtBox()
