@@ -39,7 +39,7 @@ namespace KabutoMod.Survivors.Kabuto {
         /// Each property here is expression-bodied, so StormVoice.Sfx runs again on every read
         /// instead of once at startup.
         /// </summary>
-        public static string throwSnake => StormVoice.Sfx(null, "Play_acrid_m2_shoot");
+        public static string throwSnake => StormVoice.Sfx(KabutoSfx.Throw, "Play_acrid_m2_shoot");
         public static string bite => StormVoice.Sfx(KabutoSfx.Bite, "Play_acrid_m1_hit");
         public static string fang => StormVoice.Sfx(KabutoSfx.Fang, "Play_acrid_m1_hit");
         public static string bury => StormVoice.Sfx(KabutoSfx.Bury, "Play_acrid_shift_land");

@@ -117,7 +117,7 @@ namespace KabutoMod.Survivors.Kabuto
                 $"and leap at them, cutting for " +
                 $"<style=cIsDamage>{P(1.5f)}%</style>. " +
                 $"You run <style=cIsUtility>+{P(0.4f)}% faster" +
-                $"</style> for {3.5f:0}s.");
+                $"</style> for {3.5f:0.#}s.");
 
 
             Language.Add(prefix + "SPECIAL_NAME", "Kuchiyose: Edo Tensei");
@@ -336,7 +336,7 @@ namespace KabutoMod.Survivors.Kabuto
                     $"</style> y saltan a cortarlos por <style=cIsDamage>" +
                     $"{P(1.5f)}%</style>. Corres un <style=" +
                     $"cIsUtility>+{P(0.4f)}%</style> más rápido " +
-                    $"{3.5f:0}s.", lang);
+                    $"{3.5f:0.#}s.", lang);
 
 
                 Language.Add(prefix + "SPECIAL_NAME", "Kuchiyose: Edo Tensei", lang);

@@ -221,7 +221,7 @@ namespace KabutoMod.Survivors.Kabuto.Components {
                 if (!ownerBody || !target || !target.healthComponent || !target.healthComponent.alive) return;
                 BlastAttack attack = new BlastAttack {
                     attacker = owner,
-                    inflictor = gameObject ? gameObject : owner,
+                    inflictor = this ? gameObject : owner,
                     teamIndex = ownerBody.teamComponent.teamIndex,
                     attackerFiltering = AttackerFiltering.NeverHitSelf,
                     position = target.transform.position,

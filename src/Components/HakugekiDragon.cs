@@ -35,6 +35,8 @@ namespace KabutoMod.Survivors.Kabuto.Components
 
         private readonly List<Bone> bones = new List<Bone>();
         private readonly List<Transform[]> whiskers = new List<Transform[]>();
+        // Each whisker link's rest place under its parent, as found.
+        private readonly Dictionary<Transform, Vector3> whiskerRest = new Dictionary<Transform, Vector3>();
 
         private Renderer orb;       // the bright core of the mesh
         private Transform orbLight; // and a point light at it
@@ -159,6 +161,13 @@ namespace KabutoMod.Survivors.Kabuto.Components
                 if (chain[0])
                 {
                     whiskers.Add(chain);
+                    foreach (Transform link in chain)
+                    {
+                        if (link)
+                        {
+                            whiskerRest[link] = link.localPosition;
+                        }
+                    }
                 }
             }
         }
@@ -377,6 +386,15 @@ namespace KabutoMod.Survivors.Kabuto.Components
                     continue;
                 }
 
+                // Each link is first put back at rest: with the animator off nothing else does,
+                // and each frame would pull it in again.
+                foreach (Transform link in links)
+                {
+                    if (link != null)
+                    {
+                        link.localPosition = whiskerRest[link];
+                    }
+                }
                 Vector3 anchor = links[0].position;
                 // All links are read before any is moved, so moving one link cannot change the
                 // reading of a later link that hangs under it.

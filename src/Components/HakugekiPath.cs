@@ -212,7 +212,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
             float[] spreads = { -45f, 45f, 0f };
             float[] dips = { 20f, 20f, 45f };
             Vector3 fanned = Quaternion.AngleAxis(spreads[index % 3], Vector3.up) * aim.normalized;
-            return Quaternion.AngleAxis(-dips[index % 3], right) * fanned;
+            return Quaternion.AngleAxis(-dips[index % 3], Quaternion.AngleAxis(spreads[index % 3], Vector3.up) * right) * fanned;
         }
     }
 }

@@ -318,7 +318,7 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
         public override void OnEnter()
         {
             int index = step % KabutoStaticValues.strikeDamage.Length;
-            duration = KabutoStaticValues.strikeDuration[index] / attackSpeedStat;
+            duration = KabutoStaticValues.strikeDuration[index] / characterBody.attackSpeed;
             damage = KabutoStaticValues.strikeDamage[index];
             biting = index == 2;
             hitTimes = biting
@@ -339,7 +339,7 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
         public override void OnEnter()
         {
             // Damage and timing are the same at every step; the step only picks the animation.
-            duration = 0.45f / attackSpeedStat;
+            duration = 0.45f / characterBody.attackSpeed;
             damage = 1.6f;
             hitTimes = new[] { 0.4f };
             base.OnEnter();

@@ -225,6 +225,21 @@ namespace KabutoMod.Tests
             AssertCoefficient(1.6f, Assert.Single(By(play, DamageSource.Primary)), play.kabuto.damage);
         }
 
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void SnakeStrikesQuickenWithAttackSpeed(bool midair)
+        {
+            var play = Snake(100f);
+            play.kabuto.baseAttackSpeed = 2f;
+            play.kabuto.RecalculateStats();
+            play.Do("spawn normal 0 0 4", "aim 0 1 4");
+            if (midair) play.Do("hold jump", "wait 0.15", "release jump");
+            // At twice the speed the bite lands at 0.1 s, not 0.2 s (0.09 s, not 0.18 s, midair).
+            play.Do("tap primary", "wait 0.05");
+            Assert.Single(By(play, DamageSource.Primary));
+        }
+
         [Fact]
         public void TheNestBitesFourTimesAndThrowsTheVictimUp()
         {
@@ -276,6 +291,21 @@ namespace KabutoMod.Tests
             play.Do("aim 0 1 8", "move " + move, "tap utility");
             var animator = play.kabuto.modelLocator.modelTransform.GetComponent<Animator>();
             Assert.True(animator.GetCurrentAnimatorStateInfo(animator.GetLayerIndex("FullBody, Override")).IsName(clip));
+        }
+
+        [Fact]
+        public void TheDragonsWhiskersKeepAPartOfTheirReach()
+        {
+            var play = new Play();
+            var dragon = UnityEngine.Object.Instantiate(KabutoAssets.dragonEffect);
+            Transform root = new GameObject("l mustache bone01").transform;
+            root.SetParent(dragon.transform, false);
+            Transform tip = new GameObject("l mustache bone02").transform;
+            tip.SetParent(root, false);
+            tip.localPosition = new Vector3(2f, 0f, 0f);
+            // A link 2 units from its root ends 0.3 away, however many frames pass.
+            play.Do("wait 0.1");
+            Assert.Equal(0.3f, Vector3.Distance(root.position, tip.position), 3);
         }
 
         [Fact]

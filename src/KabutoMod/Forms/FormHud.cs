@@ -73,6 +73,12 @@ namespace KabutoMod.Forms {
                 lastTarget = target;
                 targetBody = target ? target.GetComponent<CharacterBody>() : null;
                 definition = FormController.DefinitionOf(targetBody);
+                // A built slot's tooltip is set again, as the new target's form may be another.
+                if (tooltip && definition != null) {
+                    tooltip.titleToken = definition.nameToken;
+                    tooltip.bodyToken = definition.descriptionToken;
+                    tooltip.titleColor = definition.color;
+                }
                 // This is cleared on every target change so that a body whose gauge is already
                 // usable does not flash on its first frame.
                 primed = false;
@@ -197,7 +203,8 @@ namespace KabutoMod.Forms {
 
             // Hovering the slot reads the form's name and description.
             if (tooltip) {
-                // The tokens are set once here. The body text is overridden every frame in Update.
+                // The tokens are set here and on each target change. The body text is overridden
+                // every frame in Update.
                 tooltip.titleToken = definition.nameToken;
                 tooltip.bodyToken = definition.descriptionToken;
                 tooltip.titleColor = definition.color;
