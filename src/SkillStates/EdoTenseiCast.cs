@@ -39,7 +39,7 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
                 if (Networking.NetworkServer.active)
                 {
                     Components.EdoTensei.Cast(characterBody);
-                    Components.Passive.Jutsu(characterBody, 12f);
+                    Components.Passive.Jutsu(characterBody, KabutoStaticValues.gaugePerEdo);
                 }
             }
             if (isAuthority && fixedAge >= duration) outer.SetNextStateToMain();

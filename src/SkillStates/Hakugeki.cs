@@ -26,7 +26,7 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
       PlayAnimation("Gesture, Override", "SnakeHakugeki", "ThrowBomb.playbackRate", 1.375f, 0f);
       StormVoice.Say(gameObject, KabutoVoiceLines.Roar, 1f, true);
       // Adds 0.2 per energy buff stack. Three stacks give +0.6, so a coefficient of 3.1.
-      if (isAuthority) energyBonus = 0.6f * characterBody.GetBuffCount(KabutoBuffs.energyBuff) / 3f;
+      if (isAuthority) energyBonus = KabutoStaticValues.roarPerEnergy * characterBody.GetBuffCount(KabutoBuffs.energyBuff) / KabutoStaticValues.roarDragons;
       if (NetworkServer.active) Passive.SpendEnergy(characterBody);
     }
 
@@ -34,25 +34,25 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
     {
       base.FixedUpdate();
       // A loop rather than an if, so one long frame can launch several overdue strikes.
-      while (launched < 3 && fixedAge >= 0.42f + launched * 0.08f)
+      while (launched < KabutoStaticValues.roarDragons && fixedAge >= KabutoStaticValues.roarLaunchAt + launched * KabutoStaticValues.roarLaunchGap)
         Launch(launched++);
-      if (isAuthority && fixedAge >= 1.1f) outer.SetNextStateToMain();
+      if (isAuthority && fixedAge >= KabutoStaticValues.roarDuration) outer.SetNextStateToMain();
     }
 
     public override void OnExit()
     {
-      if (fixedAge < 1.1f) PlayCrossfade("Gesture, Override", "BufferEmpty", 0.15f);
+      if (fixedAge < KabutoStaticValues.roarDuration) PlayCrossfade("Gesture, Override", "BufferEmpty", 0.15f);
       base.OnExit();
     }
 
     private void PickTargets()
     {
-      aimedAt = Targets.AimPoint(gameObject, GetAimRay(), 60f);
-      foreach (HurtBox h in Targets.Near(GetTeam(), characterBody.corePosition, 60f))
+      aimedAt = Targets.AimPoint(gameObject, GetAimRay(), KabutoStaticValues.roarRange);
+      foreach (HurtBox h in Targets.Near(GetTeam(), characterBody.corePosition, KabutoStaticValues.roarRange))
       {
         // At most three targets. Fewer are reused in turn through index % count, so two targets
         // get 0, 1, 0.
-        if (targets.Count >= 3) return;
+        if (targets.Count >= KabutoStaticValues.roarDragons) return;
         targets.Add(h);
       }
     }
@@ -94,14 +94,14 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
       strike.path = new HakugekiPath(spawnPoint, aimed, body, hold);
       strike.attacker = gameObject;
       strike.team = GetTeam();
-      strike.damage = (2.5f + energyBonus) * damageStat;
+      strike.damage = (KabutoStaticValues.roarDamage + energyBonus) * damageStat;
       strike.crit = RollCrit();
     }
 
     public override InterruptPriority GetMinimumInterruptPriority()
     {
       // It can be interrupted once all three strikes are out.
-      return launched < 3 ? InterruptPriority.PrioritySkill : InterruptPriority.Any;
+      return launched < KabutoStaticValues.roarDragons ? InterruptPriority.PrioritySkill : InterruptPriority.Any;
     }
   }
 }

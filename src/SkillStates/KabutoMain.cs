@@ -201,7 +201,7 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
                 StopClimbing();
                 //Topping a wall hands you up and a little over, if you kept jumping across it
                 if (wantsToClimb && risingOff && FindWall(shinHeight, awayFromWall, out _))
-                    characterMotor.velocity = Vector3.up * Mathf.Max(9f, ClimbSpeed())
+                    characterMotor.velocity = Vector3.up * Mathf.Max(KabutoStaticValues.climbLedgeBoost, ClimbSpeed())
                         + awayFromWall * characterBody.moveSpeed * ledgeForwardCoefficient;
             }
         }
@@ -247,13 +247,13 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
         //The move speed read off the body, with the sprint factor applied when not sprinting.
         float ClimbSpeed()
         {
-            if (!characterBody) return moveSpeedStat * 1.25f;
+            if (!characterBody) return moveSpeedStat * KabutoStaticValues.climbSpeedCoefficient;
 
             float speed = characterBody.moveSpeed;
             if (!characterBody.isSprinting) speed *= characterBody.sprintingSpeedMultiplier;
             // Example: moveSpeed 7 with a sprint multiplier of 1.45 while not sprinting gives 7 ×
             // 1.45 × 1.25 ≈ 12.7.
-            return speed * 1.25f;
+            return speed * KabutoStaticValues.climbSpeedCoefficient;
         }
 
         void StopClimbing()
@@ -368,7 +368,7 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
             }
 
             Vector3 origin = characterBody.footPosition + Vector3.up * height;
-            float radius = characterMotor.capsuleRadius + 0.6f;
+            float radius = characterMotor.capsuleRadius + KabutoStaticValues.climbWallDistance;
             return Physics.Raycast(origin, direction.normalized, out hit, radius,
                 (int)LayerIndex.world.mask, QueryTriggerInteraction.Ignore)
                 && Mathf.Abs(hit.normal.y) < maxWallNormalUp;
@@ -417,7 +417,7 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
         void UpdateWallAnimation()
         {
             Animator animator = modelAnimator;
-            bool moving = wallVelocity.magnitude > 0.5f;
+            bool moving = wallVelocity.magnitude > stillSpeed;
 
             string wanted = null;
             if (climbing)

@@ -29,7 +29,7 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
             base.OnEnter();
             // At attack speed 1 a throw takes 0.55s and the dart leaves at about 0.229s (5/12 of
             // it). At speed 2 these are 0.275s and 0.115s.
-            duration = 0.55f / attackSpeedStat;
+            duration = KabutoStaticValues.dartDuration / attackSpeedStat;
             fireTime = duration * 0.41666666f;
             StartAimMode(2f);
             // Even steps throw left, odd steps right: over four steps that is L, R, L, R.
@@ -61,10 +61,10 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
             Transform muzzle = cl ? cl.FindChild(leftHand ? "MuzzleLeft" : "Muzzle") : null;
             if (muzzle) origin = muzzle.position;
 
-            HurtBox crosshair = Targets.UnderCrosshair(gameObject, GetTeam(), ray, 40f, 9f, true);
+            HurtBox crosshair = Targets.UnderCrosshair(gameObject, GetTeam(), ray, KabutoStaticValues.dartRange, KabutoStaticValues.dartAssist, true);
             // The crosshair target wins. Otherwise the dart aims at the point the ray finds within
             // 40.
-            Vector3 to = (crosshair ? crosshair.transform.position : Targets.AimPoint(gameObject, ray, 40f)) - origin;
+            Vector3 to = (crosshair ? crosshair.transform.position : Targets.AimPoint(gameObject, ray, KabutoStaticValues.dartRange)) - origin;
             // If the target is nearer than 0.5 (0.25 is 0.5 squared) or behind the aim, the dart
             // flies straight along the aim ray.
             if (to.sqrMagnitude < 0.25f || Vector3.Dot(to, ray.direction) <= 0f) to = ray.direction;
@@ -75,7 +75,7 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
                 position         = origin,
                 rotation         = Util.QuaternionSafeLookRotation(to.normalized),
                 owner            = gameObject,
-                damage           = 2.2f * damageStat,
+                damage           = KabutoStaticValues.dartDamage * damageStat,
                 force            = 400f,
                 crit             = RollCrit()
             });
@@ -107,12 +107,12 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
             base.OnEnter();
             StartAimMode(1f);
             leftHand = true;
-            KabutoAnimator.PlayThrow(GetModelAnimator(), 0, 0.45f, 1f);
+            KabutoAnimator.PlayThrow(GetModelAnimator(), 0, KabutoStaticValues.trapThrowDuration, 1f);
             ThrowPose throwPose = ThrowPose.Of(GetModelTransform());
-            if (throwPose) throwPose.Throw(0.45f);         // the arm winds back through each throw
+            if (throwPose) throwPose.Throw(KabutoStaticValues.trapThrowDuration);         // the arm winds back through each throw
             Modules.StormVoice.Say(gameObject, KabutoVoiceLines.Attack, 0.5f, false);
             // Passive.Jutsu runs only on the server, once per throw.
-            if (NetworkServer.active) Components.Passive.Jutsu(characterBody, 3f);
+            if (NetworkServer.active) Components.Passive.Jutsu(characterBody, KabutoStaticValues.gaugePerTrap);
         }
 
         public override void FixedUpdate()
@@ -120,8 +120,8 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
             base.FixedUpdate();
             // Fixed timings of 0.2s release and 0.45s end, unscaled by attack speed, unlike the
             // darts.
-            if (!thrown && fixedAge >= 0.2f) Throw();
-            if (isAuthority && fixedAge >= 0.45f) outer.SetNextStateToMain();
+            if (!thrown && fixedAge >= KabutoStaticValues.trapThrowAt) Throw();
+            if (isAuthority && fixedAge >= KabutoStaticValues.trapThrowDuration) outer.SetNextStateToMain();
         }
 
         void Throw()
@@ -136,12 +136,12 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
             Transform muzzle = cl ? cl.FindChild(leftHand ? "MuzzleLeft" : "Muzzle") : null;
             if (muzzle) origin = muzzle.position;
 
-            Vector3 to = Targets.AimPoint(gameObject, ray, 60f) - origin;
+            Vector3 to = Targets.AimPoint(gameObject, ray, KabutoStaticValues.trapAimRange) - origin;
             // The fallback lobs 5 ahead, which also keeps the flight time below above zero.
             if (to.sqrMagnitude < 0.25f || Vector3.Dot(to, ray.direction) <= 0f) to = ray.direction * 5f;
 
             // a ballistic arc that lands on the aim point, flight time set by a 60 m/s pace
-            float time = to.magnitude / 60f;
+            float time = to.magnitude / KabutoStaticValues.trapThrowSpeed;
             // Adds an upward lift of 0.5·|g|·time. At 0.5s that is a quarter of |g| on top of the
             // straight 60 m/s.
             Vector3 velocity = to / time - 0.5f * Physics.gravity * time;

@@ -27,7 +27,7 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
             base.OnEnter();
             StartAimMode(1.5f, false);
             PlayAnimation("Gesture, Override", "SnakeNest",
-                "ThrowBomb.playbackRate", 0.55f, 0f);
+                "ThrowBomb.playbackRate", KabutoStaticValues.nestDuration, 0f);
             Util.PlaySound(KabutoSounds.summon, gameObject);
             StormVoice.SayInTurn(gameObject, KabutoVoiceLines.Bite, "m2", true);
         }
@@ -37,14 +37,14 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
             base.FixedUpdate();
             // The bites land 0.28, 0.40, 0.52 and 0.64 s after the cast, past the end of the state
             // at 0.55 s. That is why Bite is static and only gets copied values.
-            if (!cast && fixedAge >= 0.18f) Cast();
-            if (isAuthority && fixedAge >= 0.55f) outer.SetNextStateToMain();
+            if (!cast && fixedAge >= KabutoStaticValues.nestCastAt) Cast();
+            if (isAuthority && fixedAge >= KabutoStaticValues.nestDuration) outer.SetNextStateToMain();
         }
 
         public override void OnExit()
         {
             //The gesture must not outlive an interrupted state
-            if (fixedAge < 0.55f) PlayCrossfade("Gesture, Override", "BufferEmpty", 0.15f);
+            if (fixedAge < KabutoStaticValues.nestDuration) PlayCrossfade("Gesture, Override", "BufferEmpty", 0.15f);
             base.OnExit();
         }
 
@@ -55,11 +55,11 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
             if (!isAuthority) return;
 
             Ray ray = GetAimRay();
-            HurtBox under = Targets.UnderCrosshair(gameObject, GetTeam(), ray, 40f, 6f, true);
+            HurtBox under = Targets.UnderCrosshair(gameObject, GetTeam(), ray, KabutoStaticValues.nestRange, 6f, true);
 
             Vector3 point = under
                 ? under.healthComponent.body.footPosition
-                : Targets.AimPoint(gameObject, ray, 40f);
+                : Targets.AimPoint(gameObject, ray, KabutoStaticValues.nestRange);
             //Snapped to the ground
             point = Targets.Ground(point, 10f);
 
@@ -70,12 +70,12 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
             GameObject attacker = gameObject;
             TeamIndex team = GetTeam();
             // Damage and crit are rolled once and shared by all four bites.
-            float damage = 1.25f * damageStat;
+            float damage = KabutoStaticValues.nestDamage * damageStat;
             bool crit = RollCrit();
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < KabutoStaticValues.nestBites; i++)
             {
-                bool last = i == 3;
-                Later.Do(0.28f + i * 0.12f, () => Bite(attacker, team, point, damage, crit, last));
+                bool last = i == KabutoStaticValues.nestBites - 1;
+                Later.Do(KabutoStaticValues.nestFirstBite + i * KabutoStaticValues.nestBiteGap, () => Bite(attacker, team, point, damage, crit, last));
             }
         }
 
@@ -90,7 +90,7 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
                 teamIndex = team,
                 attackerFiltering = AttackerFiltering.NeverHitSelf,
                 position = point + Vector3.up * 0.8f,
-                radius = 5f,
+                radius = KabutoStaticValues.nestRadius,
                 falloffModel = BlastAttack.FalloffModel.None,
                 baseDamage = damage,
                 //The early bites push; the last one pops the victim straight up instead

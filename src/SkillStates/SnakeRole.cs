@@ -89,7 +89,7 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
                             new EffectData { origin = characterBody.corePosition, scale = 2f }, true);
                 }
             }
-            if (isAuthority && fixedAge >= 0.6f)
+            if (isAuthority && fixedAge >= KabutoStaticValues.enterDuration)
             {
                 outer.SetNextStateToMain();
             }
@@ -126,7 +126,7 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
             if (!isAuthority) return;
 
             // Leaves at 0.35 s in any case, or from 0.15 s once any ready skill is asked for.
-            if (fixedAge >= 0.35f || fixedAge >= minimumAge
+            if (fixedAge >= KabutoStaticValues.exitDuration || fixedAge >= minimumAge
                 && SkillCancel.Requested(skillLocator, inputBank, true))
                 outer.SetNextStateToMain();
         }
@@ -196,7 +196,7 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
         {
             base.FixedUpdate();
             // The blow sound plays once, at the first whip.
-            if (!swung && hitTimes.Length > 0 && fixedAge >= hitTimes[0] * duration - 0.12f)
+            if (!swung && hitTimes.Length > 0 && fixedAge >= hitTimes[0] * duration - KabutoStaticValues.whipTime)
             {
                 swung = true;
                 Util.PlaySound(biting ? SoundEvents.blowBig : SoundEvents.blow, gameObject);
@@ -204,7 +204,7 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
             // Whips go out 0.12 s before each hit. Hit times are fractions of duration: with
             // duration 0.5 and a hit at 0.4, the whip fires at 0.08 s and the hit at 0.2 s. The
             // loops catch up on several entries in one tick.
-            while (whipsOut < hitTimes.Length && fixedAge >= hitTimes[whipsOut] * duration - 0.12f)
+            while (whipsOut < hitTimes.Length && fixedAge >= hitTimes[whipsOut] * duration - KabutoStaticValues.whipTime)
                 Whip(whipsOut++);
             while (hitsDone < hitTimes.Length && fixedAge >= hitTimes[hitsDone] * duration)
                 Hit(hitsDone++);
@@ -224,17 +224,17 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
         HurtBox PickTarget()
         {
             Ray ray = GetAimRay();
-            HurtBox under = Targets.UnderCrosshair(gameObject, GetTeam(), ray, 16f, 35f, true);
+            HurtBox under = Targets.UnderCrosshair(gameObject, GetTeam(), ray, KabutoStaticValues.whipRange, KabutoStaticValues.whipCrosshairAngle, true);
             if (under) return under;
 
             Vector3 forward = Forward();
             float best = float.MaxValue;
-            foreach (HurtBox box in Targets.Near(GetTeam(), characterBody.corePosition, 16f, true))
+            foreach (HurtBox box in Targets.Near(GetTeam(), characterBody.corePosition, KabutoStaticValues.whipRange, true))
             {
                 Vector3 to = box.transform.position - characterBody.corePosition;
                 to.y = 0f;
                 float angle = to.sqrMagnitude > 0.01f ? Vector3.Angle(forward, to) : 0f;
-                if (angle > 90f) continue;
+                if (angle > KabutoStaticValues.whipCone) continue;
                 // Lower scores win. Example: a target 10° off at 12 m scores 34 and beats one 30°
                 // off at 4 m, which scores 38.
                 float score = angle + to.magnitude * 2f;
@@ -248,7 +248,7 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
         {
             if (!isAuthority) return;
             HurtBox target = PickTarget();
-            Vector3 point = target ? target.transform.position : Targets.AimPoint(gameObject, GetAimRay(), 16f);
+            Vector3 point = target ? target.transform.position : Targets.AimPoint(gameObject, GetAimRay(), KabutoStaticValues.whipRange);
             Vector3 offset = point - characterBody.corePosition;
             //Never lashes under the body
             if (!target && offset.magnitude < 3f)
@@ -288,7 +288,7 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
                 teamIndex = GetTeam(),
                 attackerFiltering = AttackerFiltering.NeverHitSelf,
                 position = point,
-                radius = 3.5f,
+                radius = KabutoStaticValues.whipRadius,
                 falloffModel = BlastAttack.FalloffModel.None,
                 baseDamage = damage * damageStat,
                 baseForce = 200f,
@@ -339,8 +339,8 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
         public override void OnEnter()
         {
             // Damage and timing are the same at every step; the step only picks the animation.
-            duration = 0.45f / characterBody.attackSpeed;
-            damage = 1.6f;
+            duration = KabutoStaticValues.airStrikeDuration / characterBody.attackSpeed;
+            damage = KabutoStaticValues.airStrikeDamage;
             hitTimes = new[] { 0.4f };
             base.OnEnter();
         }

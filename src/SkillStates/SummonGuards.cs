@@ -38,8 +38,8 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
             // the 0.5 s state.
             if (Networking.NetworkServer.active)
             {
-                Components.Passive.Jutsu(characterBody, 6f);
-                characterBody.AddTimedBuff(KabutoBuffs.guardRushBuff, 3.5f);
+                Components.Passive.Jutsu(characterBody, KabutoStaticValues.gaugePerGuards);
+                characterBody.AddTimedBuff(KabutoBuffs.guardRushBuff, KabutoStaticValues.guardSpeedDuration);
                 characterBody.AddTimedBuff(RoR2.RoR2Content.Buffs.HiddenInvincibility, 1.45f);
             }
             if (KabutoAssets.smokePuffEffect)
@@ -66,10 +66,10 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
                 }
             }
             // 0.45 s is also when the glide window closes, so the smoke stops as the glide ends.
-            if (trail && fixedAge >= summonTime + 0.3f) StopTrail();
+            if (trail && fixedAge >= summonTime + KabutoStaticValues.guardDashTime) StopTrail();
 
             // Glide along the aim direction for a short window after the summon
-            if (isAuthority && characterMotor && fixedAge >= summonTime && fixedAge < summonTime + 0.3f)
+            if (isAuthority && characterMotor && fixedAge >= summonTime && fixedAge < summonTime + KabutoStaticValues.guardDashTime)
             {
                 away = Along();
                 // At 36.67 units per second over 0.3 s, the glide covers about 11 units.
@@ -131,7 +131,7 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
             Vector3 side = Vector3.Cross(Vector3.up, aim);
 
             float span = 1.8f;
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < KabutoStaticValues.guardCount; i++)
             {
                 // i = 0 goes to +side and i = 1 to -side: 1.8 out each way and 0.8 ahead, 3.6
                 // apart.
