@@ -206,7 +206,7 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
 
             // Matches names ending in a space plus the name. Each call walks the whole hierarchy.
             Transform Bone(string name) => model.GetComponentsInChildren<Transform>(true)
-                .FirstOrDefault(hs => hs.name.EndsWith(" " + name));
+                .FirstOrDefault(child => child.name.EndsWith(" " + name));
             Transform pelvis = Bone("pelvis");
             Transform spine = Bone("spine1") ?? Bone("spine");
             Transform neck = Bone("neck");
@@ -220,7 +220,7 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
 
             // Offsets along his right, up and forward from the feet. L(0.6, 1.55, 0.1) is 0.6
             // right, 1.55 up and 0.1 ahead.
-            Vector3 L(float ht, float hu, float hv) => feet + right * ht + Vector3.up * hu + forward * hv;
+            Vector3 L(float across, float up, float ahead) => feet + right * across + Vector3.up * up + forward * ahead;
             List<Vector3> Ups(int count) => Enumerable.Repeat(Vector3.up, count).ToList();
             // Every snake comes up from below the ground through his body
             List<Vector3> Inside() => new List<Vector3>
@@ -250,18 +250,18 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
                 points.Add(fore.position);
                 points.Add(hand.position);
                 var hints = Ups(points.Count);
-                Vector3 u = (fore.position - hand.position).normalized;   // hand -> forearm
-                // a is the direction closest to up that is perpendicular to the forearm. b
+                Vector3 axis = (fore.position - hand.position).normalized;   // hand -> forearm
+                // ringUp is the direction closest to up that is perpendicular to the forearm. ringSide
                 // completes the ring and is mirrored per arm.
-                Vector3 a = Vector3.ProjectOnPlane(Vector3.up, u).normalized;
-                Vector3 b = Vector3.Cross(u, a) * sign;
+                Vector3 ringUp = Vector3.ProjectOnPlane(Vector3.up, axis).normalized;
+                Vector3 ringSide = Vector3.Cross(axis, ringUp) * sign;
                 // Eight points from 45° to 360°, one full turn of radius 0.14, advancing 85% of
                 // the way from hand to forearm.
                 for (int i = 1; i <= 8; i++)
                 {
                     float f = i / 8f;
-                    float an = f * Mathf.PI * 2f;
-                    Vector3 arc = a * Mathf.Cos(an) + b * Mathf.Sin(an);
+                    float angle = f * Mathf.PI * 2f;
+                    Vector3 arc = ringUp * Mathf.Cos(angle) + ringSide * Mathf.Sin(angle);
                     points.Add(Vector3.Lerp(hand.position, fore.position, f * 0.85f) + arc * 0.14f);
                     hints.Add(arc);
                 }
@@ -300,9 +300,9 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
                 for (float an = 300f; an <= 445f; an += 25f)
                 {
                     float r = an * Mathf.Deg2Rad;
-                    float fu = Mathf.Lerp(1.00f, 0.9f, (an - 300f) / 145f);
+                    float height = Mathf.Lerp(1.00f, 0.9f, (an - 300f) / 145f);
                     Vector3 arc = right * Mathf.Cos(r) + forward * Mathf.Sin(r);
-                    points.Add(feet + arc * 0.46f + Vector3.up * fu);
+                    points.Add(feet + arc * 0.46f + Vector3.up * height);
                     hints.Add(arc);
                 }
                 points.Add(L(0.28f, 0.98f, 0.72f));
@@ -317,12 +317,12 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
                 var points = Inside();
                 Vector3 foot = L(sign * 0.15f, 1.25f, -0.3f);
                 points.Add(foot);
-                float hf = sign < 0f ? 2.35f : 2.20f;
+                float topHeight = sign < 0f ? 2.35f : 2.20f;
                 points.Add(L(sign * 0.45f, 1.42f, -0.4f));
                 points.Add(L(sign * 0.78f, 1.78f, -0.30f));
-                points.Add(L(sign * 0.90f, hf - 0.15f, -0.08f));
-                points.Add(L(sign * 0.80f, hf + 0.05f, 0.20f));
-                points.Add(L(sign * 0.62f, hf - 0.02f, 0.45f));
+                points.Add(L(sign * 0.90f, topHeight - 0.15f, -0.08f));
+                points.Add(L(sign * 0.80f, topHeight + 0.05f, 0.20f));
+                points.Add(L(sign * 0.62f, topHeight - 0.02f, 0.45f));
                 // The right leg's delay reuses coffinRise (0.55), so changing that constant moves
                 // it too.
                 Make(points, Ups(points.Count), foot, sign < 0f ? 0.45f : coffinRise, 44f);

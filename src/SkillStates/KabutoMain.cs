@@ -330,8 +330,8 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
             bool wasClimbing = climbing;
             climbing = false;
             //A larger margin to keep a wall you are already climbing
-            float fallingTooFast = wasClimbing ? ClimbSpeed() + remoteFallMargin : remoteStickSpeed;
-            if (!winged && hasCharacterMotor && !characterMotor.isGrounded && estimatedVelocity.y >= -fallingTooFast)
+            float maxFallSpeed = wasClimbing ? ClimbSpeed() + remoteFallMargin : remoteStickSpeed;
+            if (!winged && hasCharacterMotor && !characterMotor.isGrounded && estimatedVelocity.y >= -maxFallSpeed)
             {
                 // Without intoWall, the facing is the best guess at where a wall would be.
                 Vector3 direction = wasClimbing ? intoWall
@@ -392,10 +392,10 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
             if (turning.sqrMagnitude >= 0.0001f)
             {
                 //Signed angle on the surface, 0 straight up
-                Vector3 up = Vector3.Cross(Vector3.up, intoWall);
+                Vector3 sideways = Vector3.Cross(Vector3.up, intoWall);
                 // 0 is straight up, and travel along Cross(up, intoWall) gives -90. The opposite
                 // direction gives 90, and straight down gives 180.
-                targetHeading = Mathf.Atan2(-Vector3.Dot(turning, up), turning.y) * Mathf.Rad2Deg;
+                targetHeading = Mathf.Atan2(-Vector3.Dot(turning, sideways), turning.y) * Mathf.Rad2Deg;
             }
             if (snapHeading) { heading = targetHeading; snapHeading = false; }
         }

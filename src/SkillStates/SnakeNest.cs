@@ -10,7 +10,6 @@ using R2API;
 using UnityEngine;
 using KabutoMod.Forms;
 using KabutoMod.Modules;
-using StormAnimator = KabutoMod.Survivors.Kabuto.KabutoAnimator;
 
 namespace KabutoMod.Survivors.Kabuto.SkillStates
 {

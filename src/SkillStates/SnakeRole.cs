@@ -9,7 +9,6 @@ using UnityEngine;
 using UnityEngine.Networking;
 using KabutoMod.Forms;
 using KabutoMod.Modules;
-using StormAnimator = KabutoMod.Survivors.Kabuto.KabutoAnimator;
 using SoundEvents = KabutoMod.Survivors.Kabuto.KabutoSounds;
 
 namespace KabutoMod.Survivors.Kabuto.SkillStates
@@ -54,7 +53,7 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
         {
             base.OnEnter();
             PlayCrossfade("FullBody, Override", "Transform",
-                "Roll.playbackRate", StormAnimator.ClipLength("Transform"), 0.05f);
+                "Roll.playbackRate", KabutoAnimator.ClipLength("Transform"), 0.05f);
             Util.PlaySound(SoundEvents.transform, gameObject);
             StormVoice.Say(gameObject, KabutoVoiceLines.Transform, 1f, true);
             // 0.9 s of invincibility outlasts the 0.6 s state.
@@ -224,11 +223,11 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
         HurtBox PickTarget()
         {
             Ray ray = GetAimRay();
-            HurtBox under = Targets.UnderCrosshair(gameObject, GetTeam(), ray, KabutoStaticValues.whipRange, KabutoStaticValues.whipCrosshairAngle, true);
-            if (under) return under;
+            HurtBox target = Targets.UnderCrosshair(gameObject, GetTeam(), ray, KabutoStaticValues.whipRange, KabutoStaticValues.whipCrosshairAngle, true);
+            if (target) return target;
 
             Vector3 forward = Forward();
-            float best = float.MaxValue;
+            float bestScore = float.MaxValue;
             foreach (HurtBox box in Targets.Near(GetTeam(), characterBody.corePosition, KabutoStaticValues.whipRange, true))
             {
                 Vector3 to = box.transform.position - characterBody.corePosition;
@@ -238,9 +237,9 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
                 // Lower scores win. Example: a target 10° off at 12 m scores 34 and beats one 30°
                 // off at 4 m, which scores 38.
                 float score = angle + to.magnitude * 2f;
-                if (score < best) { best = score; under = box; }
+                if (score < bestScore) { bestScore = score; target = box; }
             }
-            return under;
+            return target;
         }
 
         //Visual only - no damage: the hit happens at the bite itself
@@ -253,8 +252,8 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
             //Never lashes under the body
             if (!target && offset.magnitude < 3f)
             {
-                Vector3 reach = offset.sqrMagnitude > 0.01f ? offset.normalized : Forward();
-                point = characterBody.corePosition + reach * 3f;
+                Vector3 direction = offset.sqrMagnitude > 0.01f ? offset.normalized : Forward();
+                point = characterBody.corePosition + direction * 3f;
             }
 
             // The chase target is added even when it is null, so chased and bites stay indexed
@@ -262,8 +261,8 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
             chased.Add(target);
             bites.Add(point);
             //The two heads alternate per whip
-            Transform origin = FindModelChild((step + index) % 2 == 0 ? "SnakeHead" : "SnakeHead2");
-            Vector3 whipOrigin = origin ? origin.position : characterBody.corePosition + Vector3.up * 0.5f;
+            Transform head = FindModelChild((step + index) % 2 == 0 ? "SnakeHead" : "SnakeHead2");
+            Vector3 whipOrigin = head ? head.position : characterBody.corePosition + Vector3.up * 0.5f;
 
             if (KabutoAssets.whipEffect)
                 EffectManager.SpawnEffect(KabutoAssets.whipEffect,
@@ -313,7 +312,7 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
     /// </summary>
     public class SnakeStrike : SnakeBlow
     {
-        protected override string State => StormAnimator.StrikeStates[step % StormAnimator.StrikeStates.Length];
+        protected override string State => KabutoAnimator.StrikeStates[step % KabutoAnimator.StrikeStates.Length];
 
         public override void OnEnter()
         {
@@ -334,7 +333,7 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
     /// </summary>
     public class SnakeAirStrike : SnakeBlow
     {
-        protected override string State => StormAnimator.AirStrikeStates[step % StormAnimator.AirStrikeStates.Length];
+        protected override string State => KabutoAnimator.AirStrikeStates[step % KabutoAnimator.AirStrikeStates.Length];
 
         public override void OnEnter()
         {

@@ -135,9 +135,9 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
             {
                 // i = 0 goes to +side and i = 1 to -side: 1.8 out each way and 0.8 ahead, 3.6
                 // apart.
-                float side01 = i % 2 == 0 ? 1f : -1f;
+                float sign = i % 2 == 0 ? 1f : -1f;
                 Vector3 feet = Components.Targets.Ground(
-                    characterBody.footPosition + side * side01 * span + aim * 0.8f, 8f) + Vector3.up * 0.1f;
+                    characterBody.footPosition + side * sign * span + aim * 0.8f, 8f) + Vector3.up * 0.1f;
                 Components.Decoys.Summon(Components.Decoys.GuardMaster(i), characterBody, feet,
                     Quaternion.LookRotation(aim));
             }
