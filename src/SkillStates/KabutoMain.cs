@@ -370,7 +370,7 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
             Vector3 origin = characterBody.footPosition + Vector3.up * height;
             float radius = characterMotor.capsuleRadius + KabutoStaticValues.climbWallDistance;
             return Physics.Raycast(origin, direction.normalized, out hit, radius,
-                (int)LayerIndex.world.mask, QueryTriggerInteraction.Ignore)
+                LayerIndex.world.mask, QueryTriggerInteraction.Ignore)
                 && Mathf.Abs(hit.normal.y) < maxWallNormalUp;
         }
 

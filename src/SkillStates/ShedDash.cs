@@ -23,8 +23,7 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
       base.OnEnter();
       if (isAuthority)
       {
-        var aim = GetAimRay();
-        facing = aim.direction; facing.y = 0f;
+        facing = GetAimRay().direction; facing.y = 0f;
         // Aiming straight up or down leaves a near-zero flat vector, so the body's forward is used
         // instead.
         facing = facing.sqrMagnitude > 0.001f ? facing.normalized : transform.forward;

@@ -152,8 +152,7 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
             if (!isAuthority) return;
             // With no motor the blow counts as grounded. Only the authority picks the next state.
             bool grounded = !characterMotor || characterMotor.isGrounded;
-            // The cast gives both branches of the conditional a common type.
-            outer.SetNextState(grounded ? (SnakeBlow)new SnakeStrike { step = step } : new SnakeAirStrike { step = step });
+            outer.SetNextState(grounded ? new SnakeStrike { step = step } : new SnakeAirStrike { step = step });
         }
 
         public override InterruptPriority GetMinimumInterruptPriority() => InterruptPriority.Skill;
