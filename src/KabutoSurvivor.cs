@@ -131,9 +131,9 @@ namespace KabutoMod.Survivors.Kabuto
         {
             base.InitializeCharacter(); //you dont need to worry about this. This just initializes all of the modules
             // 17% taller: the model in the prefab, and the display model on the select screen
-            characterModelObject.transform.localScale = Vector3.one * 1.17f;
+            characterModelObject.transform.localScale = Vector3.one * KabutoStaticValues.modelScale;
             // The display prefab can be absent, and then only the in-game model is scaled.
-            if (displayPrefab) displayPrefab.transform.localScale = Vector3.one * 1.17f;
+            if (displayPrefab) displayPrefab.transform.localScale = Vector3.one * KabutoStaticValues.modelScale;
             AimAnimator aim = characterModelObject.GetComponent<AimAnimator>();
             if (aim) aim.enableAimWeight = true;
 
@@ -249,8 +249,8 @@ namespace KabutoMod.Survivors.Kabuto
                 activationState = new SerializableEntityStateType(typeof(ThrowHiddenSnake)),
                 activationStateMachineName = "Weapon",
                 interruptPriority = InterruptPriority.Skill,
-                baseRechargeInterval = 6f,
-                baseMaxStock = 2,
+                baseRechargeInterval = KabutoStaticValues.trapCooldown,
+                baseMaxStock = KabutoStaticValues.trapCharges,
                 rechargeStock = 1,
                 requiredStock = 1,
                 stockToConsume = 1,
@@ -273,7 +273,7 @@ namespace KabutoMod.Survivors.Kabuto
                 activationState = new SerializableEntityStateType(typeof(SummonGuards)),
                 activationStateMachineName = "Weapon",
                 interruptPriority = InterruptPriority.Skill,
-                baseRechargeInterval = 12f,
+                baseRechargeInterval = KabutoStaticValues.guardCooldown,
                 baseMaxStock = 1,
                 rechargeStock = 1,
                 requiredStock = 1,
@@ -297,7 +297,7 @@ namespace KabutoMod.Survivors.Kabuto
                 activationState = new SerializableEntityStateType(typeof(EdoTenseiCast)),
                 activationStateMachineName = "Weapon",
                 interruptPriority = InterruptPriority.Skill,
-                baseRechargeInterval = 20f,
+                baseRechargeInterval = KabutoStaticValues.edoCooldown,
                 baseMaxStock = 1,
                 rechargeStock = 1,
                 requiredStock = 1,

@@ -51,10 +51,10 @@ namespace KabutoMod.Survivors.Kabuto
                 bodyName = bodyName,
                 formBuff = formBuff,
                 gaugeBuff = gaugeBuff,
-                gaugeMax = 100f,
-                enterThreshold = 25f,
-                drainPerSecond = 5f,            // twenty seconds of snake from a full gauge
-                power = 2.27f,
+                gaugeMax = KabutoStaticValues.gaugeMax,
+                enterThreshold = KabutoStaticValues.enterThreshold,
+                drainPerSecond = KabutoStaticValues.drainPerSecond,            // twenty seconds of snake from a full gauge
+                power = KabutoStaticValues.formPower,
 
                 key = key,
                 primary = strikes,
@@ -99,7 +99,7 @@ namespace KabutoMod.Survivors.Kabuto
             // 0.01 instead of 0 so a float remainder still counts as empty. A dead body is never
             // petrified.
             if (gauge && gauge.value <= 0.01f && body.healthComponent && body.healthComponent.alive)
-                body.AddTimedBuff(KabutoBuffs.petrifiedBuff, 3f);
+                body.AddTimedBuff(KabutoBuffs.petrifiedBuff, KabutoStaticValues.petrifiedDuration);
         }
 
         // the leftover gauge turns into 15s sacrifice stacks
@@ -107,8 +107,8 @@ namespace KabutoMod.Survivors.Kabuto
         {
             // One 15s stack per 0.05 of left, rounded down: 0.37 gives 7. Anything under 0.05, or
             // negative, gives none.
-            int dumped = Mathf.FloorToInt(left * 100f / 5f);
-            for (int i = 0; i < dumped; i++) body.AddTimedBuff(KabutoBuffs.sacrificeBuff, 15f);
+            int dumped = Mathf.FloorToInt(left * KabutoStaticValues.gaugeMax / KabutoStaticValues.leftoverPerSacrifice);
+            for (int i = 0; i < dumped; i++) body.AddTimedBuff(KabutoBuffs.sacrificeBuff, KabutoStaticValues.sacrificeLifetime);
         }
 
         // reverting while alive spawns the transform effect
@@ -132,7 +132,7 @@ namespace KabutoMod.Survivors.Kabuto
                 bundle.LoadAsset<Sprite>("texKabutoSnakePrimaryIcon"),
                 new SerializableEntityStateType(typeof(SnakePrimary)), "Weapon", true
             ));
-            strikes.stepCount = 3;
+            strikes.stepCount = KabutoStaticValues.finisherHits;
             strikes.stepGraceDuration = 0.6f;
 
             bite = Skills.CreateSkillDef(new Modules.SkillDefInfo
@@ -144,8 +144,8 @@ namespace KabutoMod.Survivors.Kabuto
                 activationState = new SerializableEntityStateType(typeof(SnakeNest)),
                 activationStateMachineName = "Weapon",
                 interruptPriority = InterruptPriority.Skill,
-                baseRechargeInterval = 6f,
-                baseMaxStock = 2,
+                baseRechargeInterval = KabutoStaticValues.nestCooldown,
+                baseMaxStock = KabutoStaticValues.nestCharges,
                 isCombatSkill = true,
                 mustKeyPress = true,
                 canceledFromSprinting = false,
@@ -162,7 +162,7 @@ namespace KabutoMod.Survivors.Kabuto
                 activationState = new SerializableEntityStateType(typeof(ShedDash)),
                 activationStateMachineName = "Body",
                 interruptPriority = InterruptPriority.PrioritySkill,
-                baseRechargeInterval = 7f,
+                baseRechargeInterval = KabutoStaticValues.slitherCooldown,
                 baseMaxStock = 1,
                 isCombatSkill = false,
                 mustKeyPress = true,
@@ -177,7 +177,7 @@ namespace KabutoMod.Survivors.Kabuto
                 activationState = new SerializableEntityStateType(typeof(Hakugeki)),
                 activationStateMachineName = "Weapon",
                 interruptPriority = InterruptPriority.PrioritySkill,
-                baseRechargeInterval = 12f,
+                baseRechargeInterval = KabutoStaticValues.roarCooldown,
                 baseMaxStock = 1,
                 isCombatSkill = true,
                 mustKeyPress = true,

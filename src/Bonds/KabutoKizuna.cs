@@ -83,7 +83,7 @@ namespace KabutoMod.Survivors.Kabuto.Bonds
         {
             foreach (CharacterBody kabuto in KizunaKit.PartnersNear(signal.source, "KabutoBody", signal.point, 30f))
             {
-                kabuto.AddTimedBuff(KabutoBuffs.sacrificeBuff, 15f);
+                kabuto.AddTimedBuff(KabutoBuffs.sacrificeBuff, KabutoStaticValues.sacrificeLifetime);
                 Paper(signal.point + Vector3.up, 0.8f);
                 Kizuna.Thread(signal.source, kabuto);
             }
@@ -355,7 +355,7 @@ namespace KabutoMod.Survivors.Kabuto.Bonds
             if (!Kizuna.Check("SasukeMangekyou.Burning", victim)) return;
             List<CharacterBody> sasuke = Kizuna.Partners(kabuto, "SasukeMangekyouBody");
             if (sasuke.Count == 0) return;
-            kabuto.AddTimedBuff(KabutoBuffs.sacrificeBuff, 15f);
+            kabuto.AddTimedBuff(KabutoBuffs.sacrificeBuff, KabutoStaticValues.sacrificeLifetime);
             Kizuna.Thread(sasuke[0], kabuto);
         }
 
@@ -457,7 +457,7 @@ namespace KabutoMod.Survivors.Kabuto.Bonds
             {
                 // This gate is keyed on the victim and Kabuto pair.
                 if (!KizunaKit.Ready(victim, kabuto, "kabuto.madara", 1.5f)) continue;
-                kabuto.AddTimedBuff(KabutoBuffs.sacrificeBuff, 15f);
+                kabuto.AddTimedBuff(KabutoBuffs.sacrificeBuff, KabutoStaticValues.sacrificeLifetime);
                 Paper(victim.corePosition, 0.7f);
                 Kizuna.Thread(madara, kabuto);
             }
