@@ -33,12 +33,12 @@ namespace KabutoMod.Survivors.Kabuto
             bundle = assetBundle;
             key = Config.BindAndOptions("Snake Form", "Form key", new KeyboardShortcut(KeyCode.X),
                 "The key that turns him into the snake's bearer once its gauge holds a quarter, and back");
-            Color second = KabutoBuffs.sage;
+            Color formColor = KabutoBuffs.sage;
 
-            formBuff = Content.CreateAndAddBuff("KabutoSnakeForm", assetBundle.LoadAsset<Sprite>("texKabutoTransformIcon"), second, false, false);
+            formBuff = Content.CreateAndAddBuff("KabutoSnakeForm", assetBundle.LoadAsset<Sprite>("texKabutoTransformIcon"), formColor, false, false);
             // Both buffs only carry state, so they are kept off the buff bar.
             formBuff.isHidden = true;
-            gaugeBuff = Content.CreateAndAddBuff("KabutoSnakeGauge", null, second, true, false);
+            gaugeBuff = Content.CreateAndAddBuff("KabutoSnakeGauge", null, formColor, true, false);
             gaugeBuff.isHidden = true;
 
             CreateSkills();
@@ -69,7 +69,7 @@ namespace KabutoMod.Survivors.Kabuto
                 nameToken = KabutoSurvivor.KABUTO_PREFIX + "SNAKE_NAME",
                 descriptionToken = KabutoSurvivor.KABUTO_PREFIX + "SNAKE_DESCRIPTION",
                 icon = assetBundle.LoadAsset<Sprite>("texKabutoTransformIcon"),
-                color = second,
+                color = formColor,
 
                 enterState = () => new SnakeEnter(),
                 exitState = () => new SnakeRevert(),

@@ -521,16 +521,16 @@ namespace KabutoMod.Survivors.Kabuto.Bonds
         {
             // DoT ticks, non-positive hits and hits without an attacker never trigger this.
             if (KizunaKit.IsDot(damageInfo) || damageInfo.damage <= 0f || !damageInfo.attacker) return;
-            CharacterBody target = damageInfo.attacker.GetComponent<CharacterBody>();
-            if (!Command.Marked(target)) return;
+            CharacterBody attacker = damageInfo.attacker.GetComponent<CharacterBody>();
+            if (!Command.Marked(attacker)) return;
             CharacterBody kabuto = KizunaKit.PartnerNear(taka, "KabutoBody", taka.corePosition, 40f);
             if (!kabuto || !KizunaKit.Ready(taka, null, "kabuto.taka", 8f)) return;
             // Marking the hit rejected before orig runs is what stops it from landing.
             damageInfo.rejected = true;
-            SetStateOnHurt.SetStunOnObject(target.gameObject, 1.5f);
+            SetStateOnHurt.SetStunOnObject(attacker.gameObject, 1.5f);
             if (KabutoAssets.dartHitEffect)
                 EffectManager.SpawnEffect(KabutoAssets.dartHitEffect,
-                    new EffectData { origin = target.corePosition, scale = 2f }, true);
+                    new EffectData { origin = attacker.corePosition, scale = 2f }, true);
             Paper(taka.corePosition, 0.8f);
             Kizuna.Thread(kabuto, taka);
         }

@@ -255,18 +255,18 @@ namespace KabutoMod.Forms {
 
         // Puts the slot above the highest active icon, in line with the utility icon.
         bool Place() {
-            float topTop = float.MinValue, bottomHeight = 0f;
+            float highestTop = float.MinValue, iconHeight = 0f;
             foreach (var icon in hud.skillIcons) {
                 if (!icon || !icon.gameObject.activeInHierarchy) continue;
                 PictureBounds(icon, panel, out var bl, out var tr);
-                topTop = Mathf.Max(topTop, tr.y);
-                bottomHeight = Mathf.Max(bottomHeight, tr.y - bl.y);
+                highestTop = Mathf.Max(highestTop, tr.y);
+                iconHeight = Mathf.Max(iconHeight, tr.y - bl.y);
             }
             // Nothing was measured, either because no icon is active or because every icon has
             // zero height.
-            if (bottomHeight <= 0f) return false;
+            if (iconHeight <= 0f) return false;
 
-            float topY = topTop + bottomHeight * slotGap;
+            float topY = highestTop + iconHeight * slotGap;
 
             var rect = source.transform;
             var parent = rect.parent;
