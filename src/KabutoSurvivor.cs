@@ -19,10 +19,10 @@ namespace KabutoMod.Survivors.Kabuto
     {
         public const string KABUTO_PREFIX = "QUANENIA_KABUTO_";
         /// <summary>
-        /// (BodyIndex)(-1) also means "not looked up yet", so a lookup that still returns -1 is
+        /// BodyIndex.None also means "not looked up yet", so a lookup that still returns -1 is
         /// tried again on the next IsKabuto call.
         /// </summary>
-        static BodyIndex kabutoBodyIndex = (BodyIndex)(-1);   // lazily resolved
+        static BodyIndex kabutoBodyIndex = BodyIndex.None;   // lazily resolved
 
         public override string assetBundleName => "kabutobundle";
         public override string bodyName => "QuaneniaKabutoBody";
@@ -343,17 +343,17 @@ namespace KabutoMod.Survivors.Kabuto
         }
 
         /// <summary>
-        /// False for a null body. A body whose own index is still -1 never matches, even while the
+        /// False for a null body. A body whose own index is still BodyIndex.None never matches, even while the
         /// stored index is unresolved.
         /// </summary>
         public static bool IsKabuto(CharacterBody body)
         {
             // resolved once BodyCatalog has the character in its list
-            if (kabutoBodyIndex == (BodyIndex)(-1) && CharacterBase<KabutoSurvivor>.instance != null)
+            if (kabutoBodyIndex == BodyIndex.None && CharacterBase<KabutoSurvivor>.instance != null)
             {
                 kabutoBodyIndex = BodyCatalog.FindBodyIndex(CharacterBase<KabutoSurvivor>.instance.bodyName);
             }
-            return body && body.bodyIndex != (BodyIndex)(-1) && body.bodyIndex == kabutoBodyIndex;
+            return body && body.bodyIndex != BodyIndex.None && body.bodyIndex == kabutoBodyIndex;
         }
 
         /// <summary>

@@ -98,7 +98,7 @@ namespace KabutoMod.Forms {
             if (!Place()) return;
 
             int gauge = targetBody.GetBuffCount(definition.gaugeBuff);
-            float fill = Mathf.Clamp01(gauge / (float)definition.gaugeMax);
+            float fill = Mathf.Clamp01(gauge / definition.gaugeMax);
             bool transformed = targetBody.HasBuff(definition.formBuff);
             // The slot only lights up while not transformed and once the gauge reaches the
             // threshold.
