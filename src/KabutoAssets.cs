@@ -268,7 +268,7 @@ namespace KabutoMod.Survivors.Kabuto
             var simple = prefab.GetComponent<ProjectileSimple>();
             if (simple)
             {
-                simple.desiredForwardSpeed = 90.0f;
+                simple.desiredForwardSpeed = KabutoStaticValues.dartSpeed;
                 // At 90 units/s for 0.5444 s the dart flies about 49 units before expiring.
                 simple.lifetime = 0.54444444f;
             }
@@ -292,7 +292,7 @@ namespace KabutoMod.Survivors.Kabuto
                 var prefabField = typeof(ProjectileController).GetField("ghostPrefabAddress")
                                   ?? typeof(ProjectileController).GetField("ghostPrefabReference");
                 prefabField?.SetValue(controller, new AssetReferenceT<GameObject>(string.Empty));
-                controller.procCoefficient = 1f;
+                controller.procCoefficient = KabutoStaticValues.dartProc;
                 controller.startSound = "";
             }
 
@@ -344,16 +344,16 @@ namespace KabutoMod.Survivors.Kabuto
             // Only the first collider found is changed; a SphereCollider also gets a 0.2 radius.
             var shapeCollider = prefab.GetComponentInChildren<Collider>(true);
             if (shapeCollider) shapeCollider.isTrigger = false;
-            if (shapeCollider is SphereCollider sphere) sphere.radius = 0.2f;
+            if (shapeCollider is SphereCollider sphere) sphere.radius = KabutoStaticValues.trapThrowRadius;
 
             var simple = prefab.GetComponent<ProjectileSimple>();
             if (!simple) simple = prefab.AddComponent<ProjectileSimple>();
-            simple.desiredForwardSpeed = 60.0f;
+            simple.desiredForwardSpeed = KabutoStaticValues.trapThrowSpeed;
             // Speed is fixed at launch with no later changes, so gravity alone shapes the path.
             simple.updateAfterFiring = false;
             simple.enableVelocityOverLifetime = false;
             simple.oscillate = false;
-            simple.lifetime = 10.0f;
+            simple.lifetime = KabutoStaticValues.trapFlightLifetime;
 
             // Timed events and all child objects from the source are removed so none of its
             // original behaviour fires.

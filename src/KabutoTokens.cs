@@ -25,7 +25,7 @@ namespace KabutoMod.Survivors.Kabuto
         {
             // Must equal the prefix in AddSpanish and whatever looks these tokens up. Changing it
             // here alone puts the two languages on different keys.
-            string prefix = "QUANENIA_KABUTO_";
+            string prefix = KabutoSurvivor.KABUTO_PREFIX;
 
             // Environment.NewLine depends on the platform: "\r\n" on Windows, "\n" elsewhere.
             string nl = System.Environment.NewLine;
@@ -65,15 +65,15 @@ namespace KabutoMod.Survivors.Kabuto
 
             Language.Add(prefix + "PASSIVE_NAME", "Sacrifices");
 
-            // Stat numbers in these descriptions are literals typed into the text, not read from
-            // the skills. A balance change has to be edited here and again in the Spanish block.
-            // Here {30f:0} prints "30" and P(0.1f) prints "10", giving "+10% damage".
+            // Stat numbers in these descriptions come from KabutoStaticValues, as in the Spanish
+            // block. Here {sacrificeRange:0} prints "30" and P(sacrificeDamage) prints "10",
+            // giving "+10% damage".
             Language.Add(prefix + "PASSIVE_DESCRIPTION",
-                $"Every enemy that dies within {30f:0}m of you, " +
+                $"Every enemy that dies within {KabutoStaticValues.sacrificeRange:0}m of you, " +
                 $"whoever kills it, is a <style=cIsHealth>Sacrifice</style> " +
-                $"({15f:0}s each, no limit). " +
+                $"({KabutoStaticValues.sacrificeLifetime:0}s each, no limit). " +
                 $"The <style=cIsDamage>Edo Tensei</style> spends them all: " +
-                $"<style=cIsDamage>+{P(0.1f)}% damage</style> " +
+                $"<style=cIsDamage>+{P(KabutoStaticValues.sacrificeDamage)}% damage</style> " +
                 "each for its reanimated.");
 
 
@@ -83,53 +83,53 @@ namespace KabutoMod.Survivors.Kabuto
             // "+20%".
             Language.Add(prefix + "PRIMARY_DESCRIPTION",
                 $"Fling little snakes out of your sleeves, one hand and then the other: " +
-                $"<style=cIsDamage>{P(2.2f)}%</style> each. " +
+                $"<style=cIsDamage>{P(KabutoStaticValues.dartDamage)}%</style> each. " +
                 $"What they bite is <style=cIsUtility>marked</style> for " +
-                $"{4f:0}s: <style=cIsUtility>all your summons " +
+                $"{KabutoStaticValues.markDuration:0}s: <style=cIsUtility>all your summons " +
                 $"go for it first</style> and deal it " +
-                $"<style=cIsDamage>+{P(0.2f)}%</style>.");
+                $"<style=cIsDamage>+{P(KabutoStaticValues.markBonus)}%</style>.");
 
 
             Language.Add(prefix + "SECONDARY_NAME", "Hidden Snakes");
 
             // The "0.#" format keeps a decimal only when there is one, so 1.5 prints "1.5". Plain
-            // ints like {4} print as they are.
+            // ints like {trapMax} print as they are.
             Language.Add(prefix + "SECONDARY_DESCRIPTION",
                 $"Throw a snake that <style=cIsUtility>sticks to any surface</style> " +
-                $"(up to {4} at once). An enemy that comes " +
-                $"within {6f:0}m wakes it: it leaps out, " +
-                $"bites for <style=cIsDamage>{P(4f)}%</style> " +
-                $"and <style=cIsUtility>holds it</style> {1.5f:0.#}s, " +
-                $"then hides again ({5f:0}s).");
+                $"(up to {KabutoStaticValues.trapMax} at once). An enemy that comes " +
+                $"within {KabutoStaticValues.trapTriggerRadius:0}m wakes it: it leaps out, " +
+                $"bites for <style=cIsDamage>{P(KabutoStaticValues.trapDamage)}%</style> " +
+                $"and <style=cIsUtility>holds it</style> {KabutoStaticValues.trapRootDuration:0.#}s, " +
+                $"then hides again ({KabutoStaticValues.trapRearm:0}s).");
 
 
             Language.Add(prefix + "UTILITY_NAME", "Shikabane Kuchiyose");
 
-            // {1f:0.#} prints "1" with no trailing ".0". P(1.5f) prints "150" and P(0.4f) prints
-            // "40".
+            // {guardInvulnerable:0.#} prints "1" with no trailing ".0". P(guardSlashDamage) prints
+            // "150" and P(guardSpeed) prints "40".
             Language.Add(prefix + "UTILITY_DESCRIPTION",
-                $"<style=cIsUtility>Dash {11f:0}m toward the " +
+                $"<style=cIsUtility>Dash {KabutoStaticValues.guardDashDistance:0}m toward the " +
                 $"crosshair in a trail of smoke</style> and stay <style=cIsUtility>unhurt" +
-                $"</style> for {1f:0.#}s more, " +
+                $"</style> for {KabutoStaticValues.guardInvulnerable:0.#}s more, " +
                 $"leaving <style=cIsUtility>two ANBU corpses</style> where you stood for " +
-                $"{8f:0}s: they <style=cIsUtility>" +
-                $"taunt every enemy within {40f:0}m</style> " +
+                $"{KabutoStaticValues.guardLifetime:0}s: they <style=cIsUtility>" +
+                $"taunt every enemy within {KabutoStaticValues.guardTauntRadius:0}m</style> " +
                 $"and leap at them, cutting for " +
-                $"<style=cIsDamage>{P(1.5f)}%</style>. " +
-                $"You run <style=cIsUtility>+{P(0.4f)}% faster" +
-                $"</style> for {3.5f:0.#}s.");
+                $"<style=cIsDamage>{P(KabutoStaticValues.guardSlashDamage)}%</style>. " +
+                $"You run <style=cIsUtility>+{P(KabutoStaticValues.guardSpeed)}% faster" +
+                $"</style> for {KabutoStaticValues.guardSpeedDuration:0.#}s.");
 
 
             Language.Add(prefix + "SPECIAL_NAME", "Kuchiyose: Edo Tensei");
 
-            // P(3f) prints "300", so the coffins read "300%".
+            // P(coffinDamage) prints "300", so the coffins read "300%".
             Language.Add(prefix + "SPECIAL_DESCRIPTION",
                 $"Two coffins burst out of the ground before you " +
-                $"(<style=cIsDamage>{P(3f)}%</style>) " +
+                $"(<style=cIsDamage>{P(KabutoStaticValues.coffinDamage)}%</style>) " +
                 $"and two of your <style=cIsUtility>reanimated</style> step out, with your " +
                 $"items. Each casts one of its own jutsu at a <style=cIsDamage>boss</style>, " +
                 $"an <style=cIsDamage>elite</style> or what you marked, fights near you for " +
-                $"{5f:0}s and crumbles to ash. Spends your " +
+                $"{KabutoStaticValues.reanimatedBrawl:0}s and crumbles to ash. Spends your " +
                 $"<style=cIsHealth>Sacrifices</style>.");
 
 
@@ -138,73 +138,73 @@ namespace KabutoMod.Survivors.Kabuto
 
             Language.Add(prefix + "SNAKE_NAME", "The Snake's Bearer");
 
-            // {20f:0} prints "20" armor, and P(0.1f) prints "10" for the share of bite damage
-            // healed.
+            // {formArmor:0} prints "20" armor, and P(biteHeal) prints "10" for the share of bite
+            // damage healed.
             Language.Add(prefix + "SNAKE_DESCRIPTION",
                 $"Throw off your cloak and fight with the white snake: new skills and " +
-                $"<style=cIsUtility>+{20f:0} armor</style>. " +
+                $"<style=cIsUtility>+{KabutoStaticValues.formArmor:0} armor</style>. " +
                 $"Its gauge fills with your jutsu and with your and your summons' kills; " +
                 $"X from a quarter. " +
                 $"Every blow that lands gives you <style=cIsUtility>Ryuchi's energy</style>; " +
-                $"your bites <style=cIsHealing>heal {P(0.1f)}%" +
+                $"your bites <style=cIsHealing>heal {P(KabutoStaticValues.biteHeal)}%" +
                 $"</style> of their damage. Turn back early and what's left becomes " +
                 $"<style=cIsHealth>Sacrifices</style>; run it dry and the natural energy " +
                 $"<style=cIsHealth>turns you to stone: rooted for " +
-                $"{3f:0}s</style> (you can still attack).");
+                $"{KabutoStaticValues.petrifiedDuration:0}s</style> (you can still attack).");
 
 
             Language.Add(prefix + "SNAKE_PRIMARY_NAME", "Snake Whips");
 
-            // Unlike the other numbers, these three percents come from
+            // These three percents come from
             // KabutoStaticValues.strikeDamage, so they follow its values. The array needs at least
             // three entries, or Init throws IndexOutOfRangeException. The "3x" in front of the
             // third entry is a literal and is not read from anywhere.
             Language.Add(prefix + "SNAKE_PRIMARY_DESCRIPTION",
                 $"White snakes lash out of your body and bite the enemy in front of you " +
-                $"(up to {16f:0}m, they find it themselves): " +
+                $"(up to {KabutoStaticValues.whipRange:0}m, they find it themselves): " +
                 $"<style=cIsDamage>{P(KabutoStaticValues.strikeDamage[0])}%</style>, " +
                 $"<style=cIsDamage>{P(KabutoStaticValues.strikeDamage[1])}%</style>, then " +
                 $"<style=cIsDamage>{3}x" +
                 $"{P(KabutoStaticValues.strikeDamage[2])}%" +
                 $"</style>. In the air, <style=cIsDamage>" +
-                $"{P(1.6f)}%</style>.");
+                $"{P(KabutoStaticValues.airStrikeDamage)}%</style>.");
 
 
             Language.Add(prefix + "SNAKE_SECONDARY_NAME", "Snakes' Nest");
 
-            // Reads as "4x125%"; the 4, the range and the 2 charges are all literals.
+            // Reads as "4x125%".
             Language.Add(prefix + "SNAKE_SECONDARY_DESCRIPTION",
                 $"Four big white snakes burst out of the ground where you aim " +
-                $"(up to {40f:0}m) and bite down one after " +
-                $"another: <style=cIsDamage>{4}x" +
-                $"{P(1.25f)}%</style> in " +
-                $"{5f:0}m, the last " +
+                $"(up to {KabutoStaticValues.nestRange:0}m) and bite down one after " +
+                $"another: <style=cIsDamage>{KabutoStaticValues.nestBites}x" +
+                $"{P(KabutoStaticValues.nestDamage)}%</style> in " +
+                $"{KabutoStaticValues.nestRadius:0}m, the last " +
                 $"<style=cIsUtility>throwing up</style> what it bites. " +
-                $"{2} charges.");
+                $"{KabutoStaticValues.nestCharges} charges.");
 
 
             Language.Add(prefix + "SNAKE_UTILITY_NAME", "Shedding");
 
-            // {14f:0} prints "14" and P(3f) prints "300".
+            // {slitherDistance:0} prints "14" and P(skinBurstDamage) prints "300".
             Language.Add(prefix + "SNAKE_UTILITY_DESCRIPTION",
-                $"Shed your skin and dash {14f:0}m " +
+                $"Shed your skin and dash {KabutoStaticValues.slitherDistance:0}m " +
                 $"any way you move, out of reach. The empty skin stays, drawing the " +
-                $"enemies, and bursts after {3f:0}s for " +
-                $"<style=cIsDamage>{P(3f)}%</style>.");
+                $"enemies, and bursts after {KabutoStaticValues.skinLifetime:0}s for " +
+                $"<style=cIsDamage>{P(KabutoStaticValues.skinBurstDamage)}%</style>.");
 
 
             Language.Add(prefix + "SNAKE_SPECIAL_NAME", "Sage Art: White Rage");
 
-            // P(2.5f) prints "250" and P(0.6f) prints "60".
+            // P(roarDamage) prints "250" and P(roarPerEnergy) prints "60".
             Language.Add(prefix + "SNAKE_SPECIAL_DESCRIPTION",
-                $"Release {3} red dragons that " +
+                $"Release {KabutoStaticValues.roarDragons} red dragons that " +
                 $"<style=cIsUtility>seek out the nearest enemies</style> in any direction " +
-                $"(up to {60f:0}m). Each coils round " +
+                $"(up to {KabutoStaticValues.roarRange:0}m). Each coils round " +
                 $"its purple ball beside its enemy and the ball bursts in blinding light and " +
-                $"sound: <style=cIsDamage>{P(2.5f)}%" +
-                $"</style> in {15f:0}m and " +
+                $"sound: <style=cIsDamage>{P(KabutoStaticValues.roarDamage)}%" +
+                $"</style> in {KabutoStaticValues.roarRadius:0}m and " +
                 $"<style=cIsUtility>stuns</style>, " +
-                $"<style=cIsDamage>+{P(0.6f)}%</style> " +
+                $"<style=cIsDamage>+{P(KabutoStaticValues.roarPerEnergy)}%</style> " +
                 $"in all per point of <style=cIsUtility>Ryuchi's energy</style> (all spent).");
         }
 
@@ -234,12 +234,11 @@ namespace KabutoMod.Survivors.Kabuto
 
 
         /// <summary>
-        /// Must register the same suffixes as AddEnglish with the same literal numbers. The values
-        /// are duplicated here, not shared.
+        /// Must register the same suffixes as AddEnglish.
         /// </summary>
         private static void AddSpanish()
         {
-            string prefix = "QUANENIA_KABUTO_";
+            string prefix = KabutoSurvivor.KABUTO_PREFIX;
 
             string nl = System.Environment.NewLine;
 
@@ -291,12 +290,12 @@ namespace KabutoMod.Survivors.Kabuto
                 Language.Add(prefix + "PASSIVE_NAME", "Sacrificios", lang);
 
                 Language.Add(prefix + "PASSIVE_DESCRIPTION",
-                    $"Cada enemigo que muere a {30f:0}m o " +
+                    $"Cada enemigo que muere a {KabutoStaticValues.sacrificeRange:0}m o " +
                     $"menos de ti, lo mate quien lo mate, es un " +
                     $"<style=cIsHealth>Sacrificio</style> " +
-                    $"({15f:0}s cada uno, sin tope). " +
+                    $"({KabutoStaticValues.sacrificeLifetime:0}s cada uno, sin tope). " +
                     $"El <style=cIsDamage>Edo Tensei</style> los gasta todos: " +
-                    $"<style=cIsDamage>+{P(0.1f)}% de " +
+                    $"<style=cIsDamage>+{P(KabutoStaticValues.sacrificeDamage)}% de " +
                     $"daño</style> cada uno para sus reanimados.", lang);
 
 
@@ -304,11 +303,11 @@ namespace KabutoMod.Survivors.Kabuto
 
                 Language.Add(prefix + "PRIMARY_DESCRIPTION",
                     $"Lanza pequeñas serpientes desde las mangas, una mano y luego la otra: " +
-                    $"<style=cIsDamage>{P(2.2f)}%</style> cada una. " +
+                    $"<style=cIsDamage>{P(KabutoStaticValues.dartDamage)}%</style> cada una. " +
                     $"Lo que muerden queda <style=cIsUtility>marcado</style> " +
-                    $"{4f:0}s: <style=cIsUtility>todas tus " +
+                    $"{KabutoStaticValues.markDuration:0}s: <style=cIsUtility>todas tus " +
                     $"invocaciones van primero a por ello</style> y le hacen " +
-                    $"<style=cIsDamage>+{P(0.2f)}%" +
+                    $"<style=cIsDamage>+{P(KabutoStaticValues.markBonus)}%" +
                     $"</style>.", lang);
 
 
@@ -316,38 +315,38 @@ namespace KabutoMod.Survivors.Kabuto
 
                 Language.Add(prefix + "SECONDARY_DESCRIPTION",
                     $"Lanza una serpiente que <style=cIsUtility>se pega a cualquier " +
-                    $"superficie</style> (hasta {4} a la vez). " +
-                    $"Un enemigo a {6f:0}m o menos la " +
+                    $"superficie</style> (hasta {KabutoStaticValues.trapMax} a la vez). " +
+                    $"Un enemigo a {KabutoStaticValues.trapTriggerRadius:0}m o menos la " +
                     $"despierta: salta, muerde por <style=cIsDamage>" +
-                    $"{P(4f)}%</style> y lo <style=cIsUtility>" +
-                    $"inmoviliza</style> {1.5f:0.#}s, y " +
-                    $"vuelve a esconderse ({5f:0}s).", lang);
+                    $"{P(KabutoStaticValues.trapDamage)}%</style> y lo <style=cIsUtility>" +
+                    $"inmoviliza</style> {KabutoStaticValues.trapRootDuration:0.#}s, y " +
+                    $"vuelve a esconderse ({KabutoStaticValues.trapRearm:0}s).", lang);
 
 
                 Language.Add(prefix + "UTILITY_NAME", "Shikabane Kuchiyose", lang);
 
                 Language.Add(prefix + "UTILITY_DESCRIPTION",
-                    $"<style=cIsUtility>Te lanzas {11f:0}m hacia " +
+                    $"<style=cIsUtility>Te lanzas {KabutoStaticValues.guardDashDistance:0}m hacia " +
                     $"el punto de mira en una estela de humo</style> y sigues <style=cIsUtility>" +
-                    $"ileso</style> {1f:0.#}s más, y " +
+                    $"ileso</style> {KabutoStaticValues.guardInvulnerable:0.#}s más, y " +
                     $"dejas <style=cIsUtility>dos cadáveres ANBU</style> donde estabas durante " +
-                    $"{8f:0}s: <style=cIsUtility>provocan " +
-                    $"a todos los enemigos a {40f:0}m" +
+                    $"{KabutoStaticValues.guardLifetime:0}s: <style=cIsUtility>provocan " +
+                    $"a todos los enemigos a {KabutoStaticValues.guardTauntRadius:0}m" +
                     $"</style> y saltan a cortarlos por <style=cIsDamage>" +
-                    $"{P(1.5f)}%</style>. Corres un <style=" +
-                    $"cIsUtility>+{P(0.4f)}%</style> más rápido " +
-                    $"{3.5f:0.#}s.", lang);
+                    $"{P(KabutoStaticValues.guardSlashDamage)}%</style>. Corres un <style=" +
+                    $"cIsUtility>+{P(KabutoStaticValues.guardSpeed)}%</style> más rápido " +
+                    $"{KabutoStaticValues.guardSpeedDuration:0.#}s.", lang);
 
 
                 Language.Add(prefix + "SPECIAL_NAME", "Kuchiyose: Edo Tensei", lang);
 
                 Language.Add(prefix + "SPECIAL_DESCRIPTION",
                     $"Dos ataúdes salen del suelo delante de ti (<style=cIsDamage>" +
-                    $"{P(3f)}%</style>) y de ellos dos de " +
+                    $"{P(KabutoStaticValues.coffinDamage)}%</style>) y de ellos dos de " +
                     $"tus <style=cIsUtility>reanimados</style>, con tus objetos. Cada uno " +
                     $"lanza uno de sus jutsus a un <style=cIsDamage>jefe</style>, a un " +
                     $"<style=cIsDamage>élite</style> o a lo que marcaste, pelea a tu lado " +
-                    $"{5f:0}s y se deshace en ceniza. " +
+                    $"{KabutoStaticValues.reanimatedBrawl:0}s y se deshace en ceniza. " +
                     $"Gasta tus <style=cIsHealth>Sacrificios</style>.", lang);
 
 
@@ -358,15 +357,15 @@ namespace KabutoMod.Survivors.Kabuto
 
                 Language.Add(prefix + "SNAKE_DESCRIPTION",
                     $"Arráncate la capa y pelea con la serpiente blanca: habilidades nuevas " +
-                    $"y <style=cIsUtility>+{20f:0} de " +
+                    $"y <style=cIsUtility>+{KabutoStaticValues.formArmor:0} de " +
                     $"armadura</style>. Su barra se llena con tus jutsus y con tus muertes y " +
                     $"las de tus invocaciones; X desde un cuarto. " +
                     $"Cada golpe que acierta te da <style=cIsUtility>energía de Ryūchi" +
                     $"</style>; tus mordiscos te <style=cIsHealing>curan el " +
-                    $"{P(0.1f)}%</style> de su daño. " +
+                    $"{P(KabutoStaticValues.biteHeal)}%</style> de su daño. " +
                     $"Si vuelves antes, lo que quede se convierte en <style=cIsHealth>" +
                     $"Sacrificios</style>; si la vacías, la energía natural <style=cIsHealth>" +
-                    $"te petrifica: inmóvil {3f:0}s" +
+                    $"te petrifica: inmóvil {KabutoStaticValues.petrifiedDuration:0}s" +
                     $"</style> (puedes seguir atacando).", lang);
 
 
@@ -376,49 +375,49 @@ namespace KabutoMod.Survivors.Kabuto
                 // follow that array together.
                 Language.Add(prefix + "SNAKE_PRIMARY_DESCRIPTION",
                     $"Serpientes blancas salen disparadas de tu cuerpo y muerden al enemigo " +
-                    $"que tienes delante (hasta {16f:0}m, " +
+                    $"que tienes delante (hasta {KabutoStaticValues.whipRange:0}m, " +
                     $"lo buscan solas): <style=cIsDamage>" +
                     $"{P(KabutoStaticValues.strikeDamage[0])}%</style>, <style=cIsDamage>" +
                     $"{P(KabutoStaticValues.strikeDamage[1])}%</style> y después " +
                     $"<style=cIsDamage>{3}x" +
                     $"{P(KabutoStaticValues.strikeDamage[2])}%" +
                     $"</style>. En el aire, <style=cIsDamage>" +
-                    $"{P(1.6f)}%</style>.", lang);
+                    $"{P(KabutoStaticValues.airStrikeDamage)}%</style>.", lang);
 
 
                 Language.Add(prefix + "SNAKE_SECONDARY_NAME", "Nido de serpientes", lang);
 
                 Language.Add(prefix + "SNAKE_SECONDARY_DESCRIPTION",
                     $"Cuatro grandes serpientes blancas salen del suelo donde apuntas (hasta " +
-                    $"{40f:0}m) y muerden una tras otra: " +
-                    $"<style=cIsDamage>{4}x" +
-                    $"{P(1.25f)}%</style> en " +
-                    $"{5f:0}m; la última <style=" +
+                    $"{KabutoStaticValues.nestRange:0}m) y muerden una tras otra: " +
+                    $"<style=cIsDamage>{KabutoStaticValues.nestBites}x" +
+                    $"{P(KabutoStaticValues.nestDamage)}%</style> en " +
+                    $"{KabutoStaticValues.nestRadius:0}m; la última <style=" +
                     $"cIsUtility>lanza por los aires</style> lo que muerde. " +
-                    $"{2} cargas.", lang);
+                    $"{KabutoStaticValues.nestCharges} cargas.", lang);
 
 
                 Language.Add(prefix + "SNAKE_UTILITY_NAME", "Muda de piel", lang);
 
                 Language.Add(prefix + "SNAKE_UTILITY_DESCRIPTION",
-                    $"Muda la piel y sal disparado {14f:0}m " +
+                    $"Muda la piel y sal disparado {KabutoStaticValues.slitherDistance:0}m " +
                     $"hacia donde te muevas, fuera de alcance. La piel vacía se queda atrayendo " +
-                    $"a los enemigos y revienta a los {3f:0}s por " +
-                    $"<style=cIsDamage>{P(3f)}%</style>.", lang);
+                    $"a los enemigos y revienta a los {KabutoStaticValues.skinLifetime:0}s por " +
+                    $"<style=cIsDamage>{P(KabutoStaticValues.skinBurstDamage)}%</style>.", lang);
 
 
                 Language.Add(prefix + "SNAKE_SPECIAL_NAME", "Arte Sabio: Hakugeki", lang);
 
                 Language.Add(prefix + "SNAKE_SPECIAL_DESCRIPTION",
-                    $"Suelta {3} dragones rojos que " +
+                    $"Suelta {KabutoStaticValues.roarDragons} dragones rojos que " +
                     $"<style=cIsUtility>buscan a los enemigos más cercanos</style> en cualquier " +
-                    $"dirección (hasta {60f:0}m). Cada " +
+                    $"dirección (hasta {KabutoStaticValues.roarRange:0}m). Cada " +
                     $"uno se enrosca junto a su enemigo y su bola morada estalla en luz y sonido " +
                     $"cegadores: <style=cIsDamage>" +
-                    $"{P(2.5f)}%</style> en " +
-                    $"{15f:0}m y <style=cIsUtility>" +
+                    $"{P(KabutoStaticValues.roarDamage)}%</style> en " +
+                    $"{KabutoStaticValues.roarRadius:0}m y <style=cIsUtility>" +
                     $"aturde</style>, <style=cIsDamage>+" +
-                    $"{P(0.6f)}%</style> en total por " +
+                    $"{P(KabutoStaticValues.roarPerEnergy)}%</style> en total por " +
                     $"punto de <style=cIsUtility>energía de Ryūchi</style> (la gasta toda).",
                              lang);
             }

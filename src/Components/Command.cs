@@ -18,7 +18,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
             {
                 return;
             }
-            victim.AddTimedBuff(KabutoBuffs.markBuff, 4f);
+            victim.AddTimedBuff(KabutoBuffs.markBuff, KabutoStaticValues.markDuration);
         }
 
         public static bool Marked(CharacterBody body)
