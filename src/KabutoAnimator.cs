@@ -41,17 +41,17 @@ namespace KabutoMod.Survivors.Kabuto {
             // This is 0 up to 1.5 attack speed and 1 from 3 on. An attack speed of 2.25 gives 0.5.
             animator.SetFloat(ThrowFast, Mathf.InverseLerp(wholeSweepUntil, allFlickFrom, attackSpeed));
             // Index 6 gives 6 % 4 / 4 = 0.5, the start of the third segment.
-            float release = index % throwSegments / (float)throwSegments;
+            float segmentStart = index % throwSegments / (float)throwSegments;
             var state = animator.GetCurrentAnimatorStateInfo(layer);
             // Already in the cycle at about the right point: leave it running rather than restart it.
-            bool reentered = state.IsName(ThrowCycle) && !animator.IsInTransition(layer);
+            bool inCycle = state.IsName(ThrowCycle) && !animator.IsInTransition(layer);
             // DeltaAngle handles the wrap, so 0.98 and 0.0 count as 0.02 apart. Anything within
             // 0.04 of a cycle is left alone.
-            if (reentered && Mathf.Abs(Mathf.DeltaAngle((state.normalizedTime % 1f) * 360f, release * 360f)) / 360f < 0.04f) return;
+            if (inCycle && Mathf.Abs(Mathf.DeltaAngle((state.normalizedTime % 1f) * 360f, segmentStart * 360f)) / 360f < 0.04f) return;
             // The fade is 0.06 s when already in the cycle and 0.1 s otherwise, never more than
             // 30% of the duration. The offset is in seconds, so index 2 starts 0.5 * 4 * 0.8 = 1.6
             // s in.
-            animator.CrossFadeInFixedTime(ThrowCycle, Mathf.Min(reentered ? 0.06f : 0.1f, duration * 0.3f), layer, release * throwSegments * (throwSegmentFrames / 30f));
+            animator.CrossFadeInFixedTime(ThrowCycle, Mathf.Min(inCycle ? 0.06f : 0.1f, duration * 0.3f), layer, segmentStart * throwSegments * (throwSegmentFrames / 30f));
         }
 
         public static bool Throwing(Animator animator, out int layer) {

@@ -53,15 +53,15 @@ namespace KabutoMod.Survivors.Kabuto.Components
             // Losing a real chunk of health rather than every tick of damage,
             // with a cooldown so it cannot stack into a stream.
             float now = Time.time;
-            float now_health = health.combinedHealth;
+            float currentHealth = health.combinedHealth;
             // Measured frame to frame, so damage spread over several frames does not add up.
             // Healing raises the baseline.
-            if (lastHealth - now_health >= heavyHit * health.fullCombinedHealth && now - lastHurt > hurtCooldown)
+            if (lastHealth - currentHealth >= heavyHit * health.fullCombinedHealth && now - lastHurt > hurtCooldown)
             {
                 lastHurt = now;
                 StormVoice.Say(gameObject, KabutoVoiceLines.Hurt, 1f, false);
             }
-            lastHealth = now_health;
+            lastHealth = currentHealth;
         }
     }
 
