@@ -13,7 +13,7 @@ namespace KabutoMod.Survivors.Kabuto.Components {
     // riseTime, then its lid swings open. It sinks back under on its own once opened, or when
     // Sink is called.
     public class CoffinRise : MonoBehaviour {
-        public float riseTime = 0.35f;
+        public float riseTime = KabutoStaticValues.coffinRiseTime;
         public bool opens = true;
         public float sinkAt = -1f;
         private Transform hinge;
@@ -63,7 +63,7 @@ namespace KabutoMod.Survivors.Kabuto.Components {
             }
             if (hinge && opens) {
                 // The lid swings from 0.55 s to 0.85 s, up to 95 degrees.
-                float lift = Smooth((age - 0.55f) / 0.3f);
+                float lift = Smooth((age - KabutoStaticValues.coffinOpenTime) / 0.3f);
                 hinge.localRotation = Quaternion.Euler(95f * lift, 0f, 0f);
             }
         }
@@ -135,7 +135,7 @@ namespace KabutoMod.Survivors.Kabuto.Components {
             snakes.RemoveAll(snake => !snake);
             snakes.Add(this);
             // A fifth planted snake destroys the oldest one, so each owner keeps at most four.
-            while (snakes.Count > 4) { // stake one more, the oldest goes
+            while (snakes.Count > KabutoStaticValues.trapMax) { // stake one more, the oldest goes
                 BuriedSnake old = snakes[0];
                 snakes.RemoveAt(0);
                 if (old) Object.Destroy(old.gameObject);
@@ -160,13 +160,13 @@ namespace KabutoMod.Survivors.Kabuto.Components {
             TeamIndex team = controller && controller.teamFilter ? controller.teamFilter.teamIndex : TeamIndex.Player;
             // A snake strikes in the open: a wall between it and a target keeps it back, unless
             // it is in the mist, which also widens its reach.
-            HurtBox target = Command.Pick(team, transform.position, mist ? 9f : 6f, false);
+            HurtBox target = Command.Pick(team, transform.position, mist ? 9f : KabutoStaticValues.trapTriggerRadius, false);
             // Only world geometry blocks the line. Bodies in the way do not.
             if (target && !mist && Physics.Linecast(transform.position, target.transform.position,
                 LayerIndex.world.mask, QueryTriggerInteraction.Ignore)) target = null;
             // With no target it looks again in 0.15 s. After a strike it waits 5 s.
             if (!target) { rearm = 0.15f; return; }
-            rearm = 5f;
+            rearm = KabutoStaticValues.trapRearm;
             Strike(target);
             if (mist) KabutoKizuna.MistBite(owner);
         }
@@ -177,7 +177,7 @@ namespace KabutoMod.Survivors.Kabuto.Components {
             // This also resets the 5 s wait, so the automatic strike does not follow right after
             // an ordered one.
             if (!planted || !by || !victim) return;
-            rearm = 5f;
+            rearm = KabutoStaticValues.trapRearm;
             Vector3 victimAt = victim.corePosition;
             Quaternion dust = Quaternion.FromToRotation(Vector3.up, transform.forward);
             if (KabutoAssets.snakeStrikeEffect) EffectManager.SpawnEffect(KabutoAssets.snakeStrikeEffect, new EffectData {
@@ -227,7 +227,7 @@ namespace KabutoMod.Survivors.Kabuto.Components {
                     position = target.transform.position,
                     radius = 1.6f,
                     falloffModel = BlastAttack.FalloffModel.None,
-                    baseDamage = 4f * ownerBody.damage,
+                    baseDamage = KabutoStaticValues.trapDamage * ownerBody.damage,
                     baseForce = 0f,
                     crit = ownerBody.RollCrit(),
                     damageType = new DamageTypeCombo(DamageType.Generic, DamageTypeExtended.Generic, DamageSource.Secondary),
@@ -237,7 +237,7 @@ namespace KabutoMod.Survivors.Kabuto.Components {
                 attack.Fire();
                 CharacterBody tBody = target.healthComponent.body;
                 // The root lasts 1.5 s and is never put on champions or bosses.
-                if (tBody && !tBody.isChampion && !tBody.isBoss) tBody.AddTimedBuff(KabutoBuffs.rootBuff, 1.5f);
+                if (tBody && !tBody.isChampion && !tBody.isBoss) tBody.AddTimedBuff(KabutoBuffs.rootBuff, KabutoStaticValues.trapRootDuration);
                 if (KabutoAssets.biteHitEffect) EffectManager.SpawnEffect(KabutoAssets.biteHitEffect, new EffectData {
                     origin = target.transform.position, scale = 1f
                 }, true);
@@ -281,7 +281,7 @@ namespace KabutoMod.Survivors.Kabuto.Components {
             Vector3 axis = head - tail;
             transform.position = head;
             if (axis.sqrMagnitude > 0.001f) transform.rotation = Quaternion.LookRotation(axis.normalized);
-            float length = Mathf.Max(4.5f, axis.magnitude + 1f);
+            float length = Mathf.Max(KabutoStaticValues.trapSnakeLength, axis.magnitude + 1f);
             // The body stretches with the head-to-tail distance but never shrinks below 4.5.
             transform.localScale = new Vector3(7f, 7f, length);
         }

@@ -22,8 +22,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
         /// </summary>
         private const float waveDensity = 0.5f;
         /// <summary>
-        /// Radians of phase per unit of path.age. LateUpdate also uses this value as the orb
-        /// light's top intensity.
+        /// Radians of phase per unit of path.age.
         /// </summary>
         private const float waveSpeed = 12f;
         // The stretch over which a bone still behind the cast point grows in.
@@ -86,7 +85,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
             {
                 // This is set before RigBones, so the rest positions, the behind distances and
                 // each frame's scale include it.
-                body.localScale = Vector3.one * 1.25f;
+                body.localScale = Vector3.one * KabutoStaticValues.dragonScale;
             }
             LightOrb();
             FindWhiskers();
@@ -288,9 +287,9 @@ namespace KabutoMod.Survivors.Kabuto.Components
             clock += Time.deltaTime;
             // At 30 fps this takes two steps a frame; any remainder carries to the next frame. No
             // more steps are taken once the path is over.
-            while (clock >= 1f / 60f && !path.over)
+            while (clock >= HakugekiPath.dt && !path.over)
             {
-                clock -= 1f / 60f;
+                clock -= HakugekiPath.dt;
                 path.Step();
             }
             // The dragon is placed in the final frame too, so the burst happens at its last pose.
@@ -356,7 +355,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
                 float taper = Mathf.Clamp01(bone.behind / 2f)   // grows to the tail
                     * Mathf.Clamp01(distance / 2f)              // flat while it emerges
                     * Mathf.Lerp(1f, 0.2f, path.SpinShare * 3f);// flat when it spins
-                float phase = bone.behind * waveDensity * 3.1415927f * 2f * 0.25f - path.age * waveSpeed;
+                float phase = bone.behind * waveDensity * Mathf.PI * 2f * 0.25f - path.age * waveSpeed;
                 // The wave traces an ellipse: 0.35 across and 0.14 up at full taper.
                 point += (across * Mathf.Sin(phase) + up * (0.4f * Mathf.Cos(phase))) * (waveSize * taper);
 
@@ -427,7 +426,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
                 {
                     // As SpinShare goes from 0 to 1, intensity rises from 3 to 12 and range from 5
                     // to 10.
-                    light.intensity = Mathf.Lerp(3f, waveSpeed, path.SpinShare);
+                    light.intensity = Mathf.Lerp(3f, 12f, path.SpinShare);
                     light.range = Mathf.Lerp(5f, 10f, path.SpinShare);
                 }
             }

@@ -77,7 +77,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
                 float reach = target && target.healthComponent && target.healthComponent.alive ? target.radius : 0f;
                 // With a target radius of 1, this is 3.15 units back toward the launch side and
                 // 0.9 up.
-                return goal + Back(goal) * (reach + coilRadius + 1.2f) + Vector3.up * (windTime + reach * 0.3f);
+                return goal + Back(goal) * (reach + coilRadius + 1.2f) + Vector3.up * (0.6f + reach * 0.3f);
             }
         }
 

@@ -44,7 +44,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
                 teamIndex = team,
                 attackerFiltering = AttackerFiltering.NeverHitSelf,
                 position = path.center,
-                radius = 15f,
+                radius = KabutoStaticValues.roarRadius,
                 falloffModel = BlastAttack.FalloffModel.None,
                 baseDamage = damage,
                 baseForce = 0f,

@@ -26,7 +26,7 @@ namespace KabutoMod.Survivors.Kabuto.Components {
 			}
 			// Only the server ends the clone, three seconds in; the alive check keeps Suicide from
 			// being called again on later ticks.
-			if (NetworkServer.active && fixedAge >= 3f && healthComponent && healthComponent.alive) {
+			if (NetworkServer.active && fixedAge >= KabutoStaticValues.skinLifetime && healthComponent && healthComponent.alive) {
 				healthComponent.Suicide();
 			}
 		}
@@ -69,9 +69,9 @@ namespace KabutoMod.Survivors.Kabuto.Components {
 				// Never hits the clone itself.
 				attackerFiltering = AttackerFiltering.NeverHitSelf,
 				position = position,
-				radius = 6f,
+				radius = KabutoStaticValues.skinBurstRadius,
 				falloffModel = BlastAttack.FalloffModel.None,
-				baseDamage = 3f * (characterBody ? characterBody.damage : 12f),
+				baseDamage = KabutoStaticValues.skinBurstDamage * (characterBody ? characterBody.damage : 12f),
 				baseForce = 600f,
 				crit = characterBody && characterBody.RollCrit(),
 				damageType = new DamageTypeCombo(DamageType.Generic, DamageTypeExtended.Generic, DamageSource.Utility),
@@ -293,8 +293,8 @@ namespace KabutoMod.Survivors.Kabuto.Components {
 			int slot = 0;
 			// -1 is the left coffin and +1 the right, each 40° off the aim and 4 m out.
 			foreach (float sign in new[] { -1f, 1f }) {
-				Vector3 way = Quaternion.AngleAxis(sign * 40f, Vector3.up) * forward;
-				Vector3 spot = Targets.Ground(owner.footPosition + way * 4f, 8f);
+				Vector3 way = Quaternion.AngleAxis(sign * KabutoStaticValues.coffinAngle, Vector3.up) * forward;
+				Vector3 spot = Targets.Ground(owner.footPosition + way * KabutoStaticValues.coffinDistance, 8f);
 				Vector3 opens = side * sign;
 				// A kunai moves the right coffin to its spot and turns it to face away from the
 				// caster.
@@ -326,9 +326,9 @@ namespace KabutoMod.Survivors.Kabuto.Components {
 					CharacterMaster ally = fallen;
 					Vector3 at = spot + opens * 1.2f;
 					Quaternion turn = Quaternion.LookRotation(way);
-					Later.Do(0.75f, () => KabutoGift.Revive(owner, ally, at, turn));
+					Later.Do(KabutoStaticValues.reanimatedOutTime, () => KabutoGift.Revive(owner, ally, at, turn));
 				} else if (master) {
-					Later.Do(0.75f, () => Raise(owner, master, spot + opens * 1.2f, Quaternion.LookRotation(way), sacrifices, variant));
+					Later.Do(KabutoStaticValues.reanimatedOutTime, () => Raise(owner, master, spot + opens * 1.2f, Quaternion.LookRotation(way), sacrifices, variant));
 				}
 			}
 			// Only a random draw of three gives a third master.
@@ -337,7 +337,7 @@ namespace KabutoMod.Survivors.Kabuto.Components {
 				Vector3 outOfMirror = Targets.Ground(mirrorSpot, 8f);
 				Quaternion turn = Quaternion.LookRotation(forward);
 				KabutoKizuna.MirrorOpens(owner, mirrorBody, mirrorSpot);
-				Later.Do(0.75f, () => Raise(owner, third, outOfMirror, turn, sacrifices, -1));
+				Later.Do(KabutoStaticValues.reanimatedOutTime, () => Raise(owner, third, outOfMirror, turn, sacrifices, -1));
 			}
 			Util.PlaySound(KabutoSounds.coffin, owner.gameObject);
 		}
@@ -391,9 +391,9 @@ namespace KabutoMod.Survivors.Kabuto.Components {
 				teamIndex = owner.teamComponent.teamIndex,
 				attackerFiltering = AttackerFiltering.NeverHitSelf,
 				position = spot + Vector3.up,
-				radius = 3f,
+				radius = KabutoStaticValues.coffinRadius,
 				falloffModel = BlastAttack.FalloffModel.None,
-				baseDamage = 3f * owner.damage,
+				baseDamage = KabutoStaticValues.coffinDamage * owner.damage,
 				baseForce = 0f,
 				bonusForce = Vector3.up * 1500f,
 				crit = owner.RollCrit(),
