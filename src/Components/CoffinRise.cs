@@ -51,8 +51,8 @@ namespace KabutoMod.Survivors.Kabuto.Components {
             float ease = Smooth(age / riseTime);
             // An opening coffin starts sinking 1.55 s after spawning. A closed one sinks only when
             // Sink is called.
-            float lowering = sinkAt >= 0f ? sinkAt : (opens ? 1.55f : float.MaxValue);
-            float sink = Smooth((age - lowering) / sinkTime);
+            float sinkStart = sinkAt >= 0f ? sinkAt : (opens ? 1.55f : float.MaxValue);
+            float sink = Smooth((age - sinkStart) / sinkTime);
             // The offset is depth × (1 − rise + sink). It is fully under at age 0 and flush at
             // riseTime, then goes back under over 0.6 s once sinking starts.
             transform.position = ground + Vector3.down * depth * (1f - ease + sink);
@@ -109,20 +109,20 @@ namespace KabutoMod.Survivors.Kabuto.Components {
             if (controller && controller.ghost) Destroy(controller.ghost.gameObject);
             // The stuck projectile's forward is treated as the outward direction from the surface.
             Vector3 up = transform.forward;
-            Quaternion dust = Quaternion.FromToRotation(Vector3.up, up);
+            Quaternion rotation = Quaternion.FromToRotation(Vector3.up, up);
             if (KabutoAssets.trapLookPrefab) {
                 look = Object.Instantiate(KabutoAssets.trapLookPrefab, transform);
                 look.transform.localPosition = Vector3.forward * 0.12f;
                 look.transform.localRotation = Quaternion.FromToRotation(Vector3.up, Vector3.forward);
             }
             if (KabutoAssets.plantEffect) EffectManager.SpawnEffect(KabutoAssets.plantEffect, new EffectData {
-                origin = transform.position, rotation = dust, scale = 1f
+                origin = transform.position, rotation = rotation, scale = 1f
             }, false);
             if (KabutoAssets.dustEffect) EffectManager.SpawnEffect(KabutoAssets.dustEffect, new EffectData {
-                origin = transform.position, rotation = dust, scale = 0.8f
+                origin = transform.position, rotation = rotation, scale = 0.8f
             }, false);
             if (KabutoAssets.snakeStrikeEffect) EffectManager.SpawnEffect(KabutoAssets.snakeStrikeEffect, new EffectData {
-                origin = transform.position, rotation = dust, start = transform.position + up * 0.9f
+                origin = transform.position, rotation = rotation, start = transform.position + up * 0.9f
             }, false);
             Util.PlaySound(KabutoSounds.bury, gameObject);
             // The visuals above play on every peer. The lifetime and the cap are handled only on
@@ -179,9 +179,9 @@ namespace KabutoMod.Survivors.Kabuto.Components {
             if (!planted || !by || !victim) return;
             rearm = KabutoStaticValues.trapRearm;
             Vector3 victimAt = victim.corePosition;
-            Quaternion dust = Quaternion.FromToRotation(Vector3.up, transform.forward);
+            Quaternion rotation = Quaternion.FromToRotation(Vector3.up, transform.forward);
             if (KabutoAssets.snakeStrikeEffect) EffectManager.SpawnEffect(KabutoAssets.snakeStrikeEffect, new EffectData {
-                origin = transform.position, rotation = dust, start = victimAt
+                origin = transform.position, rotation = rotation, start = victimAt
             }, true);
             Util.PlaySound(KabutoSounds.leap, gameObject);
             // The hit lands 0.15 s after the look starts. The victim is checked again, since it

@@ -53,13 +53,13 @@ namespace KabutoMod.Survivors.Kabuto.Components
             Vector3 origin = transform.position;
             Vector3 direction = transform.forward;
             // Without effect data the path runs from here to a point 20 units ahead.
-            Vector3 starting = origin + direction * 20f;
+            Vector3 hold = origin + direction * 20f;
             CharacterBody target = null;
             EffectComponent payload = GetComponent<EffectComponent>();
             if (payload && payload.effectData != null)
             {
                 origin = payload.effectData.origin;
-                starting = payload.effectData.start;
+                hold = payload.effectData.start;
 
                 direction = payload.effectData.rotation * Vector3.forward;
                 // Locked on, it starts from that body.
@@ -67,7 +67,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
                 target = hit ? hit.GetComponent<CharacterBody>() : null;
             }
             // The path takes the values read above, before the transform below is reset.
-            path = new HakugekiPath(origin, direction, target, starting);
+            path = new HakugekiPath(origin, direction, target, hold);
 
             // The effect carries this to wherever it lands.
             transform.position = Vector3.zero;
@@ -130,7 +130,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
         }
 
         // The whisker chains, by name: six bones per side, left before right.
-        private static readonly string[] cables = { "l", "r" };
+        private static readonly string[] whiskerSides = { "l", "r" };
 
         // How much of each whisker link's reach from its root is kept.
         private const float whiskerKept = 0.15f;
@@ -138,22 +138,22 @@ namespace KabutoMod.Survivors.Kabuto.Components
         private void FindWhiskers()
         {
             Transform[] all = GetComponentsInChildren<Transform>(true);
-            foreach (string cable in cables)
+            foreach (string side in whiskerSides)
             {
                 // Slot k - 1 holds the link named bone0k. A link not found stays null, and
                 // LateUpdate skips it.
                 Transform[] chain = new Transform[6];
-                foreach (Transform transform in all)
+                foreach (Transform candidate in all)
                 {
                     // Only the text after "bone0" is parsed, so a name with anything after its
                     // digit is left out.
-                    int start = transform.name.IndexOf(
-                        $"{cable} mustache bone0", System.StringComparison.Ordinal);
+                    int start = candidate.name.IndexOf(
+                        $"{side} mustache bone0", System.StringComparison.Ordinal);
                     if (start >= 0
-                        && int.TryParse(transform.name.Substring(start + $"{cable} mustache bone0".Length), out int index)
+                        && int.TryParse(candidate.name.Substring(start + $"{side} mustache bone0".Length), out int index)
                         && index >= 1 && index <= 6)
                     {
-                        chain[index - 1] = transform;
+                        chain[index - 1] = candidate;
                     }
                 }
                 // A chain is kept only if its root link was found.
@@ -398,22 +398,22 @@ namespace KabutoMod.Survivors.Kabuto.Components
                 // All links are read before any is moved, so moving one link cannot change the
                 // reading of a later link that hangs under it.
                 Vector3[] measured = new Vector3[links.Length];
-                for (int link = 1; link < links.Length; link++)
+                for (int i = 1; i < links.Length; i++)
                 {
                     // A missing link reads as sitting at the root.
-                    measured[link] = links[link] != null
-                        ? links[link].position : anchor;
+                    measured[i] = links[i] != null
+                        ? links[i].position : anchor;
                 }
 
-                for (int link = 1; link < links.Length; link++)
+                for (int i = 1; i < links.Length; i++)
                 {
-                    Transform transform = links[link];
-                    if (transform == null)
+                    Transform link = links[i];
+                    if (link == null)
                     {
                         continue;
                     }
                     // A link 2 units from its root ends 0.3 away.
-                    transform.position = anchor + (measured[link] - anchor) * whiskerKept;
+                    link.position = anchor + (measured[i] - anchor) * whiskerKept;
                 }
             }
 

@@ -100,7 +100,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
             {
                 spinAge += dt;
                 float radius;
-                float speed;
+                float spinSpeed;
                 // Wind shrinks the radius from 3.2 to 0.95 at 320–520°/s. Coil shrinks it to about
                 // 0.81 at 520°/s. Close brings it quadratically to 0.3 while speeding up to
                 // 900°/s.
@@ -108,26 +108,26 @@ namespace KabutoMod.Survivors.Kabuto.Components
                 {
                     float share = Mathf.SmoothStep(0f, 1f, spinAge / windTime);
                     radius = Mathf.Lerp(spinRadius, coilRadius, share);
-                    speed = Mathf.Lerp(320f, 520f, share);
+                    spinSpeed = Mathf.Lerp(320f, 520f, share);
                 }
                 else if (spinAge < windTime + coilTime)
                 {
                     radius = Mathf.Lerp(coilRadius, coilRadius * 0.85f, (spinAge - windTime) / coilTime);
-                    speed = 520f;
+                    spinSpeed = 520f;
                 }
                 else
                 {
                     float share = CloseShare;
                     radius = Mathf.Lerp(coilRadius * 0.85f, closeRadius, share * share);
-                    speed = Mathf.Lerp(520f, 900f, share);
+                    spinSpeed = Mathf.Lerp(520f, 900f, share);
                 }
-                spinAngle += speed * dt;
+                spinAngle += spinSpeed * dt;
                 // During the wind phase the center slides from where the spin began to the coil
                 // point.
                 center = Vector3.Lerp(spinCenter, CoilPoint, Mathf.SmoothStep(0f, 1f, Mathf.Clamp01(spinAge / windTime)));
-                Vector3 aheadOffset = Quaternion.AngleAxis(spinAngle, axis) * spinFrom;
-                Vector3 nextOffset = Quaternion.AngleAxis(spinAngle + speed * dt, axis) * spinFrom;
-                head = center + aheadOffset * radius;
+                Vector3 headOffset = Quaternion.AngleAxis(spinAngle, axis) * spinFrom;
+                Vector3 nextOffset = Quaternion.AngleAxis(spinAngle + spinSpeed * dt, axis) * spinFrom;
+                head = center + headOffset * radius;
                 Vector3 ahead = center + nextOffset * radius;
                 if ((ahead - head).sqrMagnitude > 1e-4f) heading = (ahead - head).normalized;
                 along.Add(Length + Vector3.Distance(trail[trail.Count - 1], head));
@@ -210,9 +210,9 @@ namespace KabutoMod.Survivors.Kabuto.Components
             flat = flat.sqrMagnitude > 1e-3f ? flat.normalized : Vector3.forward;
             Vector3 right = Vector3.Cross(Vector3.up, flat);
             float[] spreads = { -45f, 45f, 0f };
-            float[] dips = { 20f, 20f, 45f };
+            float[] lifts = { 20f, 20f, 45f };
             Vector3 fanned = Quaternion.AngleAxis(spreads[index % 3], Vector3.up) * aim.normalized;
-            return Quaternion.AngleAxis(-dips[index % 3], Quaternion.AngleAxis(spreads[index % 3], Vector3.up) * right) * fanned;
+            return Quaternion.AngleAxis(-lifts[index % 3], Quaternion.AngleAxis(spreads[index % 3], Vector3.up) * right) * fanned;
         }
     }
 }

@@ -76,10 +76,10 @@ namespace KabutoMod.Survivors.Kabuto.Components
                 SkinnedMeshRenderer renderer = copy.GetComponentInChildren<SkinnedMeshRenderer>(true);
                 Transform root = copy.transform;
                 Transform head = Find(root, " head01");
-                // The tongue's tip bone if there is one, else the bone itself; only its position
+                // The tail's tip bone if there is one, else the bone itself; only its position
                 // is used, to aim the along axis.
-                Transform tongue = Find(root, " bone09nub") ?? Find(root, " bone09");
-                if (!renderer || !head || !tongue)
+                Transform tail = Find(root, " bone09nub") ?? Find(root, " bone09");
+                if (!renderer || !head || !tail)
                 {
                     Log.Error("the intro's snake prefab has no skinned mesh or no head/tail bones");
                     return null;
@@ -92,48 +92,48 @@ namespace KabutoMod.Survivors.Kabuto.Components
                 Matrix4x4 local = root.worldToLocalMatrix * Matrix4x4.TRS(renderer.transform.position, renderer.transform.rotation, Vector3.one);
 
                 Vector3[] vertices = mesh.vertices, normals = mesh.normals;
-                Vector3 rear = root.InverseTransformPoint(head.position);
-                // The along axis points from the head bone toward the tongue bone; bY is world up
-                // with that axis taken out, and bZ completes the frame across the body.
-                Vector3 at = (root.InverseTransformPoint(tongue.position) - rear).normalized;
-                Vector3 bY = Vector3.ProjectOnPlane(Vector3.up, at).normalized;
-                Vector3 bZ = Vector3.Cross(bY, at);
+                Vector3 headPoint = root.InverseTransformPoint(head.position);
+                // The along axis points from the head bone toward the tail bone; upAxis is world up
+                // with that axis taken out, and sideAxis completes the frame across the body.
+                Vector3 alongAxis = (root.InverseTransformPoint(tail.position) - headPoint).normalized;
+                Vector3 upAxis = Vector3.ProjectOnPlane(Vector3.up, alongAxis).normalized;
+                Vector3 sideAxis = Vector3.Cross(upAxis, alongAxis);
 
-                int number = vertices.Length;
+                int vertexCount = vertices.Length;
                 SnakeShape shape = new SnakeShape()
                 {
-                    along = new float[number], side = new float[number], up = new float[number],
-                    normalAlong = new float[number], normalSide = new float[number], normalUp = new float[number],
-                    jaw = new float[number],
+                    along = new float[vertexCount], side = new float[vertexCount], up = new float[vertexCount],
+                    normalAlong = new float[vertexCount], normalSide = new float[vertexCount], normalUp = new float[vertexCount],
+                    jaw = new float[vertexCount],
                     triangles = mesh.triangles, uv = mesh.uv, material = renderer.sharedMaterial,
                 };
 
-                Vector3[] local2 = new Vector3[number];
-                // rearMost is the smallest projection on the axis, so along starts at 0 for the
-                // rearmost vertex and length ends up as the largest along.
-                float rearMost = float.MaxValue;
-                for (int i = 0; i < number; i++)
+                Vector3[] points = new Vector3[vertexCount];
+                // frontMost is the smallest projection on the axis, so along starts at 0 for the
+                // frontmost vertex and length ends up as the largest along.
+                float frontMost = float.MaxValue;
+                for (int i = 0; i < vertexCount; i++)
                 {
-                    local2[i] = local.MultiplyPoint3x4(vertices[i]) - rear;
-                    rearMost = Mathf.Min(rearMost, Vector3.Dot(local2[i], at));
+                    points[i] = local.MultiplyPoint3x4(vertices[i]) - headPoint;
+                    frontMost = Mathf.Min(frontMost, Vector3.Dot(points[i], alongAxis));
                 }
-                //measured along from its rearmost vertex
-                for (int i = 0; i < number; i++)
+                //measured along from its frontmost vertex
+                for (int i = 0; i < vertexCount; i++)
                 {
-                    shape.along[i] = Vector3.Dot(local2[i], at) - rearMost;
+                    shape.along[i] = Vector3.Dot(points[i], alongAxis) - frontMost;
                     shape.length = Mathf.Max(shape.length, shape.along[i]);
                 }
 
                 //the body's own center and girth, taken over its middle stretch
                 float sideSum = 0, upSum = 0, sideMin = float.MaxValue, sideMax = float.MinValue, upMin = float.MaxValue, upMax = float.MinValue;
                 int counted = 0;
-                for (int i = 0; i < number; i++)
+                for (int i = 0; i < vertexCount; i++)
                 {
                     // Only vertices between 30% and 60% of the length count; for example, length
                     // 10 keeps along 3 to 6.
                     if (shape.along[i] < shape.length * 0.3f || shape.along[i] > shape.length * 0.6f)
                         continue;
-                    float s = Vector3.Dot(local2[i], bZ), u = Vector3.Dot(local2[i], bY);
+                    float s = Vector3.Dot(points[i], sideAxis), u = Vector3.Dot(points[i], upAxis);
                     sideSum += s;
                     upSum += u;
                     sideMin = Mathf.Min(sideMin, s);
@@ -147,16 +147,16 @@ namespace KabutoMod.Survivors.Kabuto.Components
                 float centerSide = counted > 0 ? sideSum / counted : 0, centerUp = counted > 0 ? upSum / counted : 0;
                 shape.width = counted > 0 ? sideMax - sideMin : 0.5f;
                 shape.thickness = counted > 0 ? upMax - upMin : 0.4f;
-                for (int i = 0; i < number; i++)
+                for (int i = 0; i < vertexCount; i++)
                 {
-                    shape.side[i] = Vector3.Dot(local2[i], bZ) - centerSide;
-                    shape.up[i] = Vector3.Dot(local2[i], bY) - centerUp;
+                    shape.side[i] = Vector3.Dot(points[i], sideAxis) - centerSide;
+                    shape.up[i] = Vector3.Dot(points[i], upAxis) - centerUp;
                     // The matrix carries no scale, so this only turns the normal into the root's
                     // frame.
                     Vector3 normal = local.MultiplyVector(normals[i]).normalized;
-                    shape.normalAlong[i] = Vector3.Dot(normal, at);
-                    shape.normalSide[i] = Vector3.Dot(normal, bZ);
-                    shape.normalUp[i] = Vector3.Dot(normal, bY);
+                    shape.normalAlong[i] = Vector3.Dot(normal, alongAxis);
+                    shape.normalSide[i] = Vector3.Dot(normal, sideAxis);
+                    shape.normalUp[i] = Vector3.Dot(normal, upAxis);
                 }
 
                 Transform jaw = Find(root, " joe01");
@@ -164,9 +164,9 @@ namespace KabutoMod.Survivors.Kabuto.Components
                 // and sends it to the 7% default.
                 if (jaw)
                 {
-                    Vector3 hinge = root.InverseTransformPoint(jaw.position) - rear;
-                    shape.hingeAlong = Vector3.Dot(hinge, at) - rearMost;
-                    shape.hingeUp = Vector3.Dot(hinge, bY) - centerUp;
+                    Vector3 hinge = root.InverseTransformPoint(jaw.position) - headPoint;
+                    shape.hingeAlong = Vector3.Dot(hinge, alongAxis) - frontMost;
+                    shape.hingeUp = Vector3.Dot(hinge, upAxis) - centerUp;
                 }
                 //barely behind the hinge, where it meets the body
                 shape.neck = shape.hingeAlong * 1.12f;
@@ -180,15 +180,15 @@ namespace KabutoMod.Survivors.Kabuto.Components
                 // The shared mesh's weights are used only when its vertex count matches the baked
                 // mesh, so index i is the same vertex in both; otherwise jaw stays all zero and
                 // the eyes stay where they are.
-                BoneWeight[] weights = source && source.vertexCount == number ? source.boneWeights : null;
+                BoneWeight[] weights = source && source.vertexCount == vertexCount ? source.boneWeights : null;
                 Transform[] bones = renderer.bones;
-                if (weights != null && weights.Length == number && bones != null)
+                if (weights != null && weights.Length == vertexCount && bones != null)
                 {
                     // A bone counts if its name contains "joe" or "tongue"; a vertex's jaw value
                     // is its summed weight on those bones, from 0 to 1 when its weights add up to
                     // 1, and indices past the bone list are skipped.
                     bool[] moved = bones.Select(b => b && (b.name.Contains("joe") || b.name.Contains("tongue"))).ToArray();
-                    for (int i = 0; i < number; i++)
+                    for (int i = 0; i < vertexCount; i++)
                     {
                         BoneWeight w = weights[i];
                         float share = 0;
@@ -207,7 +207,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
                 // Must run after along and side are final, since it lays the mouth's UVs out from
                 // them, and before the log line, which reads mouthTriangles.
                 SplitMouth(shape);
-                Log.Info($"intro snake read: {number} vertices, length {shape.length:0.00}, width {shape.width:0.00}, thickness {shape.thickness:0.00}, " +
+                Log.Info($"intro snake read: {vertexCount} vertices, length {shape.length:0.00}, width {shape.width:0.00}, thickness {shape.thickness:0.00}, " +
                     $"head {shape.neck:0.00}, jaw hinge {shape.hingeAlong:0.00}, {shape.mouthTriangles.Length / 3} mouth triangles (at scale 1)");
                 return shape;
             }
@@ -319,32 +319,32 @@ namespace KabutoMod.Survivors.Kabuto.Components
                 float u = uv.x - Mathf.Floor(uv.x), v = 1f - (uv.y - Mathf.Floor(uv.y));
                 return u > 0.2734375f && u < 0.3984375f && v > 0.25f && v < 0.375f;
             }
-            int vertices = shape.uv.Length;
-            bool[] opening = new bool[vertices];
-            for (int i = 0; i < vertices; i++)
+            int vertexCount = shape.uv.Length;
+            bool[] opening = new bool[vertexCount];
+            for (int i = 0; i < vertexCount; i++)
                 opening[i] = InSwatch(shape.uv[i]);
 
-            List<int> hide = new List<int>(), show = new List<int>();
+            List<int> bodyFaces = new List<int>(), mouthFaces = new List<int>();
             int[] faces = shape.triangles;
             for (int i = 0; i < faces.Length; i += 3)
             {
                 // A triangle goes to the mouth only if all three of its vertices lie in the
                 // swatch; triangles straddling its edge stay with the body, and each list keeps
                 // the original order.
-                List<int> list = opening[faces[i]] && opening[faces[i + 1]] && opening[faces[i + 2]] ? show : hide;
+                List<int> list = opening[faces[i]] && opening[faces[i + 1]] && opening[faces[i + 2]] ? mouthFaces : bodyFaces;
                 list.Add(faces[i]);
                 list.Add(faces[i + 1]);
                 list.Add(faces[i + 2]);
             }
-            shape.triangles = hide.ToArray();
-            shape.mouthTriangles = show.ToArray();
+            shape.triangles = bodyFaces.ToArray();
+            shape.mouthTriangles = mouthFaces.ToArray();
             // With no mouth triangles, mouthTriangles is empty, uv is unchanged and mouthMaterial
             // stays null.
-            if (show.Count == 0)
+            if (mouthFaces.Count == 0)
                 return;   //it just isn't there
 
             float minAlong = float.MaxValue, maxAlong = float.MinValue, minSide = float.MaxValue, maxSide = float.MinValue;
-            foreach (int i in show)
+            foreach (int i in mouthFaces)
             {
                 minAlong = Mathf.Min(minAlong, shape.along[i]);
                 maxAlong = Mathf.Max(maxAlong, shape.along[i]);
@@ -353,7 +353,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
             }
             //every mouth vertex laid out flat: across from one corner to the other, and along the body from back to front
             Vector2[] map = (Vector2[])shape.uv.Clone();
-            foreach (int i in show)
+            foreach (int i in mouthFaces)
                 map[i] = new Vector2(Mathf.InverseLerp(minSide, maxSide, shape.side[i]), Mathf.InverseLerp(minAlong, maxAlong, shape.along[i]));
 
             shape.uv = map;
