@@ -323,10 +323,9 @@ namespace KabutoMod.Survivors.Kabuto.Components {
 				// A fallen ally takes the left coffin; the master drawn for that slot is not
 				// raised.
 				if (fallen && sign < 0f) {
-					CharacterMaster ally = fallen;
 					Vector3 at = spot + opens * 1.2f;
 					Quaternion turn = Quaternion.LookRotation(way);
-					Later.Do(KabutoStaticValues.reanimatedOutTime, () => KabutoGift.Revive(owner, ally, at, turn));
+					Later.Do(KabutoStaticValues.reanimatedOutTime, () => KabutoGift.Revive(owner, fallen, at, turn));
 				} else if (master) {
 					Later.Do(KabutoStaticValues.reanimatedOutTime, () => Raise(owner, master, spot + opens * 1.2f, Quaternion.LookRotation(way), sacrifices, variant));
 				}
