@@ -26,7 +26,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
       anbu = UnityEngine.Object.Instantiate<GameObject>(Prefab, anchor);
       anbu.transform.localPosition = Vector3.zero;
       anbu.transform.localRotation = Quaternion.identity;
-      anbu.transform.localScale = Vector3.one * 1.17f;
+      anbu.transform.localScale = Vector3.one * KabutoStaticValues.modelScale;
       animator = anbu.GetComponentInChildren<UnityEngine.Animator>();
     }
 

@@ -36,10 +36,10 @@ namespace KabutoMod.Survivors.Kabuto.Components
     public static void Init(GameObject kabutoBodyPrefab)
     {
       guardBodyPrefab = MakeBody(kabutoBodyPrefab, "QuaneniaKabutoAnbuGuardBody", "GUARD_NAME",
-        typeof(GuardLife), typeof(DecoyEnd), typeof(AnbuLook), 1.2f);
+        typeof(GuardLife), typeof(DecoyEnd), typeof(AnbuLook), KabutoStaticValues.guardHealthShare);
       guardMasterPrefab = MakeMaster(guardBodyPrefab, "QuaneniaKabutoAnbuGuardMaster");
       guardBody2Prefab = MakeBody(kabutoBodyPrefab, "QuaneniaKabutoAnbuGuard2Body", "GUARD_NAME",
-        typeof(GuardLife), typeof(DecoyEnd), typeof(AnbuLook2), 1.2f);
+        typeof(GuardLife), typeof(DecoyEnd), typeof(AnbuLook2), KabutoStaticValues.guardHealthShare);
       guardMaster2Prefab = MakeMaster(guardBody2Prefab, "QuaneniaKabutoAnbuGuard2Master");
       skinBodyPrefab = MakeBody(kabutoBodyPrefab, "QuaneniaKabutoShedSkinBody", "SKIN_NAME",
         typeof(SkinLife), typeof(SkinBurst), typeof(SkinLook), 1f);
@@ -195,13 +195,13 @@ namespace KabutoMod.Survivors.Kabuto.Components
         {
           // Repeats every 0.4 s. The first taunt runs on the first tick, since the timer starts at
           // zero.
-          tauntTimer = 0.4f;
+          tauntTimer = KabutoStaticValues.guardTauntGap;
           Taunt();
         }
       }
 
       // Lifetime is 8 s plus SummonLife.Bonus. The alive check keeps this to a single suicide.
-      if (NetworkServer.active && fixedAge >= 8f + SummonLife.Bonus(characterBody) && healthComponent && healthComponent.alive)
+      if (NetworkServer.active && fixedAge >= KabutoStaticValues.guardLifetime + SummonLife.Bonus(characterBody) && healthComponent && healthComponent.alive)
       {
         KabutoKizuna.SummonGone(Passive.Owner(characterBody), characterBody.corePosition);
         healthComponent.Suicide(null, null);
@@ -217,7 +217,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
       if (!characterBody || !healthComponent || !healthComponent.alive) return;
       TeamIndex team = GetTeam();
       Vector3 mine = characterBody.corePosition;
-      const float tauntRangeSqr = 40f * 40f;
+      const float tauntRangeSqr = KabutoStaticValues.guardTauntRadius * KabutoStaticValues.guardTauntRadius;
       foreach (CharacterMaster master in CharacterMaster.readOnlyInstancesList)
       {
         // Skips the guard's own team and masters with no team.
@@ -238,7 +238,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
 
     private void Act()
     {
-      HurtBox target = Command.Pick(GetTeam(), characterBody.corePosition, 15f);
+      HurtBox target = Command.Pick(GetTeam(), characterBody.corePosition, KabutoStaticValues.guardSearch);
       if (!target) return;
       Vector3 to = target.transform.position - transform.position;
       to.y = 0f;
@@ -255,7 +255,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
         if (Time.fixedTime >= leapReadyAt) Leap(dir, dist);
         return;
       }
-      slashTimer = 0.5f;
+      slashTimer = KabutoStaticValues.guardSlashGap;
       Slash(target, dir);
     }
 
@@ -301,9 +301,9 @@ namespace KabutoMod.Survivors.Kabuto.Components
         teamIndex = GetTeam(),
         attackerFiltering = AttackerFiltering.NeverHitSelf,
         position = bisect,
-        radius = 3f,
+        radius = KabutoStaticValues.guardSlashRadius,
         falloffModel = BlastAttack.FalloffModel.None,
-        baseDamage = 1.5f * damageStat,
+        baseDamage = KabutoStaticValues.guardSlashDamage * damageStat,
         baseForce = 200f,
         crit = RollCrit(),
         damageType = new DamageTypeCombo(DamageType.Generic, DamageTypeExtended.Generic, DamageSource.Utility),

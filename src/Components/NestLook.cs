@@ -21,11 +21,11 @@ namespace KabutoMod.Survivors.Kabuto.Components
             Vector3 toward = target - from;
             toward.y = 0f;
             toward = toward.sqrMagnitude > 0.01f ? toward.normalized : Vector3.forward;
-            for (int index = 0; index < 4; index++)
+            for (int index = 0; index < KabutoStaticValues.nestBites; index++)
             {
                 // Holes are 90° apart and 3.2 units out, the first 25° off the approach direction.
                 Vector3 away = Quaternion.AngleAxis(180f + index * 90f + 25f, Vector3.up) * -toward;
-                Vector3 hole = Targets.Ground(target + away * 3.2f, 6f);
+                Vector3 hole = Targets.Ground(target + away * KabutoStaticValues.nestRing, 6f);
                 Vector3 center = target + Vector3.up * 0.6f;
                 Vector3 peak = Vector3.Lerp(hole, center, 0.35f) + Vector3.up * 4.8f;
                 // The spine starts 3 units underground so the body comes up through the hole. It
@@ -44,9 +44,9 @@ namespace KabutoMod.Survivors.Kabuto.Components
                 foreach (Vector3 act in spine) hints.Add(away);
                 // Delays are staggered at 0.06, 0.18, 0.30 and 0.42 s. The dust at each hole fires
                 // at its snake's delay.
-                float rest = 0.060000002f + index * 0.12f;
+                float rest = KabutoStaticValues.nestFirstBite - KabutoStaticValues.nestStrikeTime + index * KabutoStaticValues.nestBiteGap;
                 PoseSnake.Create(spine, hints, hole, 0.75f, rest, 40f, index * 0.37f,
-                    0.22f, 0.3f, 0.57f);
+                    KabutoStaticValues.nestStrikeTime, 0.3f, 0.57f);
                 if (KabutoAssets.dustEffect)
                 {
                     Later.Do(Mathf.Max(0f, rest), () => EffectManager.SpawnEffect(KabutoAssets.dustEffect,

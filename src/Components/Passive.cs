@@ -86,7 +86,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
                     if (Command.Marked(self.body) && FromSummon(damageInfo, attacker))
                     {
                         // Applied before orig, so the raised damage is what is dealt.
-                        damageInfo.damage *= 1.2f;
+                        damageInfo.damage *= 1f + KabutoStaticValues.markBonus;
                     }
 
                     // Each reanimated stack past the first adds a tenth.
@@ -94,7 +94,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
                     {
                         // One stack leaves damage unchanged, and three give 1.2. With a marked
                         // victim as well, the bonuses multiply: 1.2 × 1.2 = 1.44.
-                        damageInfo.damage *= 1f + 0.1f * (attacker.GetBuffCount(KabutoBuffs.reanimatedBuff) - 1);
+                        damageInfo.damage *= 1f + KabutoStaticValues.sacrificeDamage * (attacker.GetBuffCount(KabutoBuffs.reanimatedBuff) - 1);
                     }
                 }
             }
@@ -129,14 +129,14 @@ namespace KabutoMod.Survivors.Kabuto.Components
             // coefficient above zero.
             if (SnakeForm.IsTransformed(attacker) && (report.damageInfo.damageType.damageType & DamageType.DoT) == 0 && report.damageInfo.procCoefficient > 0f)
             {
-                attacker.AddTimedBuff(KabutoBuffs.energyBuff, 20f);
+                attacker.AddTimedBuff(KabutoBuffs.energyBuff, KabutoStaticValues.energyLifetime);
             }
 
             // A tenth of the damage a bite deals comes back as healing.
             if (KabutoDamage.Is(report.damageInfo, KabutoDamage.bite) && attacker.healthComponent)
             {
                 // Based on the damage actually dealt, so a bite dealing 200 heals 20.
-                KabutoKizuna.BiteHeal(attacker, report.damageDealt * 0.1f);
+                KabutoKizuna.BiteHeal(attacker, report.damageDealt * KabutoStaticValues.biteHeal);
             }
         }
 
@@ -161,9 +161,9 @@ namespace KabutoMod.Survivors.Kabuto.Components
                         continue;
                     }
                     // Comparing squared distance against 900 avoids a square root.
-                    if ((other.corePosition - victim.corePosition).sqrMagnitude <= 30f * 30f)
+                    if ((other.corePosition - victim.corePosition).sqrMagnitude <= KabutoStaticValues.sacrificeRange * KabutoStaticValues.sacrificeRange)
                     {
-                        other.AddTimedBuff(KabutoBuffs.sacrificeBuff, 15f);
+                        other.AddTimedBuff(KabutoBuffs.sacrificeBuff, KabutoStaticValues.sacrificeLifetime);
                         KabutoKizuna.OnSacrifice(other, victim);
                     }
                 }
@@ -177,9 +177,9 @@ namespace KabutoMod.Survivors.Kabuto.Components
             }
 
             // Kills fill the form gauge, more for elites and bosses.
-            float worth = victim.isChampion || victim.isBoss ? 15f
-                : victim.isElite ? 5f
-                : 2f;
+            float worth = victim.isChampion || victim.isBoss ? KabutoStaticValues.gaugePerBossKill
+                : victim.isElite ? KabutoStaticValues.gaugePerEliteKill
+                : KabutoStaticValues.gaugePerKill;
             // Champions and bosses give 15, elites 5, anything else 2.
             FormGauge.Add(killer, worth);
         }
@@ -248,7 +248,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
             if (sender.HasBuff(KabutoBuffs.guardRushBuff))
             {
                 // Adds 40% to the movement speed multiplier.
-                args.moveSpeedMultAdd += 0.4f;
+                args.moveSpeedMultAdd += KabutoStaticValues.guardSpeed;
             }
             if (sender.HasBuff(KabutoBuffs.petrifiedBuff))
             {
@@ -259,7 +259,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
             if (SnakeForm.IsTransformed(sender))
             {
                 // Flat 20 armour while transformed.
-                args.armorAdd += 20f;
+                args.armorAdd += KabutoStaticValues.formArmor;
             }
         }
     }

@@ -155,7 +155,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
                 retracting += Time.deltaTime;
                 // Removed 0.05 s after retraction completes. Either way, 30 s of age is a hard
                 // cap.
-                if (retracting > retractTime + dartReach) Destroy(gameObject);
+                if (retracting > retractTime + 0.05f) Destroy(gameObject);
             }
             if (age > 30f) Destroy(gameObject);
         }

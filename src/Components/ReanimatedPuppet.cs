@@ -128,7 +128,7 @@ namespace KabutoMod.Survivors.Kabuto.Components {
         private void Jutsu() {
             GenericSkill skill = Skill(special);
             if (pressedAt < 0f) {
-                target = Command.Pick(body.teamComponent.teamIndex, body.corePosition, 45f, true);
+                target = Command.Pick(body.teamComponent.teamIndex, body.corePosition, KabutoStaticValues.reanimatedSearch, true);
                 if (!skill || !skill.IsReady()) {
                     if (casts == 0 && !triedOther) {
                         triedOther = true;
@@ -153,18 +153,18 @@ namespace KabutoMod.Survivors.Kabuto.Components {
             bool held;
             // After 1.1 s, a skill that needs confirming is released for one tick, pressed for one
             // tick, then left released: a second press.
-            if (EdoTensei.Confirmed(skill) && hold >= 1.1f) {
+            if (EdoTensei.Confirmed(skill) && hold >= KabutoStaticValues.reanimatedHold) {
                 held = letGo && !confirmedPress;
                 if (letGo) confirmedPress = true;
                 letGo = true;
             } else {
                 // Held for the first 1.1 s. A Body or Weapon state still running keeps it held up
                 // to 4 s.
-                held = hold < 1.1f || committed && hold < 4f; // a charge is released, not tapped
+                held = hold < KabutoStaticValues.reanimatedHold || committed && hold < KabutoStaticValues.reanimatedJutsuMax; // a charge is released, not tapped
             }
             if (held) { if (special) specialButton = true; else secondary = true; return; }
-            if (hold >= 1.1f && (!committed || hold >= 4f)) {
-                if (skill && skill.stock > 0 && skill.IsReady() && casts < 1) { pressedAt = -1f; return; }
+            if (hold >= KabutoStaticValues.reanimatedHold && (!committed || hold >= KabutoStaticValues.reanimatedJutsuMax)) {
+                if (skill && skill.stock > 0 && skill.IsReady() && casts < KabutoStaticValues.reanimatedMaxCasts) { pressedAt = -1f; return; }
                 Log.Info($"[EdoTensei] {BodyCatalog.GetBodyName(body.bodyIndex)} done after {casts} cast(s) ({hold:0.00} s held, {(skill ? skill.stock : -1)} charge(s) left)");
                 Next(Phase.Brawl);
             }
@@ -176,17 +176,17 @@ namespace KabutoMod.Survivors.Kabuto.Components {
                 // Targets are re-picked every 0.4 s, or as soon as the current one dies. The brawl
                 // range is 30 m, against 45 m when casting.
                 retarget = 0.4f;
-                target = Command.Pick(body.teamComponent.teamIndex, body.corePosition, 30f, false);
+                target = Command.Pick(body.teamComponent.teamIndex, body.corePosition, KabutoStaticValues.reanimatedBrawlSearch, false);
             }
             // Brawling lasts 5 s plus bonusLife, counted from the end of the cast.
-            if (timer >= 5f + bonusLife) { Next(Phase.Crumble); return Vector3.zero; }
+            if (timer >= KabutoStaticValues.reanimatedBrawl + bonusLife) { Next(Phase.Crumble); return Vector3.zero; }
             if (!Alive(target)) return Vector3.zero;
             Aim(target);
             primary = true;
             Vector3 to = target.transform.position - body.footPosition; to.y = 0f;
             // Distance is measured flat. The body closes in only while the target is more than 6 m
             // away, and otherwise stands and swings.
-            return to.magnitude > 6f ? to.normalized : Vector3.zero;
+            return to.magnitude > KabutoStaticValues.reanimatedReach ? to.normalized : Vector3.zero;
         }
 
         private void Crumble() {

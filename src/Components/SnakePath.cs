@@ -83,7 +83,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
             {
                 Vector3 around = Vector3.ProjectOnPlane(hints[i], ahead[i]);   //the hint, flattened across the curve
                 //where the hint runs nearly along the curve it has little left to project, so it just continues from the frame before it
-                if (around.sqrMagnitude < step)
+                if (around.sqrMagnitude < 0.04f)
                     around = Vector3.ProjectOnPlane(i > 0 ? parallel[i - 1] : Vector3.up, ahead[i]);
                 parallel[i] = around.sqrMagnitude > 1e-6f ? around.normalized : Vector3.up;
             }

@@ -33,7 +33,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
             // Phase counts cycles: 3.5 swings a second, ±6° about local up.
             phase += rate * Time.deltaTime;
             transform.rotation = flying
-                * Quaternion.AngleAxis(Mathf.Sin(phase * 2f * 3.1415927f) * angle, Vector3.up);
+                * Quaternion.AngleAxis(Mathf.Sin(phase * 2f * Mathf.PI) * angle, Vector3.up);
         }
     }
 }

@@ -41,7 +41,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
             // Exits at the start and shows at once with the jaw at 45°. It emerges in 0.12 s and
             // retracts 0.24 s later.
             PoseSnake.Create(spine, hints, from, thickness, 0f, 45f, Random.value,
-                0.12f, 0.2f, 0.24f);
+                KabutoStaticValues.whipTime, 0.2f, 0.24f);
         }
     }
 }
