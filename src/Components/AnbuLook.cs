@@ -16,12 +16,12 @@ namespace KabutoMod.Survivors.Kabuto.Components
 
     private void Start()
     {
-      RoR2.CharacterBody stat = GetComponent<RoR2.CharacterBody>();
-      Transform model = stat && stat.modelLocator ? stat.modelLocator.modelTransform : null;
+      RoR2.CharacterBody body = GetComponent<RoR2.CharacterBody>();
+      Transform model = body && body.modelLocator ? body.modelLocator.modelTransform : null;
       RoR2.CharacterModel rendering = model ? model.GetComponent<RoR2.CharacterModel>() : null;
       if (rendering) ++rendering.invisibilityCount;
 
-      Transform anchor = stat && stat.modelLocator ? stat.modelLocator.modelBaseTransform : transform;
+      Transform anchor = body && body.modelLocator ? body.modelLocator.modelBaseTransform : transform;
       if (Prefab == null || anchor == null) return;
       anbu = UnityEngine.Object.Instantiate<GameObject>(Prefab, anchor);
       anbu.transform.localPosition = Vector3.zero;

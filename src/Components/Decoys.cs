@@ -68,15 +68,15 @@ namespace KabutoMod.Survivors.Kabuto.Components
       foreach (Type t in new[] { typeof(FormController), typeof(KabutoVoice) })
         foreach (Component c in body.GetComponents(t)) UnityEngine.Object.DestroyImmediate(c, true);
       body.AddComponent(look);
-      CharacterBody stat = body.GetComponent<CharacterBody>();
-      stat.baseNameToken = "QUANENIA_KABUTO_" + token;
+      CharacterBody characterBody = body.GetComponent<CharacterBody>();
+      characterBody.baseNameToken = "QUANENIA_KABUTO_" + token;
       // Scales both base and per-level health, so a guard has 1.2× and the skin 1× of the main
       // body.
-      stat.baseMaxHealth *= healthShare;
-      stat.levelMaxHealth *= healthShare;
+      characterBody.baseMaxHealth *= healthShare;
+      characterBody.levelMaxHealth *= healthShare;
       // The life state is the spawn, initial and main state, so the decoy never falls back into
       // the normal main state.
-      stat.preferredInitialStateType = new SerializableEntityStateType(life);
+      characterBody.preferredInitialStateType = new SerializableEntityStateType(life);
       SkillLocator skills = body.GetComponent<SkillLocator>();
       if (skills) skills.passiveSkill.enabled = false;
       EntityStateMachine sm = EntityStateMachine.FindByCustomName(body, "Body");
@@ -172,17 +172,17 @@ namespace KabutoMod.Survivors.Kabuto.Components
     public override void FixedUpdate()
     {
       base.FixedUpdate();
-      bool mid = Time.fixedTime < leapEnd;
+      bool leaping = Time.fixedTime < leapEnd;
       if (characterMotor && isAuthority)
       {
         characterMotor.moveDirection = Vector3.zero;
         // Outside a leap, horizontal speed and any upward speed are zeroed, so the guard stands
         // still but can still fall.
-        if (!mid)
+        if (!leaping)
           characterMotor.velocity = new Vector3(0f, Mathf.Min(0f, characterMotor.velocity.y), 0f);
       }
 
-      if (!mid)
+      if (!leaping)
       {
         slashTimer -= Time.fixedDeltaTime;
         if (slashTimer <= 0f) Act();
@@ -287,20 +287,20 @@ namespace KabutoMod.Survivors.Kabuto.Components
       Util.PlaySound(KabutoSounds.slash, gameObject);
       // Pose and sound play on every peer; the damage is server only.
       if (!NetworkServer.active) return;
-      Vector3 swept = target.transform.position - transform.position;
-      swept.y = 0f;
-      float range = swept.magnitude;
+      Vector3 toTarget = target.transform.position - transform.position;
+      toTarget.y = 0f;
+      float range = toTarget.magnitude;
       Vector3 aim = direction;
       // Beyond 3 flat units the blast is centred on the target; otherwise 1.8 units ahead of the
       // guard.
-      Vector3 bisect = range > 3f ? target.transform.position : characterBody.corePosition + aim * 1.8f;
+      Vector3 center = range > 3f ? target.transform.position : characterBody.corePosition + aim * 1.8f;
       var strike = new BlastAttack
       {
         attacker = gameObject,
         inflictor = gameObject,
         teamIndex = GetTeam(),
         attackerFiltering = AttackerFiltering.NeverHitSelf,
-        position = bisect,
+        position = center,
         radius = KabutoStaticValues.guardSlashRadius,
         falloffModel = BlastAttack.FalloffModel.None,
         baseDamage = KabutoStaticValues.guardSlashDamage * damageStat,

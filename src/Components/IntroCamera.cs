@@ -57,7 +57,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
         /// GetCameraState.
         /// </summary>
         private const float scaledUpTo = 4f;
-        private const float framedScale = 10f;
+        private const float unscaledFrom = 10f;
 
         // The fade manager's own alpha, read as well as fadeCount. If the
         // field is missing the check falls back to fadeCount on its own.
@@ -192,7 +192,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
             // distance of 4 or less gives k 2, 10 or more gives 1, and 7 gives 1.5.
             float k = unscaled
                 ? 1f
-                : Mathf.Lerp(scale, 1f, Mathf.SmoothStep(0f, 1f, (shot.distance - scaledUpTo) / (framedScale - scaledUpTo)));
+                : Mathf.Lerp(scale, 1f, Mathf.SmoothStep(0f, 1f, (shot.distance - scaledUpTo) / (unscaledFrom - scaledUpTo)));
 
             // Cross(up, forward) points to the character's right, so a positive aside moves the
             // framed point right and a positive ahead moves it forward.

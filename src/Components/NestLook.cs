@@ -41,15 +41,15 @@ namespace KabutoMod.Survivors.Kabuto.Components
                     center,
                 };
                 List<Vector3> hints = new List<Vector3>();
-                foreach (Vector3 act in spine) hints.Add(away);
+                foreach (Vector3 point in spine) hints.Add(away);
                 // Delays are staggered at 0.06, 0.18, 0.30 and 0.42 s. The dust at each hole fires
                 // at its snake's delay.
-                float rest = KabutoStaticValues.nestFirstBite - KabutoStaticValues.nestStrikeTime + index * KabutoStaticValues.nestBiteGap;
-                PoseSnake.Create(spine, hints, hole, 0.75f, rest, 40f, index * 0.37f,
+                float delay = KabutoStaticValues.nestFirstBite - KabutoStaticValues.nestStrikeTime + index * KabutoStaticValues.nestBiteGap;
+                PoseSnake.Create(spine, hints, hole, 0.75f, delay, 40f, index * 0.37f,
                     KabutoStaticValues.nestStrikeTime, 0.3f, 0.57f);
                 if (KabutoAssets.dustEffect)
                 {
-                    Later.Do(Mathf.Max(0f, rest), () => EffectManager.SpawnEffect(KabutoAssets.dustEffect,
+                    Later.Do(Mathf.Max(0f, delay), () => EffectManager.SpawnEffect(KabutoAssets.dustEffect,
                         new EffectData { origin = hole, scale = 1.1f }, false));
                 }
             }

@@ -62,10 +62,10 @@ namespace KabutoMod.Survivors.Kabuto.Components
             pose.emergeTime = emerge;
             pose.retractTime = retract;
             pose.retractAfter = retractAfter;
-            pose.path.Sample(pose.endAt, out _, out Vector3 end, out Vector3 endSide);
+            pose.path.Sample(pose.endAt, out _, out Vector3 endWay, out _);
             // Sway runs sideways to the direction at the path's end, with a fallback when that
             // direction is near vertical.
-            Vector3 cross = Vector3.Cross(Vector3.up, end);
+            Vector3 cross = Vector3.Cross(Vector3.up, endWay);
             pose.swayWay = cross.sqrMagnitude > 0.01f ? cross.normalized : Vector3.right;
             pose.BuildMesh();
             return pose;
@@ -180,7 +180,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
             Vector3 swayBase = swayWay * (swayReach * settle
                 * Mathf.Sin((age * 1.1f + phase) * Mathf.PI * 2f));
             path.Sample(start, out Vector3 spine, out Vector3 forwardHere, out Vector3 hintHere);
-            Vector3 outward = Vector3.Cross(hintHere, -forwardHere);
+            Vector3 sideHere = Vector3.Cross(hintHere, -forwardHere);
             Vector3 boundsMin = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
             Vector3 boundsMax = -boundsMin;
             int count = vertices.Length;
@@ -192,37 +192,37 @@ namespace KabutoMod.Survivors.Kabuto.Components
                 // weight.
                 if (shape.jaw[i] > 0f)
                 {
-                    float a = shape.hingeAlong - along;
-                    float u = up - shape.hingeUp;
-                    float a2 = a * cos + u * sin;
-                    float u2 = -a * sin + u * cos;
+                    float fromHingeAlong = shape.hingeAlong - along;
+                    float fromHingeUp = up - shape.hingeUp;
+                    float turnedAlong = fromHingeAlong * cos + fromHingeUp * sin;
+                    float turnedUp = -fromHingeAlong * sin + fromHingeUp * cos;
                     float driven = shape.jaw[i];
-                    along = Mathf.Lerp(along, shape.hingeAlong - a2, driven);
-                    up = Mathf.Lerp(up, shape.hingeUp + u2, driven);
+                    along = Mathf.Lerp(along, shape.hingeAlong - turnedAlong, driven);
+                    up = Mathf.Lerp(up, shape.hingeUp + turnedUp, driven);
                 }
                 Vector3 at;
                 Vector3 forward;
                 Vector3 hint;
                 Vector3 side;
-                float along2;
+                float pastNeck;
                 // The head stays rigid along the neck tangent instead of bending with the path.
                 if (along < shape.neck)
                 {
-                    side = outward;
+                    side = sideHere;
                     at = spine + forwardHere * ((shape.neck - along) * scale);
                     forward = forwardHere;
                     hint = hintHere;
-                    along2 = 0f;
+                    pastNeck = 0f;
                 }
                 else
                 {
-                    along2 = (along - shape.neck) * scale;
-                    path.Sample(start - along2, out at, out forward, out hint);
+                    pastNeck = (along - shape.neck) * scale;
+                    path.Sample(start - pastNeck, out at, out forward, out hint);
                     side = Vector3.Cross(hint, -forward);
                 }
                 // Full sway at the neck and none from 0.9 units down the body, so only the front
                 // swings.
-                float weight = 1f - Mathf.SmoothStep(0f, 1f, along2 / swayLength);
+                float weight = 1f - Mathf.SmoothStep(0f, 1f, pastNeck / swayLength);
                 Vector3 position = at + side * (shape.side[i] * scale) + hint * (up * scale)
                     + swayBase * weight;
                 vertices[i] = position;

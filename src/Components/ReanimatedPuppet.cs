@@ -85,14 +85,14 @@ namespace KabutoMod.Survivors.Kabuto.Components {
             // One stack plus one per sacrifice, with negative counts treated as zero: 3 sacrifices
             // give 4 stacks.
             body.SetBuffCount(KabutoBuffs.reanimatedBuff.buffIndex, 1 + Mathf.Max(0, sacrifices));
-            foreach (EntityStateMachine i in body.GetComponents<EntityStateMachine>()) {
+            foreach (EntityStateMachine machine in body.GetComponents<EntityStateMachine>()) {
                 // A Body state machine left in a non-main state is sent back to main, so the first
                 // cast starts from idle.
-                if (i.customName == "Body" && !i.IsInMainState()) i.SetNextStateToMain();
+                if (machine.customName == "Body" && !machine.IsInMainState()) machine.SetNextStateToMain();
             }
             // A body whose heart is torn out no longer stands on its own (Kijin).
-            foreach (MonoBehaviour i in body.GetComponents<MonoBehaviour>()) {
-                if (i && i.GetType().Name.EndsWith("KijinController")) i.enabled = false;
+            foreach (MonoBehaviour component in body.GetComponents<MonoBehaviour>()) {
+                if (component && component.GetType().Name.EndsWith("KijinController")) component.enabled = false;
             }
             // For this body, anything it summons is removed on every tick.
             noClones = Kizuna.CharacterOf(body) == "NarutoShippudenBody";
@@ -108,13 +108,13 @@ namespace KabutoMod.Survivors.Kabuto.Components {
         private void RemoveClones() {
             // The loop walks a copy, so masters removed during it do not change the list being
             // walked.
-            foreach (CharacterMaster master in new List<CharacterMaster>(CharacterMaster.readOnlyInstancesList)) {
-                if (!master || master == this.master) continue;
-                RoR2.CharacterAI.AIOwnership owned = master.GetComponent<RoR2.CharacterAI.AIOwnership>();
-                Deployable deployable = master.GetComponent<Deployable>();
-                if ((owned && owned.ownerMaster == this.master) || (deployable && deployable.ownerMaster == this.master)) {
-                    master.DestroyBody();
-                    Destroy(master.gameObject);
+            foreach (CharacterMaster other in new List<CharacterMaster>(CharacterMaster.readOnlyInstancesList)) {
+                if (!other || other == master) continue;
+                RoR2.CharacterAI.AIOwnership owned = other.GetComponent<RoR2.CharacterAI.AIOwnership>();
+                Deployable deployable = other.GetComponent<Deployable>();
+                if ((owned && owned.ownerMaster == master) || (deployable && deployable.ownerMaster == master)) {
+                    other.DestroyBody();
+                    Destroy(other.gameObject);
                 }
             }
         }
@@ -213,26 +213,26 @@ namespace KabutoMod.Survivors.Kabuto.Components {
         }
 
         private void Aim(HurtBox at) {
-            InputBankTest aim = body.inputBank;
-            if (!aim) return;
-            Vector3 dir = at ? at.transform.position - aim.aimOrigin : facing;
+            InputBankTest inputBank = body.inputBank;
+            if (!inputBank) return;
+            Vector3 dir = at ? at.transform.position - inputBank.aimOrigin : facing;
             // With no target it aims along facing. A near-zero direction leaves the previous aim
             // untouched.
-            if (dir.sqrMagnitude > 0.001f) aim.aimDirection = dir.normalized;
+            if (dir.sqrMagnitude > 0.001f) inputBank.aimDirection = dir.normalized;
         }
 
         private void Press(Vector3 move) {
-            InputBankTest i = body.inputBank;
-            if (!i) return;
-            i.moveVector = move;
-            i.skill1.PushState(primary);
-            i.skill2.PushState(secondary);
-            i.skill3.PushState(utility);
-            i.skill4.PushState(specialButton);
+            InputBankTest inputBank = body.inputBank;
+            if (!inputBank) return;
+            inputBank.moveVector = move;
+            inputBank.skill1.PushState(primary);
+            inputBank.skill2.PushState(secondary);
+            inputBank.skill3.PushState(utility);
+            inputBank.skill4.PushState(specialButton);
             // Jump, sprint and equipment are always pushed as released.
-            i.jump.PushState(false);
-            i.sprint.PushState(false);
-            i.activateEquipment.PushState(false);
+            inputBank.jump.PushState(false);
+            inputBank.sprint.PushState(false);
+            inputBank.activateEquipment.PushState(false);
         }
     }
 

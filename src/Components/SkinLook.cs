@@ -22,8 +22,8 @@ namespace KabutoMod.Survivors.Kabuto.Components
 
     private void Start()
     {
-      RoR2.CharacterBody stat = GetComponent<RoR2.CharacterBody>();
-      model = stat && stat.modelLocator ? stat.modelLocator.modelTransform : null;
+      RoR2.CharacterBody body = GetComponent<RoR2.CharacterBody>();
+      model = body && body.modelLocator ? body.modelLocator.modelTransform : null;
       animator = model ? model.GetComponent<Animator>() : null;
       Apply();
     }

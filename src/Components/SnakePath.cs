@@ -9,13 +9,13 @@ namespace KabutoMod.Survivors.Kabuto.Components
         public const float step = 0.04f;
 
         /// <summary>
-        /// at and hints always grow together, one hint per sample; ahead and back are grown to
+        /// at and hints always grow together, one hint per sample; ahead and ups are grown to
         /// match in Frames.
         /// </summary>
         readonly List<Vector3> at = new List<Vector3>();
         readonly List<Vector3> hints = new List<Vector3>();
         readonly List<Vector3> ahead = new List<Vector3>();
-        readonly List<Vector3> back = new List<Vector3>();
+        readonly List<Vector3> ups = new List<Vector3>();
 
         /// <summary>
         /// For example, 26 samples give 25 steps of 0.04, a length of 1.0; an empty path gives 0.
@@ -68,7 +68,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
             while (ahead.Count < number)
             {
                 ahead.Add(Vector3.forward);
-                back.Add(Vector3.up);
+                ups.Add(Vector3.up);
             }
             for (int i = 0; i < number; i++)
             {
@@ -96,7 +96,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
                 for (int j = -5; j <= 5; j++)
                     sum += parallel[Mathf.Clamp(i + j, 0, number - 1)];
                 Vector3 smooth = Vector3.ProjectOnPlane(sum, ahead[i]);
-                back[i] = smooth.sqrMagnitude > 0.0001f ? smooth.normalized : parallel[i];
+                ups[i] = smooth.sqrMagnitude > 0.0001f ? smooth.normalized : parallel[i];
             }
         }
 
@@ -110,40 +110,40 @@ namespace KabutoMod.Survivors.Kabuto.Components
             if (s <= 0)
             {
                 way = ahead[0];
-                up = back[0];
+                up = ups[0];
                 point = at[0] + way * s;
                 return;
             }
-            float i = s / step;
-            if (i >= last)
+            float exactIndex = s / step;
+            if (exactIndex >= last)
             {
                 way = ahead[last];
-                up = back[last];
-                point = at[last] + way * ((i - last) * step);
+                up = ups[last];
+                point = at[last] + way * ((exactIndex - last) * step);
                 return;
             }
-            int bearing = (int)i;
-            float time = i - bearing;
-            point = Vector3.LerpUnclamped(at[bearing], at[bearing + 1], time);
+            int index = (int)exactIndex;
+            float time = exactIndex - index;
+            point = Vector3.LerpUnclamped(at[index], at[index + 1], time);
             // Blended linearly and not renormalized, so between samples way and up can be slightly
             // shorter than unit length.
-            way = Vector3.LerpUnclamped(ahead[bearing], ahead[bearing + 1], time);
-            up = Vector3.LerpUnclamped(back[bearing], back[bearing + 1], time);
+            way = Vector3.LerpUnclamped(ahead[index], ahead[index + 1], time);
+            up = Vector3.LerpUnclamped(ups[index], ups[index + 1], time);
         }
 
         /// <returns>how far along the curve the closest of its own points is to a point in space</returns>
         public float Nearest(Vector3 point)
         {
-            int at = 0;
+            int bestIndex = 0;
             float best = float.MaxValue;
             for (int i = 0; i < this.at.Count; i++)
             {
                 float distance = (this.at[i] - point).sqrMagnitude;
-                if (distance < best) { best = distance; at = i; }
+                if (distance < best) { best = distance; bestIndex = i; }
             }
             // Always a whole number of steps; ties keep the earlier sample, and an empty path
             // gives 0.
-            return at * step;
+            return bestIndex * step;
         }
 
         /// <summary>a Catmull-Rom curve through the points, <paramref name="between"/> samples per span, with hints blended along alongside it</summary>

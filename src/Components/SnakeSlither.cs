@@ -10,7 +10,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
         private const float angle = 6f;
         private const float rate = 3.5f;
 
-        private Quaternion flying;
+        private Quaternion baseRotation;
         private bool started;
         private float phase;
 
@@ -27,12 +27,12 @@ namespace KabutoMod.Survivors.Kabuto.Components
             {
                 // The base rotation is taken on the first LateUpdate after each enable, so a
                 // rotation set after enabling is the one swayed about.
-                flying = transform.rotation;
+                baseRotation = transform.rotation;
                 started = true;
             }
             // Phase counts cycles: 3.5 swings a second, ±6° about local up.
             phase += rate * Time.deltaTime;
-            transform.rotation = flying
+            transform.rotation = baseRotation
                 * Quaternion.AngleAxis(Mathf.Sin(phase * 2f * Mathf.PI) * angle, Vector3.up);
         }
     }

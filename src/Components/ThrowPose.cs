@@ -25,8 +25,8 @@ namespace KabutoMod.Survivors.Kabuto.Components
         private Quaternion rest;
         private Quaternion neckWritten;
         private Quaternion neckRest;
-        private bool has;
-        private bool neckHas;
+        private bool hasWritten;
+        private bool neckHasWritten;
 
         private Quaternion spineAtRest = Quaternion.identity;
         private Quaternion chestAtRest;
@@ -116,7 +116,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
             Quaternion posed = chest.localRotation;
             // An unchanged rotation since the last write means the animator did not write this
             // frame. The absolute value is used because q and -q are the same rotation.
-            if (has && Mathf.Abs(Quaternion.Dot(posed, written)) > 0.999999f)
+            if (hasWritten && Mathf.Abs(Quaternion.Dot(posed, written)) > 0.999999f)
             {
                 chest.localRotation = rest;
             }
@@ -127,12 +127,12 @@ namespace KabutoMod.Survivors.Kabuto.Components
             // These are overwritten again after the adjustments, so the next frame compares
             // against the final pose.
             written = chest.localRotation;
-            has = true;
+            hasWritten = true;
 
             if (neck)
             {
                 Quaternion neckPosed = neck.localRotation;
-                if (neckHas && Mathf.Abs(Quaternion.Dot(neckPosed, neckWritten)) > 0.999999f)
+                if (neckHasWritten && Mathf.Abs(Quaternion.Dot(neckPosed, neckWritten)) > 0.999999f)
                 {
                     neck.localRotation = neckRest;
                 }
@@ -141,7 +141,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
                     neckRest = neckPosed;
                 }
                 neckWritten = neck.localRotation;
-                neckHas = true;
+                neckHasWritten = true;
             }
 
             // While a full-body or wall clip plays, the pose is left to the animator.

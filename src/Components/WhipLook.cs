@@ -37,7 +37,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
                 target + outward * 0.3f,
             };
             List<Vector3> hints = new List<Vector3>();
-            foreach (Vector3 act in spine) hints.Add(outward);
+            foreach (Vector3 point in spine) hints.Add(outward);
             // Exits at the start and shows at once with the jaw at 45°. It emerges in 0.12 s and
             // retracts 0.24 s later.
             PoseSnake.Create(spine, hints, from, thickness, 0f, 45f, Random.value,
