@@ -290,10 +290,9 @@ namespace KabutoMod.Survivors.Kabuto.Components
       Vector3 toTarget = target.transform.position - transform.position;
       toTarget.y = 0f;
       float range = toTarget.magnitude;
-      Vector3 aim = direction;
       // Beyond 3 flat units the blast is centred on the target; otherwise 1.8 units ahead of the
       // guard.
-      Vector3 center = range > 3f ? target.transform.position : characterBody.corePosition + aim * 1.8f;
+      Vector3 center = range > 3f ? target.transform.position : characterBody.corePosition + direction * 1.8f;
       var strike = new BlastAttack
       {
         attacker = gameObject,
