@@ -23,8 +23,6 @@ namespace KabutoMod.Survivors.Kabuto
 
         private static void AddEnglish()
         {
-            // Must equal the prefix in AddSpanish and whatever looks these tokens up. Changing it
-            // here alone puts the two languages on different keys.
             string prefix = KabutoSurvivor.KABUTO_PREFIX;
 
             // Environment.NewLine depends on the platform: "\r\n" on Windows, "\n" elsewhere.

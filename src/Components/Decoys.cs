@@ -69,7 +69,7 @@ namespace KabutoMod.Survivors.Kabuto.Components
         foreach (Component c in body.GetComponents(t)) UnityEngine.Object.DestroyImmediate(c, true);
       body.AddComponent(look);
       CharacterBody characterBody = body.GetComponent<CharacterBody>();
-      characterBody.baseNameToken = "QUANENIA_KABUTO_" + token;
+      characterBody.baseNameToken = KabutoSurvivor.KABUTO_PREFIX + token;
       // Scales both base and per-level health, so a guard has 1.2× and the skin 1× of the main
       // body.
       characterBody.baseMaxHealth *= healthShare;

@@ -74,7 +74,7 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
       characterMotor.moveDirection = Vector3.zero;
       // For 0.3 s the speed is fixed at about 46.67, roughly 14 units. The state then exits at
       // move speed so the momentum carries on.
-      if (fixedAge < KabutoStaticValues.slitherDuration) { characterMotor.velocity = direction * 46.666664f; return; }
+      if (fixedAge < KabutoStaticValues.slitherDuration) { characterMotor.velocity = direction * (KabutoStaticValues.slitherDistance / KabutoStaticValues.slitherDuration); return; }
       characterMotor.velocity = direction * characterBody.moveSpeed;
       outer.SetNextStateToMain();
     }

@@ -30,7 +30,7 @@ namespace KabutoMod.Survivors.Kabuto.SkillStates
             // At attack speed 1 a throw takes 0.55s and the dart leaves at about 0.229s (5/12 of
             // it). At speed 2 these are 0.275s and 0.115s.
             duration = KabutoStaticValues.dartDuration / attackSpeedStat;
-            fireTime = duration * 0.41666666f;
+            fireTime = duration * KabutoAnimator.throwReleaseShare;
             StartAimMode(2f);
             // Even steps throw left, odd steps right: over four steps that is L, R, L, R.
             leftHand = step % 2 == 0;
