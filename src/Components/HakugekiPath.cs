@@ -211,8 +211,9 @@ namespace KabutoMod.Survivors.Kabuto.Components
             Vector3 right = Vector3.Cross(Vector3.up, flat);
             float[] spreads = { -45f, 45f, 0f };
             float[] lifts = { 20f, 20f, 45f };
-            Vector3 fanned = Quaternion.AngleAxis(spreads[index % 3], Vector3.up) * aim.normalized;
-            return Quaternion.AngleAxis(-lifts[index % 3], Quaternion.AngleAxis(spreads[index % 3], Vector3.up) * right) * fanned;
+            Quaternion yaw = Quaternion.AngleAxis(spreads[index % 3], Vector3.up);
+            Vector3 fanned = yaw * aim.normalized;
+            return Quaternion.AngleAxis(-lifts[index % 3], yaw * right) * fanned;
         }
     }
 }
