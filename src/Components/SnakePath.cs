@@ -136,9 +136,9 @@ namespace KabutoMod.Survivors.Kabuto.Components
         {
             int bestIndex = 0;
             float best = float.MaxValue;
-            for (int i = 0; i < this.at.Count; i++)
+            for (int i = 0; i < at.Count; i++)
             {
-                float distance = (this.at[i] - point).sqrMagnitude;
+                float distance = (at[i] - point).sqrMagnitude;
                 if (distance < best) { best = distance; bestIndex = i; }
             }
             // Always a whole number of steps; ties keep the earlier sample, and an empty path
